@@ -1,0 +1,6 @@
+namespace Quasavel.CodeReader.Core
+{
+    public class BottomCodeSettings : CodeSettings
+    {
+    }
+}

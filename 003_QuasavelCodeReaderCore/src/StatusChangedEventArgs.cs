@@ -1,0 +1,9 @@
+using System;
+
+namespace Quasavel.CodeReader.Core
+{
+    public class StatusChangedEventArgs : EventArgs
+    {
+        public ControllerStatus ControllerStatus { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Quasavel.SiLA.ServiceConsumer
+{
+    public sealed class UnlockDeviceCommand : SiLACommand
+    {
+        public UnlockDeviceCommand() : base("UnlockDevice") {}
+    }
+}

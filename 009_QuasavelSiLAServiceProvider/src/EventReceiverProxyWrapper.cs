@@ -1,0 +1,164 @@
+using System;
+using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Text;
+using Quasavel.SiLA.Common;
+using Quasavel.SiLA.Common.ServiceContracts;
+using Quasavel.SiLA.ServiceProvider.Utils;
+
+namespace Quasavel.SiLA.ServiceProvider
+{
+    /// <summary>
+    /// Calls the remote event receiver through reflection, so the contract and return value types
+    /// may come from another assembly whose type names match the common ones.
+    /// </summary>
+    internal sealed class EventReceiverProxyWrapper : ISiLAEventReceiverProxy
+    {
+        private object eventReceiverProxy;
+        private Type silaEventReceiverContractType;
+        private Type silaReturnValueType;
+        private ISiLAReturnValueTransformer silaReturnValueTransformer;
+
+        private string eventReceiverUri;
+        /// <summary>
+        /// Rebuilds the proxy only when the URI changes; setting the same value again keeps the
+        /// channel.
+        /// </summary>
+        public string EventReceiverUri 
+        {
+            get
+            {
+                return eventReceiverUri;
+            }
+            set
+            {
+                if (eventReceiverUriNeedsToBeChanged(value))
+                {
+                    eventReceiverUri = value;
+                    CreateEventReceiverProxy();
+                }
+            }
+        }
+
+        public EventReceiverProxyWrapper(Type silaEventReceiverContractType, Type silaReturnValueType)
+        {
+            // Types are matched by simple name only, not by assembly or namespace.
+            Init(silaEventReceiverContractType, silaReturnValueType);
+            // The transformer turns the common return value into the contract's own type before
+            // each call.
+            silaReturnValueTransformer = new SiLAReturnValueTransformer(silaReturnValueType);
+        }
+
+        // Test constructor
+        internal EventReceiverProxyWrapper(Type silaEventReceiverContractType, Type silaReturnValueType, ISiLAReturnValueTransformer silaReturnValueTransformer)
+        {
+            Init(silaEventReceiverContractType, silaReturnValueType);
+            this.silaReturnValueTransformer = silaReturnValueTransformer;
+        }
+
+        private void Init(Type silaEventReceiverContractType, Type silaReturnValueType)
+        {
+            if (silaEventReceiverContractType.Name != typeof(ISiLAEventReceiver).Name)
+            {
+                throw new ArgumentException("Wrong type", "silaEventReceiverContractType");
+            }
+
+            if (silaReturnValueType.Name != typeof(SiLAReturnValue).Name)
+            {
+                throw new ArgumentException("Wrong type", "silaReturnValueType");
+            }
+
+            this.silaEventReceiverContractType = silaEventReceiverContractType;
+            this.silaReturnValueType = silaReturnValueType;
+        }
+
+        private bool eventReceiverUriNeedsToBeChanged(string newEventReceiverUri)
+        {
+            // Also true when both values are null, so assigning null with no URI set rebuilds the
+            // proxy and fails inside CreateEventReceiverProxy.
+            return eventReceiverUri == null || !eventReceiverUri.Equals(newEventReceiverUri);
+        }
+
+        private void CreateEventReceiverProxy()
+        {
+            try
+            {
+                // Failures are only logged, which leaves the previous proxy (or null) in place,
+                // and later event calls go to it.
+                CreateClient(CreateBinding(), new EndpointAddress(EventReceiverUri));
+            }
+            catch (Exception ex)
+            {
+                SiLAServiceProviderLogger.LogError(ex);
+            }
+        }
+
+        private CustomBinding CreateBinding()
+        {
+            var webBinding = new CustomBinding
+            {
+                Elements = 
+                {   
+                    new TextMessageEncodingBindingElement(MessageVersion.Soap11, System.Text.Encoding.UTF8),
+                    new HttpTransportBindingElement()
+                    {
+                        DecompressionEnabled = false,
+                        MaxReceivedMessageSize = 1048576,   // 1MB
+                        MaxBufferSize          = 1048576,   // 1MB
+                        MaxBufferPoolSize      = 1048576,   // 1MB
+                    }
+
+                }
+            };
+
+            return webBinding;
+        }
+
+        public void CreateClient(Binding binding, EndpointAddress address)
+        {
+            // Builds ChannelFactory<T> for the runtime contract type, because T is not known at
+            // compile time.
+            var genericType = typeof(ChannelFactory<>).MakeGenericType(this.silaEventReceiverContractType);
+            var obj = Activator.CreateInstance(genericType, new object[] { binding, address});
+            var method = obj.GetType().GetMethod("CreateChannel", new Type[] { });
+            eventReceiverProxy = method.Invoke(obj, null);
+        }
+
+        public SiLAReturnValue DataEvent(int requestId, string dataValue)
+        {
+            // The remote method is looked up by the name of this method, so each wrapper must
+            // carry the name of its contract operation.
+            return ExecuteMethod(MethodInfo.GetCurrentMethod(), requestId, dataValue);
+        }
+
+        public SiLAReturnValue ErrorEvent(int requestId, SiLAReturnValue returnValue, ref string continuationTask)
+        {
+            var transformedReturnValue = this.silaReturnValueTransformer.Transform(returnValue);
+            // Only the local copy of continuationTask is passed, so any value the receiver returns
+            // is not written back to the caller.
+            return ExecuteMethod(MethodInfo.GetCurrentMethod(), requestId, transformedReturnValue, continuationTask);
+        }
+
+        public SiLAReturnValue ResponseEvent(int requestId, SiLAReturnValue returnValue, string responseData)
+        {
+            var transformedReturnValue = this.silaReturnValueTransformer.Transform(returnValue);
+            return ExecuteMethod(MethodInfo.GetCurrentMethod(), requestId, transformedReturnValue, responseData);
+        }
+
+        public SiLAReturnValue StatusEvent(string deviceId, SiLAReturnValue returnValue, string eventDescription)
+        {
+            var transformedReturnValue = this.silaReturnValueTransformer.Transform(returnValue);
+            return ExecuteMethod(MethodInfo.GetCurrentMethod(), deviceId, transformedReturnValue, eventDescription);
+        }
+
+        private SiLAReturnValue ExecuteMethod(MethodBase currentMethod, params object[] parameters)
+        {
+            var methodInfo = eventReceiverProxy.GetType().GetMethod(currentMethod.Name);
+            var returnValue = methodInfo.Invoke(eventReceiverProxy, parameters);
+
+            // Converts the contract's return type back into the common SiLAReturnValue.
+            return SiLAReturnValue.CreateFrom(returnValue);
+        }
+    }
+}
