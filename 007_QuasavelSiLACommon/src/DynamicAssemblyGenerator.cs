@@ -102,13 +102,16 @@ namespace Quasavel.SiLA.Common
 
         private string AdaptNamespace(string sourcecode)
         {
-            return sourcecode.Replace("Constants.SILA_NAMESPACE", "\"" + targetNamespace + "\"");
+            // Qualified uses ("Utils.Constants...") are shortened first, so both forms become the literal.
+            return sourcecode.Replace("Utils.Constants.SILA_NAMESPACE", "Constants.SILA_NAMESPACE").Replace("Constants.SILA_NAMESPACE", "\"" + targetNamespace + "\"");
         }
 
         private Assembly Generate(IList<string> code)
         {
             var compiler = new Microsoft.CSharp.CSharpCodeProvider();
             var compilerParameters = new CompilerParameters();
+            // Mono's compiler adds no default references, so System.dll is named as well.
+            compilerParameters.ReferencedAssemblies.Add("System.dll");
             compilerParameters.ReferencedAssemblies.Add("System.Core.dll");
             compilerParameters.ReferencedAssemblies.Add("System.Runtime.Serialization.dll");
             compilerParameters.ReferencedAssemblies.Add("System.ServiceModel.dll");

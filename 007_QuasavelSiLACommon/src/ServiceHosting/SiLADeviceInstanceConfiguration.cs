@@ -1,26 +1,91 @@
-using System;
-using System.Collections.Generic;
 using System.Xml.Serialization;
+using Quasavel.SiLA.Common.Utils;
 
 namespace Quasavel.SiLA.Common.ServiceHosting
 {
     /// <summary>
-    /// One Device element of the configuration file.
+    /// One hosted device entry read by XML serialization. Setters reject null, empty or whitespace
+    /// values, and getters throw if a value was never set, so reading a required element that was
+    /// absent from the file fails on first access.
     /// </summary>
     public sealed class SiLADeviceInstanceConfiguration
     {
-        /// <summary>
-        /// anyURI keeps the address as text in XML; an invalid URI fails during deserialization.
-        /// </summary>
-        [XmlElement(DataType = "anyURI")]
-        public Uri Uri { get; set; }
-        public string DeviceAssemblyFilePath { get; set; }
-        public string Namespace { get; set; }
-        public string DeviceClass { get; set; }
-        [XmlArray]
-        [XmlArrayItem("Field")]
-        public List<FieldOfParameterConvention> ParameterConvention { get; set; }
+        private string silaNamespace;
+        private string pluginDllPath;
+        private string urlName;
+        private string deviceAddress;
 
-        public SiLADeviceInstanceConfiguration() { }
+        #region Properties
+
+        [XmlElement]
+        public string SiLANamespace
+        {
+            get
+            {
+                Throw.IfNull(silaNamespace, "silaNamespace");
+                return silaNamespace;
+            }
+            set
+            {
+                Throw.IfNullEmptyOrWhitespace(value, "silaNamespace");
+                silaNamespace = value;
+            }
+        }
+
+        [XmlElement]
+        public string PluginDllPath
+        {
+            get
+            {
+                Throw.IfNull(pluginDllPath, "pluginDllPath");
+                return pluginDllPath;
+            }
+            set
+            {
+                Throw.IfNullEmptyOrWhitespace(value, "pluginDllPath");
+                pluginDllPath = value;
+            }
+        }
+
+        /// <summary>
+        /// DeviceId and Port have no checks; Port stays 0 when the element is absent.
+        /// </summary>
+        [XmlElement]
+        public string DeviceId { get; set; }
+
+        [XmlElement]
+        public int Port { get; set; }
+
+        [XmlElement]
+        public string UrlName
+        {
+            get
+            {
+                Throw.IfNull(urlName, "urlName");
+                return urlName;
+            }
+            set
+            {
+                Throw.IfNullEmptyOrWhitespace(value, "urlName");
+                urlName = value;
+            }
+        }
+
+        [XmlElement]
+        public string DeviceAddress
+        {
+            get
+            {
+                Throw.IfNull(deviceAddress, "deviceAddress");
+                return deviceAddress;
+            }
+            set
+            {
+                Throw.IfNullEmptyOrWhitespace(value, "deviceAddress");
+                deviceAddress = value;
+            }
+        }
+
+        #endregion
     }
 }

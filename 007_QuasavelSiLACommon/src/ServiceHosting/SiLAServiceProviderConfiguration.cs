@@ -10,10 +10,10 @@ namespace Quasavel.SiLA.Common.ServiceHosting
     /// Root of the device configuration file; each Device element becomes one
     /// SiLADeviceInstanceConfiguration.
     /// </summary>
+    [XmlRoot("ServiceConfig")]
     public sealed class SiLAServiceProviderConfiguration
     {
-        [XmlArray]
-        [XmlArrayItem("Device")]
+        [XmlElement("Device")]
         public List<SiLADeviceInstanceConfiguration> DeviceInstances { get; set; }
 
         public SiLAServiceProviderConfiguration()

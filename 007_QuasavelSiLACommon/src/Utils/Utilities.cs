@@ -17,7 +17,7 @@ namespace Quasavel.SiLA.Common.Utils
         /// <param name="rawData">     			(sic). </param>
         /// <param name="memberLambda">			(sic). </param>
         /// <returns> The member value. </returns>
-        public static object GetMemberValue<T>(object rawData, Expression<Func<T>> memberLambda)
+        public static object GetMemberValue<T>(this object rawData, Expression<Func<T>> memberLambda)
         {
             // Fields are tried before properties, so a generated type may expose a member either
             // way.
