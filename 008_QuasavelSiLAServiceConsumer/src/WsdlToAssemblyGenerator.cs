@@ -5,11 +5,13 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Web.Services.Description;
 using System.Xml;
+using System.Xml.Schema;
 using Quasavel.SiLA.Common;
 using System.IO;
 
@@ -85,8 +87,39 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			MetadataExchangeClient client = new MetadataExchangeClient(wsdlBaseUri, MetadataExchangeClientMode.HttpGet);
 			// Follows imports so a description split over several documents is fetched whole.
 			client.ResolveMetadataReferences = true;
-			MetadataSet metaDocs = client.GetMetadata();
+			MetadataSet metaDocs;
+			try {
+				metaDocs = client.GetMetadata();
+			}
+			catch (InvalidOperationException) {
+				// Mono's client asks by SOAP instead of HTTP GET, and Mono serves "?wsdl" (split into
+				// several documents), not "?singleWsdl": these are fetched one by one.
+				metaDocs = new MetadataSet();
+				ImportWsdl(new UriBuilder(wsdlBaseUri) { Query = "wsdl" }.Uri, metaDocs);
+			}
 			return metaDocs;
+		}
+
+		/// <summary>
+		/// Reads the wsdl document at the URI, the wsdl documents it imports and the schemas they import into a MetadataSet.
+		/// </summary>
+		/// <param name="wsdlUri">The URI of the wsdl document.</param>
+		/// <param name="metaDocs">The meta docs.</param>
+		private void ImportWsdl(Uri wsdlUri, MetadataSet metaDocs) {
+			using (WebClient webClient = new WebClient()) {
+				var serviceDescription = System.Web.Services.Description.ServiceDescription.Read(new StringReader(webClient.DownloadString(wsdlUri)));
+				metaDocs.MetadataSections.Add(MetadataSection.CreateFromServiceDescription(serviceDescription));
+				foreach (Import import in serviceDescription.Imports) {
+					ImportWsdl(new Uri(import.Location), metaDocs);
+				}
+				foreach (XmlSchemaImport schemaImport in serviceDescription.Types.Schemas.Cast<XmlSchema>().SelectMany(schema => schema.Includes.OfType<XmlSchemaImport>())) {
+					// The XML Schema namespace needs no document; the location is cleared so the importer does not fetch it again.
+					if (schemaImport.Namespace != XmlSchema.Namespace) {
+						metaDocs.MetadataSections.Add(MetadataSection.CreateFromSchema(XmlSchema.Read(new StringReader(webClient.DownloadString(schemaImport.SchemaLocation)), null)));
+					}
+					schemaImport.SchemaLocation = null;
+				}
+			}
 		}
 
 		/// <summary>
@@ -134,7 +167,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			serviceContractGenerator.GenerateServiceContractType(contract);
 
 			if (serviceContractGenerator.Errors.Count != 0) {
-				throw new InvalidOperationException("Errors: " + serviceContractGenerator.Errors);
+				throw new InvalidOperationException("Errors: " + String.Join(Environment.NewLine, serviceContractGenerator.Errors.Select(error => error.Message)));
 			}
 
 			return serviceContractGenerator.TargetCompileUnit;
@@ -155,6 +188,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			CompilerParameters compilerParameters = new CompilerParameters();
 			compilerParameters.GenerateExecutable = false;
 			compilerParameters.GenerateInMemory = true;
+			compilerParameters.ReferencedAssemblies.AddRange(new[] { "System.dll", "System.Xml.dll", "System.Runtime.Serialization.dll", "System.ServiceModel.dll" });
 			// Any level-4 warning in the generated code aborts compilation.
 			compilerParameters.TreatWarningsAsErrors = true;
 			compilerParameters.WarningLevel = 4;
@@ -162,7 +196,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			CompilerResults compilerResults = new CompilerResults(new TempFileCollection());
 			compilerResults = codeProvider.CompileAssemblyFromDom(compilerParameters, codeCompileUnit);
 			if (compilerResults.Errors.HasErrors) {
-				throw new InvalidOperationException(String.Format("Code compilation has errors: {0}", compilerResults.Errors));
+				throw new InvalidOperationException(String.Format("Code compilation has errors: {0}", String.Join(Environment.NewLine, compilerResults.Errors.Cast<CompilerError>())));
 			}
 
 			return compilerResults.CompiledAssembly;
@@ -232,12 +266,13 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			}
 
 			var outputParams = messageDescriptionCollection.Single(msg => msg.Direction == MessageDirection.Output).Body.Parts;
-			if (methodInputParams.Count() != inputParts.Count) {
+			var methodOutputParams = methodParams.Where(param => param.IsOut);
+			if (methodOutputParams.Count() != outputParams.Count) {
 				return false;
 			}
 
-			var outputPartNames = inputParts.Select(param => param.Name);
-			if (!methodInputNames.SequenceEqual(outputPartNames)) {
+			var outputPartNames = outputParams.Select(param => param.Name);
+			if (!methodOutputParams.Select(param => param.Name).SequenceEqual(outputPartNames)) {
 				return false;
 			}
 
