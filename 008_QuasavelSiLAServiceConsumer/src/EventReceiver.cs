@@ -93,7 +93,9 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			// what the device calls.
 			var typesDictionary = generator.GenerateTypes(silaNamespace);
 
-			var wrapperInstance = Activator.CreateInstance(typesDictionary[typeof(EventReceiverWrapper)], this);
+			// The generated wrapper takes the generated contract, so this receiver is handed over as one.
+			var receiver = new EventReceiverContractProxy(typesDictionary[typeof(ISiLAEventReceiver)], typesDictionary[typeof(SiLAReturnValue)], this).GetTransparentProxy();
+			var wrapperInstance = Activator.CreateInstance(typesDictionary[typeof(EventReceiverWrapper)], receiver);
 
 			eventReceiverHost = serviceHosting.CreateBaseSiLAServiceProviderHost(GetEventReceiverUri(), wrapperInstance, typesDictionary[typeof(ISiLAEventReceiver)], 1024);
 			eventReceiverHost.Open();
