@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Web.Services.Description;
@@ -170,7 +171,45 @@ namespace Quasavel.SiLA.ServiceConsumer {
 				throw new InvalidOperationException("Errors: " + String.Join(Environment.NewLine, serviceContractGenerator.Errors.Select(error => error.Message)));
 			}
 
+			AddOutParameters(serviceContractGenerator.TargetCompileUnit, wsdlImporter.XmlSchemas);
 			return serviceContractGenerator.TargetCompileUnit;
+		}
+
+		/// <summary>
+		/// Mono's importer and generator keep only the return value of an output message: the other
+		/// elements of the response wrapper are added here as output parts and out parameters.
+		/// </summary>
+		/// <param name="codeCompileUnit">The generated code.</param>
+		/// <param name="schemas">The imported schemas.</param>
+		private void AddOutParameters(CodeCompileUnit codeCompileUnit, XmlSchemaSet schemas) {
+			schemas.Compile();
+			var dataContractImporter = new XsdDataContractImporter(codeCompileUnit);
+			dataContractImporter.Options = new ImportOptions();
+			dataContractImporter.Options.Namespaces.Add("*", namespaceOfGeneratedAssembly + ".OutParameters");
+			var methods = codeCompileUnit.Namespaces.Cast<CodeNamespace>().SelectMany(ns => ns.Types.Cast<CodeTypeDeclaration>()).SelectMany(type => type.Members.OfType<CodeMemberMethod>()).ToList();
+			foreach (OperationDescription operation in operations) {
+				MessageBodyDescription output = operation.Messages.Single(msg => msg.Direction == MessageDirection.Output).Body;
+				var response = schemas.GlobalElements[new XmlQualifiedName(operation.Name + "Response", SiLANamespace)] as XmlSchemaElement;
+				if (output.Parts.Count != 0 || response == null) {
+					continue;
+				}
+				foreach (XmlSchemaElement element in ((XmlSchemaSequence)((XmlSchemaComplexType)response.ElementSchemaType).Particle).Items.Cast<XmlSchemaElement>().Skip(1)) {
+					output.Parts.Add(new MessagePartDescription(element.Name, SiLANamespace));
+					CodeTypeReference type = element.SchemaTypeName.Namespace == XmlSchema.Namespace ? new CodeTypeReference(element.ElementSchemaType.Datatype.ValueType) : GetTypeReference(dataContractImporter, schemas, element.SchemaTypeName);
+					foreach (CodeMemberMethod method in methods.Where(method => method.Name == operation.Name)) {
+						method.Parameters.Add(new CodeParameterDeclarationExpression(type, element.Name) { Direction = FieldDirection.Out });
+						var call = method.Statements.OfType<CodeMethodReturnStatement>().Select(statement => statement.Expression).OfType<CodeMethodInvokeExpression>().SingleOrDefault();
+						if (call != null) {
+							call.Parameters.Add(new CodeDirectionExpression(FieldDirection.Out, new CodeArgumentReferenceExpression(element.Name)));
+						}
+					}
+				}
+			}
+		}
+
+		private static CodeTypeReference GetTypeReference(XsdDataContractImporter dataContractImporter, XmlSchemaSet schemas, XmlQualifiedName typeName) {
+			dataContractImporter.Import(schemas, typeName);
+			return dataContractImporter.GetCodeTypeReference(typeName);
 		}
 
 		/// <summary>
