@@ -37,7 +37,7 @@ namespace Quasavel.SiLA.Common
         /// unknown name maps to the "(other commands)" column, so device-specific commands share
         /// one rule per state.
         /// </summary>
-        public static int GetReturnCode(State state, string commandName)
+        public static int GetReturnCode(this State state, string commandName)
         {
             var stateIndex = GetStateIndex(state);
             var commandIndex = GetCommandIndex(commandName);
@@ -152,5 +152,15 @@ namespace Quasavel.SiLA.Common
             // Every non-empty name that is not listed above gets column 6.
             return 6;
         }
+    }
+
+    /// <summary>
+    /// The codes of <see cref="SiLAReturnCodes"/> under the names some callers use.
+    /// </summary>
+    public static class SiLAReturnCode
+    {
+        public const int Success = SiLAReturnCodes.Success;
+        public const int SUCCESS = SiLAReturnCodes.Success;
+        public const int INVALID_LOCKIDENTIFIER = SiLAReturnCodes.ErrorOnLockId;
     }
 }

@@ -24,6 +24,31 @@ namespace Quasavel.SiLA.Common
         aborting,
         pausing,
         continuing,
-        standbyExecutingCommand
+        standbyExecutingCommand,
+
+        // The state machine's names (009): each is the state above it stands for.
+        Off = startup,
+        Busy = resetting,
+        Standby = standby,
+        Locking = standbyExecutingCommand,
+        Initializing = initializing,
+        Idle = idle,
+        Executing = busy,
+        Pausing = pausing,
+        Paused = paused,
+        Unpausing = continuing,
+        Aborting = aborting,
+        ErrorRecoveryRequired = inError,
+        ClosingDown = standbyExecutingCommand + 1,
+
+        // The names GetStatus reports and maps from (009).
+        STANDBY = standby,
+        IDLE = idle,
+        ERROR = inError,
+        ERRORHANDLING = errorHandling,
+        ERROR_HANDLING = errorHandling,
+        LOCKED_DURABLY = standbyExecutingCommand,
+        LOCKED_UPDATABLY = ClosingDown + 1,
+        EXECUTING_SIMULATION = ClosingDown + 2
     } ;
 }

@@ -63,6 +63,37 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 		System.DateTime CurrentTime { get; }
 	}
 
+	public interface IAbortCommand : ISiLACommand
+	{
+	}
+
+	public interface IDoContinueCommand : ISiLACommand
+	{
+	}
+
+	public interface IInitializeCommand : ISiLACommand
+	{
+	}
+
+	public interface ILockDeviceCommand : ISiLACommand
+	{
+	}
+
+	public interface IPauseCommand : ISiLACommand
+	{
+	}
+
+	public interface IUnlockDeviceCommand : ISiLACommand
+	{
+	}
+
+	/// <summary>
+	/// A plug-in command (optional common or device-specific) run through the state machine.
+	/// </summary>
+	public interface INonMandatoryCommand : ISiLACommand
+	{
+	}
+
 	public interface IResetCommand : ISiLACommand
 	{
 		string EventReceiverUri { get; }

@@ -1,4 +1,5 @@
 using Quasavel.SiLA.ServiceProvider.StateMachine;
+using Quasavel.SiLA.Common;
 
 namespace Quasavel.SiLA.ServiceProvider.Commands
 {

@@ -84,7 +84,7 @@ namespace Quasavel.SiLA.ServiceProvider.Provider
 			// These values are snapshots the command captured while the state machine handled it;
 			// reading them before HandleCommand would give defaults.
 			deviceId = command.DeviceId;
-			state = Common.Enums.GetStateFrom(command.State);
+			state = Enums.GetStateFrom(command.State);
 			subStates = CommandDescription.CreateArrayFrom(command.SubStates);
 	 		locked = command.Locked;
 			PMSId = command.PmsId;

@@ -1,6 +1,4 @@
 using Quasavel.SiLA.Common;
-using Quasavel.SiLA.Common.Structures;
-using Quasavel.SiLA.Common.Structures.Samples;
 
 namespace Quasavel.SiLA.ServiceProvider.Utils
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension;
 using Quasavel.SiLA.Common;
+using Quasavel.SiLA.ServiceProvider.Provider;
 using System.Reflection;
 
 namespace Quasavel.SiLA.ServiceProvider.Plugin.CallbackSyntaxCheck
@@ -38,11 +39,11 @@ namespace Quasavel.SiLA.ServiceProvider.Plugin.CallbackSyntaxCheck
 		{
 			// A name is reserved if it exists on either common command set, so both checks can
 			// report for one method.
-			if (typeof(MandatoryCommonCommand).GetMethod(actualMethod.Name) != null)
+			if (typeof(ISiLAServiceProviderMandatoryCommands).GetMethod(actualMethod.Name) != null)
 			{
 				PluginLoader.HandleError("The name " + actualMethod.Name + " is already reserved by the Mandatory Common Command Set. Please use another name.");
 			}
-			if (typeof(INonMandatoryCommonCommand).GetMethod(actualMethod.Name) != null)
+			if (typeof(NonMandatoryCommonCommandSyncCallbackSpecification).GetMethod(actualMethod.Name) != null)
 			{
 				PluginLoader.HandleError("The name " + actualMethod.Name + " is already reserved by the non-Mandatory Common Command Set. Please use another name.");
 			}
