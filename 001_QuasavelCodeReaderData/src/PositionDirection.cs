@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace Quasavel.CodeReader.Data
 {
     /// <summary>
@@ -8,6 +10,13 @@ namespace Quasavel.CodeReader.Data
     {
         Undefined = 0,
         TopLeft = 1,
-        BottomRight = 2
+        BottomRight = 2,
+
+        // The same values under the names the core and the reader's "PositionDirection" parameter
+        // use; documents keep the names above.
+        [XmlIgnore] None = Undefined,
+        [XmlIgnore] Unchanged = Undefined,
+        [XmlIgnore] LeftToRight = TopLeft,
+        [XmlIgnore] RightToLeft = BottomRight
     }
 }

@@ -65,7 +65,7 @@ namespace Quasavel.CodeReader.Data.Utils
         /// <summary>
         /// NEVER USE!!! Serialization without XML header cannot be correctly deserialized!!!
         /// </summary>
-        public static string SerializeToXmlString<T>(T obj, bool omitXmlDeclaration, bool indent)
+        public static string SerializeToXmlString<T>(T obj, bool omitXmlDeclaration = false, bool indent = false)
         {
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
             xmlWriterSettings.Indent = indent;
@@ -86,7 +86,7 @@ namespace Quasavel.CodeReader.Data.Utils
         /// Without settings the file is indented and gets a declaration, unlike the string default.
         /// Any existing file is overwritten.
         /// </summary>
-        public static void SerializeToXmlFile<T>(T obj, string xmlFile, XmlWriterSettings settings)
+        public static void SerializeToXmlFile<T>(T obj, string xmlFile, XmlWriterSettings settings = null)
         {
             Log.Debug("> SerializeToXmlFile");
 
