@@ -111,11 +111,12 @@ namespace InstallSettings
 
         /// <summary>
         /// Lower-cased so keys match the way Windows paths ignore case, which keeps the same file
-        /// from being added twice under different casing.
+        /// from being added twice under different casing; '/' counts as '\', so a path listed by
+        /// Mono with either separator gives one key.
         /// </summary>
         public static string CreateKey(string fileItemPath)
         {
-            return fileItemPath.ToLowerInvariant();
+            return fileItemPath.Replace('/', '\\').ToLowerInvariant();
         }
     }
 }
