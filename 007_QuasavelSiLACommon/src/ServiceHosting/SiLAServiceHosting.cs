@@ -43,6 +43,7 @@ namespace Quasavel.SiLA.Common.ServiceHosting
             // Overrides the contract name published in the metadata, so clients see the fixed name
             // instead of the CLR interface name.
             endpoint.Contract.Name = ContractName;
+            endpoint.Contract.Behaviors.Add(new OutParametersWsdlExportBehavior());
             // Publishes the service description over HTTP GET at the base address.
             var smb = new ServiceMetadataBehavior {HttpGetEnabled = true};
             host.Description.Behaviors.Add(smb);
