@@ -1,0 +1,114 @@
+using System;
+using System.ServiceModel;
+using System.Xml;
+using Quasavel.SiLA.Common;
+using Quasavel.SiLA.Common.ServiceHosting;
+using Quasavel.SiLA.ServiceConsumer;
+using Quasavel.SiLA.ServiceProvider;
+using Quasavel.SiLAServiceProvider.ServiceHosting;
+using Xunit;
+
+namespace Quasavel.Tests.SiLAServiceConsumer
+{
+    /// <summary>
+    /// A device plug-in for the in-process host: it names itself and answers ReadMultipleCodes
+    /// with a response event.
+    /// </summary>
+    [SiLAServiceProviderPluginClass]
+    public class ConsumerTestPlugin
+    {
+        [SiLACommandCallback(CommandSet.required, CallbackType.synchronous)]
+        public void GetDeviceIdentification(SyncCallbackSiLAContext silaContext, DeviceIdentification deviceDescription)
+        {
+            deviceDescription.SiLADeviceClass = 14;
+            deviceDescription.DeviceName = "Consumer test reader";
+        }
+
+        [SiLACommandCallback(CommandSet.optional, CallbackType.asynchronous)]
+        public void ReadMultipleCodes(AsyncCallbackSiLAContext silaContext)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<ParameterSet><Parameter name=\"codeListXML\"><String>4711</String></Parameter></ParameterSet>");
+            silaContext.ResponseEventData = doc;
+        }
+    }
+
+    public sealed class DeviceHostFixture : IDisposable
+    {
+        public const int Port = 18731;
+        public readonly ServiceHost Host;
+
+        public DeviceHostFixture()
+        {
+            var config = new SiLADeviceInstanceConfiguration
+            {
+                SiLANamespace = "http://sila.coop", PluginDllPath = typeof(ConsumerTestPlugin).Assembly.Location,
+                DeviceId = "Reader1", Port = Port, UrlName = "ConsumerTestReader", DeviceAddress = "local",
+            };
+            Host = new SiLAServiceProviderHosting(config.UrlName).CreateHost(config, "localhost", 1024);
+            Host.Open();
+        }
+
+        public void Dispose() => Host.Close();
+    }
+
+    public class SiLADeviceProxyTests : IClassFixture<DeviceHostFixture>
+    {
+        private static SiLADeviceProxy Connect(int eventPort)
+        {
+            var proxy = new SiLADeviceProxy { DeviceId = "Consumer1" };
+            proxy.EventReceiver.Host = "localhost";
+            proxy.EventReceiver.Port = eventPort;
+            proxy.Connect(new Uri("http://localhost:" + DeviceHostFixture.Port + "/ConsumerTestReader"));
+            return proxy;
+        }
+
+        private static void ResetAndInitialize(SiLADeviceProxy proxy)
+        {
+            var reset = new ResetCommand();
+            Assert.Equal(2, proxy.Execute(reset, TimeSpan.FromSeconds(30)).returnCode);
+            Assert.Equal(3, reset.AsyncReturnValue.returnCode);
+            var initialize = new InitializeCommand();
+            proxy.Execute(initialize, TimeSpan.FromSeconds(30));
+            Assert.Equal(3, initialize.AsyncReturnValue.returnCode);
+        }
+
+        [Fact]
+        public void SyncCommands_ReadStatusAndIdentification()
+        {
+            using (var proxy = Connect(18732))
+            {
+                ResetAndInitialize(proxy);
+                var status = new GetStatusCommand();
+                Assert.Equal(1, proxy.Execute(status).returnCode);
+                Assert.Equal(new object[] { "Consumer1", State.idle }, new object[] { status.DeviceId, status.State });
+                var identification = new GetDeviceIdentificationCommand();
+                proxy.Execute(identification);
+                Assert.Equal("Consumer test reader", identification.DeviceDescription.DeviceName);
+            }
+        }
+
+        [Fact]
+        public void PluginCommand_ReceivesItsResponseEvent()
+        {
+            using (var proxy = Connect(18733))
+            {
+                ResetAndInitialize(proxy);
+                var read = new SiLACommand(proxy.Commands["ReadMultipleCodes"]);
+                Assert.Equal(2, proxy.ExecuteAsync(read).returnCode);
+                Assert.Equal(3, proxy.WaitForExecutionFinished(read, TimeSpan.FromSeconds(30)).returnCode);
+                Assert.Contains(read.ReceivedDataRaw, data => data != null && data.Contains("4711"));
+            }
+        }
+
+        [Fact]
+        public void DisconnectAndDispose_EndTheConnection()
+        {
+            var proxy = Connect(18734);
+            proxy.Disconnect();
+            Assert.Throws<InvalidOperationException>(() => proxy.Execute(new GetStatusCommand()));
+            proxy.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => proxy.Connect(new Uri("http://localhost:" + DeviceHostFixture.Port + "/ConsumerTestReader")));
+        }
+    }
+}
