@@ -154,7 +154,9 @@ namespace Quasavel.SiLA.ServiceProvider
 
         private SiLAReturnValue ExecuteMethod(MethodBase currentMethod, params object[] parameters)
         {
-            var methodInfo = eventReceiverProxy.GetType().GetMethod(currentMethod.Name);
+            // Looked up on the contract type: a channel's own runtime type (a remoting proxy under
+            // Mono) does not show the contract's methods.
+            var methodInfo = this.silaEventReceiverContractType.GetMethod(currentMethod.Name);
             var returnValue = methodInfo.Invoke(eventReceiverProxy, parameters);
 
             // Converts the contract's return type back into the common SiLAReturnValue.

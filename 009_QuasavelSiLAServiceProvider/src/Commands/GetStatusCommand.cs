@@ -50,7 +50,8 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 		/// <summary>
 		/// The internal states LOCKED_DURABLY, LOCKED_UPDATABLY, EXECUTING_SIMULATION and
 		/// ERROR_HANDLING are not part of the published state set, so they are folded into STANDBY,
-		/// ERROR or ERRORHANDLING before reporting; every other state is passed through unchanged.
+		/// ERROR or ERRORHANDLING before reporting; Pausing, Unpausing and Aborting report busy;
+		/// every other state is passed through unchanged.
 		/// </summary>
 		private State GetSilaState()
 		{
@@ -62,6 +63,10 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 				return State.ERROR;
 			else if (Context.StateMachine.State == State.ERROR_HANDLING)
 				return State.ERRORHANDLING;
+			else if (Context.StateMachine.State == State.Pausing
+					|| Context.StateMachine.State == State.Unpausing
+					|| Context.StateMachine.State == State.Aborting)
+				return State.busy;	//a command is still running
 			else
 				return Context.StateMachine.State;
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.ServiceModel.Description;
 using Quasavel.SiLA.Common;
 using Quasavel.SiLA.Common.Utils;
@@ -125,12 +126,27 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
             output.Body.WrapperNamespace = contract.Namespace;
             output.Body.ReturnValue = new MessagePartDescription(name + "Result", contract.Namespace) { Type = extensionDescription.SiLAReturnValueType };
 
+            // Mono's WCF tells the request from the reply by its internal IsRequest flag, which only
+            // its own contract reader sets; .NET has no such property.
+            PropertyInfo isRequest = typeof(MessageDescription).GetProperty("IsRequest", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (isRequest != null)
+            {
+                isRequest.SetValue(input, true, null);
+            }
+
             operation.Messages.Add(input);
             operation.Messages.Add(output);
 
-            // Mono's WCF builds a default invoker from SyncMethod before the operation behaviors
-            // run; SiLAExtensionOperationBehavior then puts the real invoker in its place.
-            operation.SyncMethod = extensionDescription.AsyncCallbackMethodInfo;
+            // Mono's WCF builds a default invoker and the message formatter from SyncMethod (one
+            // method parameter per message part) before the operation behaviors run; this stand-in
+            // is never called, SiLAExtensionOperationBehavior puts the real invoker in its place.
+            var parameterTypes = new List<Type> { typeof(int), typeof(string) };
+            parameterTypes.AddRange(extensionDescription.Parameters.Select(parameter => parameter.ParameterType));
+            var syncMethod = new DynamicMethod(name, extensionDescription.SiLAReturnValueType, parameterTypes.ToArray(), typeof(DynamicServiceExtender).Module);
+            ILGenerator il = syncMethod.GetILGenerator();
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ret);
+            operation.SyncMethod = syncMethod;
             operation.Behaviors.Add(new DataContractSerializerOperationBehavior(operation));
             operation.Behaviors.Add(new SiLAExtensionOperationBehavior(extensionDescription));
             return operation;

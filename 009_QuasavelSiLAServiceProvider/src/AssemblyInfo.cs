@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests build state machine contexts and commands directly.
+[assembly: InternalsVisibleTo("Quasavel.Tests")]

@@ -1,0 +1,139 @@
+using System;
+using System.ServiceModel;
+using System.Threading;
+using Quasavel.SiLA.Common;
+using Quasavel.SiLA.Common.ServiceContracts;
+using Quasavel.SiLA.Common.ServiceHosting;
+using Quasavel.SiLA.ServiceProvider;
+using Quasavel.SiLAServiceProvider.ServiceHosting;
+using Xunit;
+
+namespace Quasavel.Tests.SiLAServiceProvider
+{
+    /// <summary> A plug-in with one device command; the host loads it from this test assembly. </summary>
+    [SiLAServiceProviderPluginClass]
+    public class FakeDevicePlugin
+    {
+        [SiLACommandCallback(CommandSet.required, CallbackType.synchronous)]
+        public void GetDeviceIdentification(SyncCallbackSiLAContext silaContext, DeviceIdentification deviceDescription)
+        {
+            deviceDescription.SiLADeviceClass = 14;
+        }
+
+        [SiLACommandCallback(CommandSet.custom, CallbackType.asynchronous)]
+        public void Fake_Measure(AsyncCallbackSiLAContext silaContext, string sampleName, int repeats)
+        {
+            Measured = sampleName + repeats;
+        }
+
+        public static string Measured;
+    }
+
+    [ServiceContract(Namespace = "http://sila.coop", Name = "FakeDevice")]
+    public interface IFakeDeviceClient
+    {
+        [OperationContract(Action = "http://sila.coop/GetStatus")]
+        SiLAReturnValue GetStatus(int requestId, out string deviceId, out State state, out CommandDescription[] subStates, out bool locked, out string PMSId, out DateTime currentTime);
+
+        [OperationContract(Action = "http://sila.coop/Reset")]
+        SiLAReturnValue Reset(int requestId, string lockId, string deviceId, string eventReceiverURI, string PMSId, string errorHandlingTimeout, bool simulationMode);
+
+        [OperationContract(Action = "http://sila.coop/Initialize")]
+        SiLAReturnValue Initialize(int requestId, string lockId);
+
+        [OperationContract(Action = "http://sila.coop/Fake_Measure")]
+        SiLAReturnValue Fake_Measure(int requestId, string lockId, string sampleName, int repeats);
+    }
+
+    /// <summary> The client's event receiver: it collects the response events of finished commands. </summary>
+    public class FakeEventReceiver : ISiLAEventReceiver
+    {
+        public readonly System.Collections.Concurrent.BlockingCollection<int> Responses = new System.Collections.Concurrent.BlockingCollection<int>();
+
+        public SiLAReturnValue DataEvent(int requestId, string dataValue) { return new SiLAReturnValue { returnCode = 1 }; }
+
+        public SiLAReturnValue ErrorEvent(int requestId, SiLAReturnValue returnValue, ref string continuationTask) { return new SiLAReturnValue { returnCode = 1 }; }
+
+        public SiLAReturnValue ResponseEvent(int requestId, SiLAReturnValue returnValue, string responseData)
+        {
+            Responses.Add(requestId * 100 + returnValue.returnCode);
+            return new SiLAReturnValue { returnCode = 1 };
+        }
+
+        public SiLAReturnValue StatusEvent(string deviceId, SiLAReturnValue returnValue, string eventDescription) { return new SiLAReturnValue { returnCode = 1 }; }
+    }
+
+    public class SiLAServiceProviderHostingTests
+    {
+        [Fact]
+        public void HostAnswersMandatoryAndPluginCommandsOverHttp()
+        {
+            var deviceConfig = new SiLADeviceInstanceConfiguration
+            {
+                SiLANamespace = "http://sila.coop",
+                PluginDllPath = typeof(FakeDevicePlugin).Assembly.Location,
+                DeviceId = "fake1",
+                Port = 18731,
+                UrlName = "FakeDevice",
+                DeviceAddress = "loopback"
+            };
+            ServiceHost host = new SiLAServiceProviderHosting(deviceConfig.UrlName).CreateHost(deviceConfig, "localhost", 1024);
+            var receiver = new FakeEventReceiver();
+            var receiverHost = new ServiceHost(new EventReceiverWrapper(receiver), new Uri("http://localhost:18732/events"));
+            receiverHost.AddServiceEndpoint(typeof(ISiLAEventReceiver), new BasicHttpBinding(), "");
+            receiverHost.Open();
+            host.Open();
+            try
+            {
+                var factory = new ChannelFactory<IFakeDeviceClient>(new BasicHttpBinding(), "http://localhost:18731/FakeDevice");
+                IFakeDeviceClient client = factory.CreateChannel();
+                string deviceId, pmsId;
+                State state;
+                CommandDescription[] subStates;
+                bool locked;
+                DateTime currentTime;
+
+                SiLAReturnValue status = client.GetStatus(1, out deviceId, out state, out subStates, out locked, out pmsId, out currentTime);
+                Assert.Equal(SiLAReturnCodes.Success, status.returnCode);
+                Assert.Equal(State.startup, state);
+                Assert.Equal("fake1", deviceId);
+                Assert.Equal(14, status.deviceClass);
+
+                // The device command is refused before Reset and Initialize, and accepted after.
+                Assert.Equal(SiLAReturnCodes.CommandNotAllowedInThisState, client.Fake_Measure(2, "", "s", 1).returnCode);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Reset(3, "", "fake1", "http://localhost:18732/events", "", "PT1S", false).returnCode);
+                WaitForState(client, State.standby);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Initialize(4, "").returnCode);
+                WaitForState(client, State.idle);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Fake_Measure(5, "", "sample", 3).returnCode);
+                // Reset (3) and Initialize (4) have sent their responses too; request 5 ends with code 3.
+                int response;
+                while (receiver.Responses.TryTake(out response, 5000) && response != 503) { }
+                Assert.Equal(503, response);
+                Assert.Equal("sample3", FakeDevicePlugin.Measured);
+                WaitForState(client, State.idle);
+                ((IClientChannel)client).Close();
+            }
+            finally
+            {
+                host.Close();
+                receiverHost.Close();
+            }
+        }
+
+        private static void WaitForState(IFakeDeviceClient client, State expected)
+        {
+            string deviceId, pmsId;
+            State state = State.startup;
+            CommandDescription[] subStates;
+            bool locked;
+            DateTime currentTime;
+            for (int i = 0; i < 100 && state != expected; i++)
+            {
+                Thread.Sleep(50);
+                client.GetStatus(10, out deviceId, out state, out subStates, out locked, out pmsId, out currentTime);
+            }
+            Assert.Equal(expected, state);
+        }
+    }
+}
