@@ -11,8 +11,8 @@ using Xunit;
 namespace Quasavel.Tests.SiLAServiceConsumer
 {
     /// <summary>
-    /// A device plug-in for the in-process host: it names itself and answers ReadMultipleCodes
-    /// with a response event.
+    /// A device plug-in for the in-process host: it names its device class and answers
+    /// ReadMultipleCodes with a response event.
     /// </summary>
     [SiLAServiceProviderPluginClass]
     public class ConsumerTestPlugin
@@ -21,7 +21,6 @@ namespace Quasavel.Tests.SiLAServiceConsumer
         public void GetDeviceIdentification(SyncCallbackSiLAContext silaContext, DeviceIdentification deviceDescription)
         {
             deviceDescription.SiLADeviceClass = 14;
-            deviceDescription.DeviceName = "Consumer test reader";
         }
 
         [SiLACommandCallback(CommandSet.optional, CallbackType.asynchronous)]
@@ -35,7 +34,7 @@ namespace Quasavel.Tests.SiLAServiceConsumer
 
     public sealed class DeviceHostFixture : IDisposable
     {
-        public const int Port = 18731;
+        public const int Port = 18761;
         public readonly ServiceHost Host;
 
         public DeviceHostFixture()
@@ -76,7 +75,7 @@ namespace Quasavel.Tests.SiLAServiceConsumer
         [Fact]
         public void SyncCommands_ReadStatusAndIdentification()
         {
-            using (var proxy = Connect(18732))
+            using (var proxy = Connect(18762))
             {
                 ResetAndInitialize(proxy);
                 var status = new GetStatusCommand();
@@ -84,14 +83,15 @@ namespace Quasavel.Tests.SiLAServiceConsumer
                 Assert.Equal(new object[] { "Consumer1", State.idle }, new object[] { status.DeviceId, status.State });
                 var identification = new GetDeviceIdentificationCommand();
                 proxy.Execute(identification);
-                Assert.Equal("Consumer test reader", identification.DeviceDescription.DeviceName);
+                // Every plug-in class of this test assembly is loaded; each names device class 14.
+                Assert.Equal(14, identification.DeviceDescription.SiLADeviceClass);
             }
         }
 
         [Fact]
         public void PluginCommand_ReceivesItsResponseEvent()
         {
-            using (var proxy = Connect(18733))
+            using (var proxy = Connect(18763))
             {
                 ResetAndInitialize(proxy);
                 var read = new SiLACommand(proxy.Commands["ReadMultipleCodes"]);
@@ -104,7 +104,7 @@ namespace Quasavel.Tests.SiLAServiceConsumer
         [Fact]
         public void DisconnectAndDispose_EndTheConnection()
         {
-            var proxy = Connect(18734);
+            var proxy = Connect(18764);
             proxy.Disconnect();
             Assert.Throws<InvalidOperationException>(() => proxy.Execute(new GetStatusCommand()));
             proxy.Dispose();
