@@ -1,4 +1,5 @@
 using System;
+using Quasavel.CodeReader.Core.Utils;
 
 namespace Quasavel.CodeReader.Core
 {

@@ -30,7 +30,7 @@ namespace Quasavel.CodeReader.Core
             Time = DateTime.Now;
         }
 
-        public ProcessingStatusEventArgs(ProcessingTask processingTask, TimeSpan timeSpend, ProcessingStatus status, String statusText)
+        public ProcessingStatusEventArgs(ProcessingTask processingTask, TimeSpan timeSpend, ProcessingStatus status, String statusText = null)
         {
             ProcessingTask = processingTask;
             TimeSpend = timeSpend;

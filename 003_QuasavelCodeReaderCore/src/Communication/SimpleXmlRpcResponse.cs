@@ -46,7 +46,7 @@ namespace Quasavel.CodeReader.Core.Communication
       string commandName,
       int errorNumber,
       string errorMessage,
-      List<string> data)
+      List<string> data = null)
       : base(commandName, data)
     {
       ErrorMessage = errorMessage;

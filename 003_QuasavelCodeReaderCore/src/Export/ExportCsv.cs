@@ -181,7 +181,7 @@ namespace Quasavel.CodeReader.Core.Export
 
                             // Null values pass through MakeCsvField unchanged, and
                             // TextWriter.Write writes nothing for a null string.
-                            string val = selectorInfo.FieldSelector != null ? selectorInfo.FieldSelector(code) : null;
+                            string val = selectorInfo.FieldSelector != null ? (string)selectorInfo.FieldSelector(code) : null;
                             val = MakeCsvField(val);
 
                             if (i > 0)

@@ -8,5 +8,10 @@ namespace Quasavel.CodeReader.Core.Export
     {
 
         public string Format { get; set; }
+
+        public override string DisplayName
+        {
+            get { return string.Format("Export text file to {0}", OutputFileName); }
+        }
     }
 }
