@@ -4,8 +4,9 @@
 // Its "picture" is a text file (see StandInPicture): Camera_LoadPicture takes one; the camera's take-picture
 // calls grab the file named by the environment variable EasyCodeII_CameraPicture (the scene in front of the
 // camera). Decoding reads the codes that the picture lists, for the groups and positions that the code
-// settings file Settings\Barcode\<name>.barcodesettings.xml under the program path defines; a position
-// with no code in the picture reads as a failed read. The program path is the EasyCodeII folder beside
+// settings file Settings\Barcode\<name>.barcodesettings.xml under the program path defines (Group elements
+// with Name, Positions, Columns for "A1" position texts, Optional when an empty position is no rack error);
+// a position with no code in the picture reads as a failed read. The program path is the EasyCodeII folder beside
 // this assembly. Every call returns 0 or one of the error numbers of Application_GetErrorText.
 using System;
 using System.Collections.Generic;
@@ -436,6 +437,7 @@ namespace easycodeii_idreaderLib
                 bool turned = parameters.Contains(prefix + "Labware.PositionDirection=RightToLeft");
                 int positions = (int?)xGroup.Attribute("Positions") ?? 1;
                 int columns = (int?)xGroup.Attribute("Columns") ?? 0;
+                bool optional = (bool?)xGroup.Attribute("Optional") ?? false;
 
                 var group = new GroupResult { Number = number, Name = name };
                 for (int position = 1; position <= positions; position++)
@@ -461,7 +463,7 @@ namespace easycodeii_idreaderLib
                         else if (masks.Count > 0 && !masks.Any(m => Regex.IsMatch(container.Code, m)))
                             container.Error = ErrMaskMismatch;
                     }
-                    if (rack.Error == 0)
+                    if (rack.Error == 0 && !(optional && codes.Count == 0))
                         rack.Error = container.Error;
                     group.Containers.Add(container);
                 }
