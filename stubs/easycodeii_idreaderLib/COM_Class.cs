@@ -204,6 +204,8 @@ namespace easycodeii_idreaderLib
                 if (!_cameraOpen)
                     return ErrCameraNotOpen;
                 _grabRunning = true;
+                // An immediate picture takes the place of an armed trigger.
+                _triggerArmed = false;
             }
             Task.Run(() => FinishGrab(Grab()));
             return 0;
