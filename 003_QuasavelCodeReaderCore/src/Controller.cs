@@ -20,7 +20,6 @@ using Quasavel.CodeReader.Core.Utils;
 using Quasavel.CodeReader.Data;
 using Quasavel.CodeReader.Data.Utils;
 using Quasavel.CodeReader.ExportRazor;
-using Quasavel.CodeReader.ExportRazor.Utils;
 using Quasavel.SiLA.Common.ServiceHosting;
 using Quasavel.SiLAServiceProvider.ServiceHosting;
 
