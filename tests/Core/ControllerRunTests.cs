@@ -43,7 +43,7 @@ namespace Quasavel.Tests.Core
             Assert.NotEqual(0, tubes.Single(t => t.PositionNumber == 5).Error);
             Assert.Equal("", tubes.Single(t => t.PositionNumber == 5).CodeValue);
             Assert.Equal(106, doc.ErrorInfo.ErrorNumber);
-            Assert.Contains("(Error 106)", doc.ErrorInfo.ErrorMessage);
+            Assert.Equal("No code detected", doc.ErrorInfo.ErrorMessage);
         }
     }
 }
