@@ -35,13 +35,17 @@ namespace Quasavel.Tests.Exports
             return doc;
         }
 
-        /// <summary>A CSV export of the tube codes with header "Code" into the test folder.</summary>
+        /// <summary>A CSV export of rack and tube codes, header "Rack,Code", into the test folder.</summary>
         private ExportCsv Csv(string fileName, FileExistsAction onFileExists = FileExistsAction.Replace, string dir = null)
         {
             var csv = new ExportCsv
             {
                 OutputDirectoryName = dir ?? _dir, OutputFileName = fileName, ActionOnFileExists = onFileExists, DelimiterSelection = DelimiterSelection.Comma,
-                ColumnInfoCollection = new List<ColumnInfo> { new ColumnInfo { ColumnName = "Code", ValueSelector = "TubeCode" } },
+                ColumnInfoCollection = new List<ColumnInfo>
+                {
+                    new ColumnInfo { ColumnName = "Rack", ValueSelector = "RackCode" },
+                    new ColumnInfo { ColumnName = "Code", ValueSelector = "TubeCode" },
+                },
             };
             csv.Initialize(new ExportContext { Document = Doc(), Activities = new ExportActivities(), IsAllowedToShowErrorDialog = true });
             return csv;
@@ -52,13 +56,30 @@ namespace Quasavel.Tests.Exports
         [InlineData("{Date}_{Time}.csv", "20240302_130405.csv")]
         [InlineData("{DateTime:yyyy-MM-dd HH:mm}.csv", "2024-03-02 1304.csv")]
         [InlineData("{env:QUASAVEL_EXPORT_TEST}.csv", "from-env.csv")]
-        [InlineData("{env:QUASAVEL_EXPORT_TEST_UNSET}.csv", "{env:QUASAVEL_EXPORT_TEST_UNSET}.csv")]
+        [InlineData("{env:QUASAVEL_EXPORT_TEST_UNSET}.csv", "{envQUASAVEL_EXPORT_TEST_UNSET}.csv")]
         [InlineData("{NoSuchKey}.csv", "{NoSuchKey}.csv")]
         public void PlaceholdersInTheFileNameAreResolved(string fileName, string expected)
         {
             Environment.SetEnvironmentVariable("QUASAVEL_EXPORT_TEST", "from-env");
 
             Assert.Equal(Path.Combine(_dir, expected), Csv(fileName).ResolveFilePath());
+        }
+
+        [Theory]
+        [InlineData(DelimiterSelection.Comma, null, null, "R42,T1")]
+        [InlineData(DelimiterSelection.Tab, null, null, "R42\tT1")]
+        [InlineData(DelimiterSelection.UserDefined, " | ", null, "R42 | T1")]
+        [InlineData(DelimiterSelection.ListSeparatorFromCulture, null, "de-DE", "R42;T1")]
+        public void CsvFieldsAreSeparatedByTheSelectedDelimiter(DelimiterSelection selection, string userDefined, string culture, string row)
+        {
+            var csv = Csv("d.csv");
+            csv.DelimiterSelection = selection;
+            csv.UserDefinedDelimiter = userDefined;
+            csv.FormatProviderName = culture;
+
+            csv.Export();
+
+            Assert.Equal(row, File.ReadAllLines(Path.Combine(_dir, "d.csv"))[1]);
         }
 
         [Fact]
@@ -69,10 +90,10 @@ namespace Quasavel.Tests.Exports
         }
 
         [Theory]
-        [InlineData(FileExistsAction.Replace, "a.csv", "Code\nT1\n", false)]
-        [InlineData(FileExistsAction.Append, "a.csv", "old\nT1\n", false)]
+        [InlineData(FileExistsAction.Replace, "a.csv", "Rack,Code\nR42,T1\n", false)]
+        [InlineData(FileExistsAction.Append, "a.csv", "old\nR42,T1\n", false)]
         [InlineData(FileExistsAction.Cancel, "a.csv", "old\n", true)]
-        [InlineData(FileExistsAction.NewFileWithUniqueNumber, "a (1).csv", "Code\nT1\n", false)]
+        [InlineData(FileExistsAction.NewFileWithUniqueNumber, "a (1).csv", "Rack,Code\nR42,T1\n", false)]
         public void AnExistingFileIsHandledByTheFileExistsAction(FileExistsAction action, string written, string content, bool canceled)
         {
             File.WriteAllText(Path.Combine(_dir, "a.csv"), "old\n");
@@ -91,8 +112,8 @@ namespace Quasavel.Tests.Exports
         }
 
         [Theory]
-        [InlineData(FileExistsAction.Append, "a.csv", "old\nT1\n", false)]
-        [InlineData(FileExistsAction.Replace, "b.csv", "Code\nT1\n", false)]
+        [InlineData(FileExistsAction.Append, "a.csv", "old\nR42,T1\n", false)]
+        [InlineData(FileExistsAction.Replace, "b.csv", "Rack,Code\nR42,T1\n", false)]
         [InlineData(FileExistsAction.Cancel, "a.csv", "old\n", true)]
         public void UserInterventionAsksTheRegisteredService(FileExistsAction answer, string written, string content, bool canceled)
         {

@@ -24,13 +24,17 @@ namespace Quasavel.Tests.Exports
 
         public void Dispose() { Directory.Delete(_dir, true); }
 
-        private void Run(ExportActivity activity)
+        /// <summary>Returns the activities as the run saw them (loaded from the saved profile).</summary>
+        private IList<ExportActivity> Run(params ExportActivity[] activities)
         {
             var profile = ReaderProfile.Load(ReaderProfileFile.NameToPath("default"));
-            profile.ReaderProfileRacksCollection[0].ExportActivities.ActivitiesCollection.Add(activity);
+            foreach (var activity in activities)
+                profile.ReaderProfileRacksCollection[0].ExportActivities.ActivitiesCollection.Add(activity);
             profile.SaveAs(Path.Combine(_dir, "exports.idprofile"));
+            profile = ReaderProfile.Load(profile.FullPath);
             var parameter = new AnalysePictureParameter { PictureSource = PictureSource.File, PictureFileName = Picture };
-            Controller.Instance.RunProfile(ReaderProfile.Load(profile.FullPath), parameter, true);
+            Controller.Instance.RunProfile(profile, parameter, true);
+            return profile.ReaderProfileRacksCollection[0].ExportActivities.ActivitiesCollection;
         }
 
         private string Output(string name) { return File.ReadAllText(Path.Combine(_dir, name)); }
@@ -64,17 +68,35 @@ namespace Quasavel.Tests.Exports
             var doc = XmlSerializerHelper.DeserializeFromXmlFile<CodeReaderDocument>(Path.Combine(_dir, "RK000123.xml"));
             Assert.Equal("RK000123", doc.CodeIdentification.RackCode.CodeValue);
             Assert.Equal("TB000096", doc.CodeIdentification.FindCodeGroup("Tubes").CodeItems.Last().CodeValue);
+            Assert.True(File.Exists(Path.Combine(Controller.OutputDir, Controller.CreateOutputFileName(Controller.Instance.Document))));
             Assert.True(File.Exists(Path.Combine(Controller.OutputDir, "CodeReaderResult.xml")));
         }
 
         [Fact]
-        public void RazorTemplateIsRenderedOverTheDocument()
+        public void RazorTemplateFromTheSettingsFolderIsRenderedOverTheDocument()
         {
-            File.WriteAllText(Path.Combine(_dir, "codes.cshtml"), "Rack @Model.Doc.CodeIdentification.RackCode.CodeValue: @Model.Doc.CodeIdentification.FindCodeGroup(\"Tubes\").CodeItems.Count tubes");
-
-            Run(new RenderRazorTemplate { OutputDirectoryName = _dir, OutputFileName = "codes.txt", TemplateFilePath = Path.Combine(_dir, "codes.cshtml") });
+            string template = Path.GetFileName(_dir) + ".cshtml";
+            File.WriteAllText(Path.Combine(SettingsDir.SettingsFullPath, template), "Rack @Model.Doc.CodeIdentification.RackCode.CodeValue: @Model.Doc.CodeIdentification.FindCodeGroup(\"Tubes\").CodeItems.Count tubes");
+            try
+            {
+                Run(new RenderRazorTemplate { OutputDirectoryName = _dir, OutputFileName = "codes.txt", TemplateFilePath = template });
+            }
+            finally
+            {
+                File.Delete(Path.Combine(SettingsDir.SettingsFullPath, template));
+            }
 
             Assert.Equal("Rack RK000123: 96 tubes", Output("codes.txt"));
+        }
+
+        [Fact]
+        public void AFailingExportIsMarkedAndTheNextStillRuns()
+        {
+            var activities = Run(new RenderRazorTemplate { OutputDirectoryName = _dir, OutputFileName = "codes.txt", TemplateFilePath = Path.Combine(_dir, "missing.cshtml") },
+                                 new ExportXml { OutputDirectoryName = _dir, OutputFileName = "doc.xml" });
+
+            Assert.StartsWith("Error: ", activities[0].CanceledReason);
+            Assert.True(File.Exists(Path.Combine(_dir, "doc.xml")));
         }
 
         [Fact]
