@@ -25,7 +25,9 @@ namespace Quasavel.Tests.Exports
         public void Dispose() { Directory.Delete(_dir, true); }
 
         /// <summary>Returns the activities as the run saw them (loaded from the saved profile).</summary>
-        private IList<ExportActivity> Run(params ExportActivity[] activities)
+        private IList<ExportActivity> Run(params ExportActivity[] activities) { return Run(true, activities); }
+
+        private IList<ExportActivity> Run(bool reportResults, params ExportActivity[] activities)
         {
             var profile = ReaderProfile.Load(ReaderProfileFile.NameToPath("default"));
             foreach (var activity in activities)
@@ -33,7 +35,7 @@ namespace Quasavel.Tests.Exports
             profile.SaveAs(Path.Combine(_dir, "exports.idprofile"));
             profile = ReaderProfile.Load(profile.FullPath);
             var parameter = new AnalysePictureParameter { PictureSource = PictureSource.File, PictureFileName = Picture };
-            Controller.Instance.RunProfile(profile, parameter, true);
+            Controller.Instance.RunProfile(profile, parameter, reportResults);
             return profile.ReaderProfileRacksCollection[0].ExportActivities.ActivitiesCollection;
         }
 
@@ -70,6 +72,17 @@ namespace Quasavel.Tests.Exports
             Assert.Equal("TB000096", doc.CodeIdentification.FindCodeGroup("Tubes").CodeItems.Last().CodeValue);
             Assert.True(File.Exists(Path.Combine(Controller.OutputDir, Controller.CreateOutputFileName(Controller.Instance.Document))));
             Assert.True(File.Exists(Path.Combine(Controller.OutputDir, "CodeReaderResult.xml")));
+        }
+
+        [Fact]
+        public void ARunWithoutReportResultsExportsOnlyWhenReportResultsIsCalled()
+        {
+            Run(false, new ExportXml { OutputDirectoryName = _dir, OutputFileName = "doc.xml" });
+            Assert.False(File.Exists(Path.Combine(_dir, "doc.xml")));
+
+            Controller.Instance.ReportResults();
+
+            Assert.True(File.Exists(Path.Combine(_dir, "doc.xml")));
         }
 
         [Fact]
