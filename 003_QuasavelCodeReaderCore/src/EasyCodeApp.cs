@@ -868,11 +868,11 @@ namespace Quasavel.CodeReader.Core
 
             this.Check(_app.AnalyseLabwareIdentification_GetResult_ParameterList(ref arrayInterfaceParameter, ref result.ArrayCodeReadingParameter));
 
-            // Each entry is matched against the known names as a whole string. Any entry that does
-            // not match exactly is only logged as a warning and its field keeps the default.
+            // Each "Name=value" entry is matched by its name. An unknown name is only logged as a
+            // warning and its field keeps the default.
             foreach (string parameter in arrayInterfaceParameter)
             {
-                switch (parameter)
+                switch (parameter.Split('=')[0])
                 {
                     case "ReferencePosition.Used":
                         EasyCodeParameterList.ParseBool(parameter, ref result.ReferencePositionUsed);
