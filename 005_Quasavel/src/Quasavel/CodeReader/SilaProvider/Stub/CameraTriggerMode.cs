@@ -12,6 +12,10 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
 		/// Tastendruck aus.
 		/// </summary>
 		TriggerButton,
-        Immediate
+        Immediate,
+        /// <summary>
+        /// Kamera-Trigger: ein Bild, das erst auf den Tastendruck ausgelöst wird.
+        /// </summary>
+        DelayedOne
 	}
 }
