@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Quasavel.Tests.Core
 {
+    [Collection("Controller")]
     public class ReaderProfileTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "QuasavelReaderProfileTests_" + Guid.NewGuid().ToString("N"));
