@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Quasavel.CodeReader.Core;
 using Xunit;
 
@@ -62,6 +63,17 @@ namespace Quasavel.Tests.Core
             Assert.Equal(copyPath, clone.FullPath);
             Assert.NotSame(copy.ReaderProfileRacksCollection[0], clone.ReaderProfileRacksCollection[0]);
             Assert.Equal("Rack 96", clone.ReaderProfileRacksCollection[0].ViewName);
+        }
+
+        [Fact]
+        public void ReaderModelLoadsAndFindsTheShippedProfile()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var model = new ReaderModel(Controller.Instance);
+            model.LoadProfiles();
+
+            Assert.NotNull(model.FindProfile("DEFAULT"));
+            Assert.Null(model.FindProfile("missing"));
         }
     }
 }
