@@ -94,6 +94,8 @@ namespace Quasavel.Tests.Core
                 controller.TakePictureAsync(true);
                 Assert.Equal(0, controller.TakePictureAwaitCompletion());
                 controller.CloseCamera();
+                // The pushed trigger starts an analysis of its own; let it end before the next test.
+                Assert.True(SpinWait.SpinUntil(() => controller.Status == ControllerStatus.Idle, 5000));
             }
             finally
             {
