@@ -31,16 +31,15 @@ namespace Quasavel.SiLA.Common
 
         public void ExportContract(WsdlExporter exporter, WsdlContractConversionContext context)
         {
-        }
-
-        public void ExportEndpoint(WsdlExporter exporter, WsdlEndpointConversionContext context)
-        {
-            foreach (OperationDescription operation in context.Endpoint.Contract.Operations)
+            // The schema set is read once: each read of GeneratedXmlSchemas compiles it again.
+            XmlSchemaSet schemas = exporter.GeneratedXmlSchemas;
+            foreach (OperationDescription operation in context.Contract.Operations)
             {
                 foreach (MessageDescription message in operation.Messages)
                 {
-                    // The wrapper element of each message holds one element per parameter.
-                    foreach (XmlSchema schema in exporter.GeneratedXmlSchemas.Schemas(message.Body.WrapperNamespace))
+                    if (message.Direction != MessageDirection.Input) continue;
+                    // The wrapper element of the request holds one element per parameter.
+                    foreach (XmlSchema schema in schemas.Schemas(message.Body.WrapperNamespace))
                     {
                         var wrapper = schema.Elements[new System.Xml.XmlQualifiedName(message.Body.WrapperName, message.Body.WrapperNamespace)] as XmlSchemaElement;
                         var complexType = wrapper == null ? null : wrapper.SchemaType as XmlSchemaComplexType;
@@ -51,9 +50,14 @@ namespace Quasavel.SiLA.Common
                             var parameterElement = item as XmlSchemaElement;
                             if (parameterElement != null) parameterElement.MinOccurs = 1;
                         }
+                        schemas.Reprocess(schema);
                     }
                 }
             }
+        }
+
+        public void ExportEndpoint(WsdlExporter exporter, WsdlEndpointConversionContext context)
+        {
         }
     }
 }

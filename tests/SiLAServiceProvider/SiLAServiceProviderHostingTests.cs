@@ -85,6 +85,9 @@ namespace Quasavel.Tests.SiLAServiceProvider
             host.Open();
             try
             {
+                // The published schema has the plug-in command, its parameters marked required.
+                string schema = new System.Net.WebClient().DownloadString("http://localhost:18731/FakeDevice?xsd=xsd0");
+                Assert.Contains("minOccurs=\"1\" name=\"repeats\" type=\"xs:int\"", schema);
                 var factory = new ChannelFactory<IFakeDeviceClient>(new BasicHttpBinding(), "http://localhost:18731/FakeDevice");
                 IFakeDeviceClient client = factory.CreateChannel();
                 string deviceId, pmsId;

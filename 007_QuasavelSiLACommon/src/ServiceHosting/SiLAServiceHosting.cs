@@ -50,6 +50,12 @@ namespace Quasavel.SiLA.Common.ServiceHosting
             // Removes the debug behavior, which also removes its help page on the base address.
             host.Description.Behaviors.Remove(typeof(ServiceDebugBehavior));
 
+            // .NET takes contract behaviors from the contract type's attributes; Mono does not.
+            foreach (IContractBehavior contractBehavior in serviceType.GetCustomAttributes(typeof(IContractBehavior), true))
+            {
+                if (!endpoint.Contract.Behaviors.Contains(contractBehavior.GetType())) endpoint.Contract.Behaviors.Add(contractBehavior);
+            }
+
             return host;
         }
     }
