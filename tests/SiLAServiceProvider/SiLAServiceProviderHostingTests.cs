@@ -68,27 +68,28 @@ namespace Quasavel.Tests.SiLAServiceProvider
         [Fact]
         public void HostAnswersMandatoryAndPluginCommandsOverHttp()
         {
+            int port = FreePort(), receiverPort = FreePort();
             var deviceConfig = new SiLADeviceInstanceConfiguration
             {
                 SiLANamespace = "http://sila.coop",
                 PluginDllPath = typeof(FakeDevicePlugin).Assembly.Location,
                 DeviceId = "fake1",
-                Port = 18731,
+                Port = port,
                 UrlName = "FakeDevice",
                 DeviceAddress = "loopback"
             };
             ServiceHost host = new SiLAServiceProviderHosting(deviceConfig.UrlName).CreateHost(deviceConfig, "localhost", 1024);
             var receiver = new FakeEventReceiver();
-            var receiverHost = new ServiceHost(new EventReceiverWrapper(receiver), new Uri("http://localhost:18732/events"));
+            var receiverHost = new ServiceHost(new EventReceiverWrapper(receiver), new Uri("http://localhost:" + receiverPort + "/events"));
             receiverHost.AddServiceEndpoint(typeof(ISiLAEventReceiver), new BasicHttpBinding(), "");
             receiverHost.Open();
             host.Open();
             try
             {
                 // The published schema has the plug-in command, its parameters marked required.
-                string schema = new System.Net.WebClient().DownloadString("http://localhost:18731/FakeDevice?xsd=xsd0");
+                string schema = new System.Net.WebClient().DownloadString("http://localhost:" + port + "/FakeDevice?xsd=xsd0");
                 Assert.Contains("minOccurs=\"1\" name=\"repeats\" type=\"xs:int\"", schema);
-                var factory = new ChannelFactory<IFakeDeviceClient>(new BasicHttpBinding(), "http://localhost:18731/FakeDevice");
+                var factory = new ChannelFactory<IFakeDeviceClient>(new BasicHttpBinding(), "http://localhost:" + port + "/FakeDevice");
                 IFakeDeviceClient client = factory.CreateChannel();
                 string deviceId, pmsId;
                 State state;
@@ -104,7 +105,7 @@ namespace Quasavel.Tests.SiLAServiceProvider
 
                 // The device command is refused before Reset and Initialize, and accepted after.
                 Assert.Equal(SiLAReturnCodes.CommandNotAllowedInThisState, client.Fake_Measure(2, "", "s", 1).returnCode);
-                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Reset(3, "", "fake1", "http://localhost:18732/events", "", "PT1S", false).returnCode);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Reset(3, "", "fake1", "http://localhost:" + receiverPort + "/events", "", "PT1S", false).returnCode);
                 WaitForState(client, State.standby);
                 Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Initialize(4, "").returnCode);
                 WaitForState(client, State.idle);
@@ -122,6 +123,15 @@ namespace Quasavel.Tests.SiLAServiceProvider
                 host.Close();
                 receiverHost.Close();
             }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static void WaitForState(IFakeDeviceClient client, State expected)
