@@ -14,8 +14,10 @@ namespace Quasavel.SiLA.Common
         public static State GetStateFrom(object rawEnum)
         {
             // Parses rawEnum.ToString() ignoring case; throws NullReferenceException on null and
-            // ArgumentException for a name this enum lacks.
-            return (State) Enum.Parse(typeof (State), rawEnum.ToString(), true);
+            // ArgumentException for a name this enum lacks. An exact name is taken first, since
+            // "Busy" and "busy" are two states.
+            string name = rawEnum.ToString();
+            return (State) Enum.Parse(typeof (State), name, !Enum.IsDefined(typeof (State), name));
         }
 
         /// <summary> Get the <see cref="Substate"/> from the equivalent enum item. </summary>
