@@ -23,6 +23,8 @@ namespace Quasavel.Tests.Core
         {
             var controller = Controller.Instance;
             var profile = ReaderProfile.Load(Path.Combine(BinDir, "Settings", "Profiles", "default.idprofile"));
+            // A trigger pushed by an earlier test analyses its picture on its own; a run waits for its end.
+            SpinWait.SpinUntil(() => controller.Status != ControllerStatus.AnalysePicture && controller.Status != ControllerStatus.TakePicture, 10000);
             return Task.Run(() =>
             {
                 controller.RunProfile(profile, new AnalysePictureParameter { PictureSource = source }, false);
