@@ -113,6 +113,9 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
             var input = new MessageDescription(action, MessageDirection.Input);
             input.Body.WrapperName = name;
             input.Body.WrapperNamespace = contract.Namespace;
+            // Mono's WCF tells the request message by an internal IsRequest flag, not by its direction.
+            var isRequest = typeof(MessageDescription).GetProperty("IsRequest", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (isRequest != null) isRequest.SetValue(input, true);
             AddPart(input, ParameterName.RequestId, typeof(int));
             AddPart(input, ParameterName.LockId, typeof(string));
             foreach (ParameterInfo parameter in extensionDescription.Parameters)
