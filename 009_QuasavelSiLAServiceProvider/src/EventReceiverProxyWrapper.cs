@@ -154,7 +154,9 @@ namespace Quasavel.SiLA.ServiceProvider
 
         private SiLAReturnValue ExecuteMethod(MethodBase currentMethod, params object[] parameters)
         {
-            var methodInfo = eventReceiverProxy.GetType().GetMethod(currentMethod.Name);
+            // Looked up on the contract: under Mono a channel's runtime type may be a transparent
+            // proxy's (IClientChannel) that does not list the contract's methods.
+            var methodInfo = this.silaEventReceiverContractType.GetMethod(currentMethod.Name);
             var returnValue = methodInfo.Invoke(eventReceiverProxy, parameters);
 
             // Converts the contract's return type back into the common SiLAReturnValue.

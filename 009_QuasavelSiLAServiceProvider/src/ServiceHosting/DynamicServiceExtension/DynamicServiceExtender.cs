@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.ServiceModel.Description;
 using Quasavel.SiLA.Common;
 using Quasavel.SiLA.Common.Utils;
@@ -132,8 +133,11 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
             operation.Messages.Add(output);
 
             // Mono's WCF builds a default invoker from SyncMethod before the operation behaviors
-            // run; SiLAExtensionOperationBehavior then puts the real invoker in its place.
-            operation.SyncMethod = extensionDescription.AsyncCallbackMethodInfo;
+            // run, and reads the request's parts by SyncMethod's parameters: a method without body
+            // of the operation's signature stands for it; SiLAExtensionOperationBehavior then puts
+            // the real invoker in its place.
+            Type[] parameterTypes = new[] { typeof(int), typeof(string) }.Concat(extensionDescription.Parameters.Select(p => p.ParameterType)).ToArray();
+            operation.SyncMethod = new DynamicMethod(name, extensionDescription.SiLAReturnValueType, parameterTypes, typeof(DynamicServiceExtender).Module);
             operation.Behaviors.Add(new DataContractSerializerOperationBehavior(operation));
             operation.Behaviors.Add(new SiLAExtensionOperationBehavior(extensionDescription));
             return operation;
