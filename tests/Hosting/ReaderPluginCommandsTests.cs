@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using Xunit;
+using static Quasavel.Tests.Hosting.SiLAHostRun;
+
+namespace Quasavel.Tests.Hosting
+{
+    [Collection("SiLA hosting")]
+    public class ReaderPluginCommandsTests
+    {
+        /// <summary>
+        /// 006's commands over SOAP reach the Controller and the reader stand-in; each response event
+        /// carries the result, the reading commands the codes of the camera's picture.
+        /// </summary>
+        [Fact]
+        public void PluginCommands_ResponseEventsCarryResults()
+        {
+            Environment.SetEnvironmentVariable("EasyCodeII_CameraPicture", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pictures", "Rack96.txt"));
+            string image = Path.Combine(Path.GetTempPath(), "sila-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var sila = new SiLAHostRun(18420))
+            {
+                Assert.Equal(2, Code(sila.Reset(1)));
+                sila.Response(1);
+                Assert.Equal(2, Code(sila.Call("Initialize", 2)));
+                Assert.Equal(3, sila.Response(2).Item2.returnCode);
+
+                string parameters = "<ParameterSet><Parameter name=\"Profile\" parameterType=\"String\"><String>default</String></Parameter>"
+                    + "<Parameter name=\"CameraTriggerMode\" parameterType=\"String\"><String>Immediate</String></Parameter>"
+                    + "<Parameter name=\"CodeMask\" parameterType=\"String\"><String>Side=RK.*</String></Parameter></ParameterSet>";
+                Assert.Equal(3, Run(sila, 3, "SetParameters", ("paramsXML", parameters)).Item2.returnCode);
+                Assert.Contains("Side=RK.*", Run(sila, 4, "GetParameters").Item3);
+                Assert.Contains("RK000123", Run(sila, 5, "ReadCode").Item3);
+                Assert.Contains("TB000096", Run(sila, 6, "ReadMultipleCodes").Item3);
+                Assert.Equal(3, Run(sila, 7, "IDR_ReadCamera").Item2.returnCode);
+                var run = Run(sila, 8, "IDR_RunProfile", ("batchID", "B1"), ("profileName", "default"), ("cameraTriggerMode", "Immediate"),
+                    ("barcodeGroupsAndMasks", ""), ("showErrorDialog", false));
+                Assert.Contains("RK000123", run.Item3);
+                Assert.Contains("TB000001", run.Item3);
+                Assert.Equal(3, Run(sila, 9, "IDR_StoreImage", ("pictureSource", "Present"), ("filePath", image), ("pictureFormat", "Png"),
+                    ("scale", 0), ("showErrorDialog", false)).Item2.returnCode);
+                Assert.True(File.Exists(image));
+                Assert.Equal(3, Run(sila, 10, "Delay", ("duration", "PT0.1S")).Item2.returnCode);
+            }
+            File.Delete(image);
+        }
+
+        private static Tuple<int, Quasavel.SiLA.Common.SiLAReturnValue, string> Run(SiLAHostRun sila, int requestId, string command, params (string, object)[] parts)
+        {
+            Assert.Equal(2, Code(sila.Call(command, requestId, "", parts)));
+            return sila.Response(requestId);
+        }
+    }
+}
