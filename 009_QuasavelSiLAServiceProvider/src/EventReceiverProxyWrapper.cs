@@ -154,8 +154,8 @@ namespace Quasavel.SiLA.ServiceProvider
 
         private SiLAReturnValue ExecuteMethod(MethodBase currentMethod, params object[] parameters)
         {
-            // Looked up on the contract: under Mono a channel's runtime type may be a transparent
-            // proxy's (IClientChannel) that does not list the contract's methods.
+            // Looked up on the contract type: a channel's own runtime type (a remoting proxy under
+            // Mono) does not show the contract's methods.
             var methodInfo = this.silaEventReceiverContractType.GetMethod(currentMethod.Name);
             var returnValue = methodInfo.Invoke(eventReceiverProxy, parameters);
 
