@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Xml;
 using Quasavel.SiLA.Common;
 using Quasavel.SiLA.ServiceConsumer;
 
@@ -21,9 +23,15 @@ namespace SiLAClientExample
         {
             Print(command.Name, device.Execute(command, TimeSpan.FromMinutes(2)));
             Print(command.Name + " response event", command.AsyncReturnValue);
-            foreach (string data in command.ReceivedDataRaw)
+            // Response data is a ParameterSet: each parameter is printed with its (unescaped) text.
+            foreach (string data in command.ReceivedDataRaw.Where(data => !string.IsNullOrEmpty(data)))
             {
-                Console.WriteLine("  data: {0}", data);
+                var document = new XmlDocument();
+                document.LoadXml(data);
+                foreach (XmlNode parameter in document.DocumentElement.SelectNodes("Parameter"))
+                {
+                    Console.WriteLine("  {0}: {1}", parameter.Attributes["name"].Value, parameter.InnerText);
+                }
             }
         }
 
@@ -55,7 +63,8 @@ namespace SiLAClientExample
                 Console.WriteLine("  {0} by {1}, class {2}, firmware {3}", description.DeviceName, description.DeviceManufacturer, description.SiLADeviceClass, description.DeviceFirmwareVersion);
 
                 var setParameters = new SiLACommand(device.Commands["SetParameters"]);
-                setParameters.Parameters["paramsXML"] = "<ParameterSet><Parameter name=\"Profile\">" + (args.Length > 1 ? args[1] : "default") + "</Parameter></ParameterSet>";
+                setParameters.Parameters["paramsXML"] = "<ParameterSet><Parameter name=\"Profile\">" + (args.Length > 1 ? args[1] : "default") + "</Parameter>"
+                    + "<Parameter name=\"CameraTriggerMode\">Immediate</Parameter></ParameterSet>";
                 Run(device, setParameters);
 
                 Run(device, new SiLACommand(device.Commands["ReadMultipleCodes"]));
