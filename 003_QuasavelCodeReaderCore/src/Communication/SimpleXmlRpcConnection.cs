@@ -691,9 +691,33 @@ namespace Quasavel.CodeReader.Core.Communication
 
             try
             {
-                System.Threading.Thread.Sleep(10000);
+                // The same steps as the SiLA plug-in's StoreImage: a camera picture is taken first, then the
+                // present picture is saved; the compression goes with the format the file name's extension names.
+                var controller = Controller.Instance;
+                if (inCamera)
+                {
+                    controller.SetCanceled(false);
+                    controller.OpenCamera(true);
+                    controller.TakePictureAsync(true, true);
+                    int ec = controller.TakePictureAwaitCompletion();
+                    if (ec != 0)
+                    {
+                        throw new EasyCodeException(ec, controller.GetErrorMessage(ec));
+                    }
+                }
+                if (controller.IsCanceled)
+                {
+                    throw new ApplicationException("Action cancelled");
+                }
+                string filePath = Path.Combine(destinationFolder, fileName);
+                if (!overwriteIfFileExists && File.Exists(filePath))
+                {
+                    throw new IOException(string.Format("File exists: '{0}'", filePath));
+                }
+                string pictureFormat = string.Format("{0} {1}", Path.GetExtension(fileName).TrimStart('.'), imageCompression);
+                EasyCodeApp.Instance.CameraSavePicture(filePath, pictureFormat, 100);
 
-                throw new NotSupportedException();
+                return new SimpleXmlRpcResponse(command.CommandName);
             }
             finally
             {
