@@ -52,7 +52,21 @@ namespace Quasavel.CodeReader.Core.Communication
       }
 
       byte[] local = new byte[255]; // 255 is sufficiently large to serialize a local socket address.
-      int bytesReturned = socket.IOControl(IOControlCode.RoutingInterfaceQuery, remote, local);
+      int bytesReturned;
+      try
+      {
+        bytesReturned = socket.IOControl(IOControlCode.RoutingInterfaceQuery, remote, local);
+      }
+      catch (SocketException)
+      {
+        // Mono has no routing query: a UDP socket connected to the remote end point is bound by the OS
+        // to the local address that routes to it.
+        using (var probe = new Socket(remoteEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+        {
+          probe.Connect(remoteEndPoint);
+          return (IPEndPoint)probe.LocalEndPoint;
+        }
+      }
 
       // Convert local bytes to socket address
       Array.Resize(ref local, bytesReturned);
@@ -80,6 +94,11 @@ namespace Quasavel.CodeReader.Core.Communication
     /// <param name="socket"></param>
     public static void ClearInheritanceFlag(Socket socket)
     {
+      // Handle inheritance is Win32's: elsewhere (Mono on Unix) there is no kernel32 to ask.
+      if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+      {
+        return;
+      }
       // A mask of INHERIT with flags None clears only the inherit bit. The return value is not
       // checked.
       NativeMethods.SetHandleInformation(
