@@ -105,7 +105,7 @@ namespace Quasavel.Tests.Start
 
             Assert.Equal(0, Call("StoreImage", "camera", folder, "rack.png", "50", "false").ErrorNumber);
             Assert.Contains("RK000123", File.ReadAllText(Path.Combine(folder, "rack.png")));
-            Assert.Equal(800, Call("StoreImage", "present", folder, "rack.png", "50", "false").ErrorNumber);
+            Assert.Equal(805, Call("StoreImage", "present", folder, "rack.png", "50", "false").ErrorNumber);
             Assert.Equal(0, Call("StoreImage", "present", folder, "rack.png", "50", "true").ErrorNumber);
         }
 

@@ -679,6 +679,11 @@ namespace Quasavel.CodeReader.Core.Communication
                 "Data4", imageCompression, SimpleXmlRpcStrings.DataValueOutOfRangeFrom0To100));
             }
             bool overwriteIfFileExists = command.ParamToBool(4);
+            string filePath = Path.Combine(destinationFolder, fileName);
+            if (!overwriteIfFileExists && File.Exists(filePath))
+            {
+                throw new SimpleXmlRpcException(805, new IOException(string.Format("File exists: '{0}'", filePath)));
+            }
 
             lock (SyncObject)
             {
@@ -708,11 +713,6 @@ namespace Quasavel.CodeReader.Core.Communication
                 if (controller.IsCanceled)
                 {
                     throw new ApplicationException("Action cancelled");
-                }
-                string filePath = Path.Combine(destinationFolder, fileName);
-                if (!overwriteIfFileExists && File.Exists(filePath))
-                {
-                    throw new IOException(string.Format("File exists: '{0}'", filePath));
                 }
                 string pictureFormat = string.Format("{0} {1}", Path.GetExtension(fileName).TrimStart('.'), imageCompression);
                 EasyCodeApp.Instance.CameraSavePicture(filePath, pictureFormat, 100);
