@@ -3,16 +3,19 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Quasavel.CodeReader.Core.Communication;
+using Quasavel.Tests.Hosting;
 using Xunit;
 
 namespace Quasavel.Tests.Start
 {
     /// <summary>
     /// The start program as the README runs it: its app.config enables the XML-RPC listener (12345), the
-    /// discovery service (34569) and the SiLA hosts of SiLAServiceProviderConfig.xml; ENTER ends it.
+    /// discovery service (34569) and the SiLA hosts of SiLAServiceProviderConfig.xml (8088, shared with the
+    /// hosting tests), whose reader plug-in drives the program's controller; ENTER ends it.
     /// </summary>
-    [Collection("Controller")]
+    [Collection("SiLA hosting")]
     public class CodeReaderProgramTests
     {
         [Fact]
@@ -25,20 +28,21 @@ namespace Quasavel.Tests.Start
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
             };
+            start.EnvironmentVariables["EasyCodeII_CameraPicture"] = "Pictures/Rack96.txt";
             using (var process = Process.Start(start))
             {
                 try
                 {
-                    string line;
-                    while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Press ENTER"))
-                    {
-                    }
+                    var started = new ManualResetEventSlim();
+                    process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.Contains("Press ENTER")) started.Set(); };
+                    process.BeginOutputReadLine();
+                    Assert.True(started.Wait(60000));
 
                     using (var client = new TcpClient("127.0.0.1", 12345))
                     {
                         var connection = new SimpleXmlRpcConnectionBase(client.GetStream(), client.Client.RemoteEndPoint);
                         connection.Write(new SimpleXmlRpcCommand("GetApplicationVersion"));
-                        Assert.Equal(0, connection.ReadResponse().ErrorNumber);
+                        Assert.Equal("1.0.0.0", connection.ReadResponse().Data[0]);
                     }
 
                     using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -48,6 +52,17 @@ namespace Quasavel.Tests.Start
                         udp.Send(query, query.Length, new IPEndPoint(IPAddress.Loopback, 34569));
                         var from = new IPEndPoint(IPAddress.Any, 0);
                         Assert.Contains("bdc_modulename \"I.D. Reader\"", Encoding.ASCII.GetString(udp.Receive(ref from)));
+                    }
+
+                    using (var sila = new SiLAHostRun("http://localhost:8088/IDReader", 18461))
+                    {
+                        Assert.Equal(2, SiLAHostRun.Code(sila.Reset(1)));
+                        sila.Response(1);
+                        Assert.Equal(2, SiLAHostRun.Code(sila.Call("Initialize", 2)));
+                        Assert.Equal(3, sila.Response(2).Item2.returnCode);
+                        Assert.Equal(2, SiLAHostRun.Code(sila.Call("IDR_RunProfile", 3, "", ("batchID", "B1"), ("profileName", "default"),
+                            ("cameraTriggerMode", "Immediate"), ("barcodeGroupsAndMasks", ""), ("showErrorDialog", false))));
+                        Assert.Contains("RK000123", sila.Response(3).Item3);
                     }
                 }
                 finally
