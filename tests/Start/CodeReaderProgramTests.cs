@@ -43,6 +43,8 @@ namespace Quasavel.Tests.Start
                         var connection = new SimpleXmlRpcConnectionBase(client.GetStream(), client.Client.RemoteEndPoint);
                         connection.Write(new SimpleXmlRpcCommand("GetApplicationVersion"));
                         Assert.Equal("1.0.0.0", connection.ReadResponse().Data[0]);
+                        connection.Write(new SimpleXmlRpcCommand("RunProfile", "B0", "default", "Immediate", "", "false"));
+                        Assert.Contains("BeginGroup:Tubes", connection.ReadResponse().Data);
                     }
 
                     using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
