@@ -114,9 +114,6 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
             var input = new MessageDescription(action, MessageDirection.Input);
             input.Body.WrapperName = name;
             input.Body.WrapperNamespace = contract.Namespace;
-            // Mono's WCF tells the request message by an internal IsRequest flag, not by its direction.
-            var isRequest = typeof(MessageDescription).GetProperty("IsRequest", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (isRequest != null) isRequest.SetValue(input, true);
             AddPart(input, ParameterName.RequestId, typeof(int));
             AddPart(input, ParameterName.LockId, typeof(string));
             foreach (ParameterInfo parameter in extensionDescription.Parameters)
@@ -129,15 +126,27 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
             output.Body.WrapperNamespace = contract.Namespace;
             output.Body.ReturnValue = new MessagePartDescription(name + "Result", contract.Namespace) { Type = extensionDescription.SiLAReturnValueType };
 
+            // Mono's WCF tells the request from the reply by its internal IsRequest flag, which only
+            // its own contract reader sets; .NET has no such property.
+            PropertyInfo isRequest = typeof(MessageDescription).GetProperty("IsRequest", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (isRequest != null)
+            {
+                isRequest.SetValue(input, true, null);
+            }
+
             operation.Messages.Add(input);
             operation.Messages.Add(output);
 
-            // Mono's WCF builds a default invoker from SyncMethod before the operation behaviors
-            // run, and reads the request's parts by SyncMethod's parameters: a method without body
-            // of the operation's signature stands for it; SiLAExtensionOperationBehavior then puts
-            // the real invoker in its place.
-            Type[] parameterTypes = new[] { typeof(int), typeof(string) }.Concat(extensionDescription.Parameters.Select(p => p.ParameterType)).ToArray();
-            operation.SyncMethod = new DynamicMethod(name, extensionDescription.SiLAReturnValueType, parameterTypes, typeof(DynamicServiceExtender).Module);
+            // Mono's WCF builds a default invoker and the message formatter from SyncMethod (one
+            // method parameter per message part) before the operation behaviors run; this stand-in
+            // is never called, SiLAExtensionOperationBehavior puts the real invoker in its place.
+            var parameterTypes = new List<Type> { typeof(int), typeof(string) };
+            parameterTypes.AddRange(extensionDescription.Parameters.Select(parameter => parameter.ParameterType));
+            var syncMethod = new DynamicMethod(name, extensionDescription.SiLAReturnValueType, parameterTypes.ToArray(), typeof(DynamicServiceExtender).Module);
+            ILGenerator il = syncMethod.GetILGenerator();
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ret);
+            operation.SyncMethod = syncMethod;
             operation.Behaviors.Add(new DataContractSerializerOperationBehavior(operation));
             operation.Behaviors.Add(new SiLAExtensionOperationBehavior(extensionDescription));
             return operation;
