@@ -3,7 +3,7 @@ using static Quasavel.Tests.Hosting.SiLAHostRun;
 
 namespace Quasavel.Tests.Hosting
 {
-    [Collection("SiLA hosting")]
+    [Collection("Controller")]
     public class MandatoryCommandsTests
     {
         /// <summary>

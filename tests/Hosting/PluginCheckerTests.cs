@@ -10,7 +10,6 @@ namespace Quasavel.Tests.Hosting
     /// Runs 011's Main on 006's plug-in, on a plug-in whose callback breaks the rules and without
     /// an argument.
     /// </summary>
-    [Collection("SiLA hosting")]
     public class PluginCheckerTests
     {
         private const string BadPlugin = @"

@@ -13,14 +13,6 @@ using Xunit;
 namespace Quasavel.Tests.Hosting
 {
     /// <summary>
-    /// The hosting tests share the reader (Controller) and the camera's picture variable.
-    /// </summary>
-    [CollectionDefinition("SiLA hosting")]
-    public class SiLAHostingCollection
-    {
-    }
-
-    /// <summary>
     /// A SiLA client on the wire: posts SOAP 1.1 requests to a host and receives its events as the
     /// event receiver named in Reset.
     /// </summary>

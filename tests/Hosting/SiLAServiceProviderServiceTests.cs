@@ -6,7 +6,7 @@ using static Quasavel.Tests.Hosting.SiLAHostRun;
 
 namespace Quasavel.Tests.Hosting
 {
-    [Collection("SiLA hosting")]
+    [Collection("Controller")]
     public class SiLAServiceProviderServiceTests
     {
         /// <summary>
