@@ -40,6 +40,8 @@ namespace Quasavel.Tests.Hosting
                     ("scale", 0), ("showErrorDialog", false)).Item2.returnCode);
                 Assert.True(File.Exists(image));
                 Assert.Equal(3, Run(sila, 10, "Delay", ("duration", "PT0.1S")).Item2.returnCode);
+                Assert.Equal(2, Code(sila.Reset(11)));                      // the plug-in's Reset closes the camera
+                Assert.Equal(3, sila.Response(11).Item2.returnCode);
             }
             File.Delete(image);
         }
