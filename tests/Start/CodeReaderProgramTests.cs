@@ -15,7 +15,7 @@ namespace Quasavel.Tests.Start
     /// discovery service (34569) and the SiLA hosts of SiLAServiceProviderConfig.xml (8088, shared with the
     /// hosting tests), whose reader plug-in drives the program's controller; ENTER ends it.
     /// </summary>
-    [Collection("SiLA hosting")]
+    [Collection("Controller")]
     public class CodeReaderProgramTests
     {
         [Fact]
