@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using Quasavel.CodeReader.Core;
 using Xunit;
 using static Quasavel.Tests.Hosting.SiLAHostRun;
 
@@ -32,6 +34,7 @@ namespace Quasavel.Tests.Hosting
                 Assert.Contains("RK000123", Run(sila, 5, "ReadCode").Item3);
                 Assert.Contains("TB000096", Run(sila, 6, "ReadMultipleCodes").Item3);
                 Assert.Equal(3, Run(sila, 7, "IDR_ReadCamera").Item2.returnCode);
+                ReaderIdle();                                               // the picture taken is analysed in background
                 var run = Run(sila, 8, "IDR_RunProfile", ("batchID", "B1"), ("profileName", "default"), ("cameraTriggerMode", "Immediate"),
                     ("barcodeGroupsAndMasks", ""), ("showErrorDialog", false));
                 Assert.Contains("RK000123", run.Item3);
@@ -42,6 +45,7 @@ namespace Quasavel.Tests.Hosting
                 Assert.Equal(3, Run(sila, 10, "Delay", ("duration", "PT0.1S")).Item2.returnCode);
                 Assert.Equal(2, Code(sila.Reset(11)));                      // the plug-in's Reset closes the camera
                 Assert.Equal(3, sila.Response(11).Item2.returnCode);
+                ReaderIdle();
             }
             File.Delete(image);
         }
@@ -49,7 +53,15 @@ namespace Quasavel.Tests.Hosting
         private static Tuple<int, Quasavel.SiLA.Common.SiLAReturnValue, string> Run(SiLAHostRun sila, int requestId, string command, params (string, object)[] parts)
         {
             Assert.Equal(2, Code(sila.Call(command, requestId, "", parts)));
-            return sila.Response(requestId);
+            var response = sila.Response(requestId);
+            // The device is back in idle only after its response event was sent.
+            Assert.True(SpinWait.SpinUntil(() => Value(sila.Call("GetStatus", ("requestId", requestId)), "state") == "idle", 5000));
+            return response;
+        }
+
+        private static void ReaderIdle()
+        {
+            Assert.True(SpinWait.SpinUntil(() => Controller.Instance.Status == ControllerStatus.Idle, 10000));
         }
     }
 }
