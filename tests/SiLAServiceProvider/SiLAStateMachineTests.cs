@@ -85,6 +85,9 @@ namespace Quasavel.Tests.SiLAServiceProvider
             Assert.True(context.IsLocked());
             Assert.Equal(SiLAReturnCodes.ErrorOnLockId, Run(context, "Initialize", lockId: "other"));
             Assert.Equal(SiLAReturnCodes.ErrorOnLockId, Run(context, "UnlockDevice", lockId: "other"));
+            IGetStatusCommand status = new CommandFactory().CreateGetStatusCommand(context, 1);
+            Assert.Equal(SiLAReturnCodes.Success, context.HandleCommand(status).returnCode);
+            Assert.True(status.Locked);
             Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, Run(context, "UnlockDevice", lockId: "L1"));
             Assert.False(context.IsLocked());
         }

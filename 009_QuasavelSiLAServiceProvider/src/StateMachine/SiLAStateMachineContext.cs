@@ -408,8 +408,8 @@ namespace Quasavel.SiLA.ServiceProvider.StateMachine
             }
             else
             {
-                // Check lock ID
-                if (!CheckLockId(command.LockId))
+                // Check lock ID; GetStatus carries none and is answered whoever holds the lock
+                if (!(command is IGetStatusCommand) && !CheckLockId(command.LockId))
                 {
                     returnCode = 5; // <-- Return code = [lock ID]
                     containsError = true;
