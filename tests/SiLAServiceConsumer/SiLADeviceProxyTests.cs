@@ -11,18 +11,12 @@ using Xunit;
 namespace Quasavel.Tests.SiLAServiceConsumer
 {
     /// <summary>
-    /// A device plug-in for the in-process host: it names its device class and answers
-    /// ReadMultipleCodes with a response event.
+    /// A device plug-in for the in-process host: it answers ReadMultipleCodes with a response event
+    /// (the host loads every plug-in class of this assembly, so FakeDevicePlugin names the device class).
     /// </summary>
     [SiLAServiceProviderPluginClass]
     public class ConsumerTestPlugin
     {
-        [SiLACommandCallback(CommandSet.required, CallbackType.synchronous)]
-        public void GetDeviceIdentification(SyncCallbackSiLAContext silaContext, DeviceIdentification deviceDescription)
-        {
-            deviceDescription.SiLADeviceClass = 14;
-        }
-
         [SiLACommandCallback(CommandSet.optional, CallbackType.asynchronous)]
         public void ReadMultipleCodes(AsyncCallbackSiLAContext silaContext)
         {
