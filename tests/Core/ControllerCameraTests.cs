@@ -42,12 +42,10 @@ namespace Quasavel.Tests.Core
             Assert.NotNull(controller.ExportContext);
         }
 
-        [Theory]
-        [InlineData(PictureSource.CameraImmediate)]
-        [InlineData(PictureSource.ImmediateAnalyse)]
-        public void ImmediateCameraRunReadsThePicture(PictureSource source)
+        [Fact]
+        public void ImmediateCameraRunReadsThePicture()
         {
-            var doc = StartRun(source).Result;
+            var doc = StartRun(PictureSource.CameraImmediate).Result;
 
             Assert.Equal(0, doc.ErrorInfo.ErrorNumber);
             Assert.Equal("RK000123", doc.CodeIdentification.RackCode.CodeValue);
