@@ -55,9 +55,11 @@ namespace Quasavel.Tests.Exports
         [InlineData("{RackCode}.csv", "R42.csv")]
         [InlineData("{Date}_{Time}.csv", "20240302_130405.csv")]
         [InlineData("{DateTime:yyyy-MM-dd HH:mm}.csv", "2024-03-02 1304.csv")]
+        [InlineData("{env:QUASAVEL_EXPORT_TEST}.csv", "from-env.csv")]
         [InlineData("{env:QUASAVEL_EXPORT_TEST_UNSET}.csv", "{envQUASAVEL_EXPORT_TEST_UNSET}.csv")]
         public void PlaceholdersInTheFileNameAreResolved(string fileName, string expected)
         {
+            Environment.SetEnvironmentVariable("QUASAVEL_EXPORT_TEST", "from-env");
             Assert.Equal(Path.Combine(_dir, expected), Csv(fileName).ResolveFilePath());
         }
 
