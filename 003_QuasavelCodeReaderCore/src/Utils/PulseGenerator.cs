@@ -16,21 +16,16 @@ namespace Quasavel.CodeReader.Core.Utils
     /// </summary>
     public class PulseGenerator
     {
+        /// <summary>
+        /// Time between two switches of the state.
+        /// </summary>
+        private const int PeriodMilliseconds = 500;
+
         private readonly object _sync = new object();
         private Timer _timer;
         private bool _state;
 
-        public PulseGenerator()
-        {
-            PeriodMilliseconds = 500;
-        }
-
         public PulseEventHandler PulseMethod { get; set; }
-
-        /// <summary>
-        /// Time between two switches of the state.
-        /// </summary>
-        public int PeriodMilliseconds { get; set; }
 
         public bool Started
         {
