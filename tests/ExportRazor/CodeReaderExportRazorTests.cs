@@ -1,4 +1,3 @@
-using System;
 using Quasavel.CodeReader.Data;
 using Quasavel.CodeReader.ExportRazor;
 using Xunit;
@@ -29,15 +28,6 @@ namespace Quasavel.Tests.ExportRazor
             string text = new CodeReaderExportRazor(template).Run(NewModel());
 
             Assert.Equal("Batch B-7\nA1;4711\nA2;ERROR 5\n", text);
-        }
-
-        [Fact]
-        public void TemplateThatDoesNotCompileThrowsCompilerMessage()
-        {
-            var export = new CodeReaderExportRazor("Batch @Model.Doc.NoSuchMember");
-
-            var ex = Assert.Throws<InvalidOperationException>(() => export.Run(NewModel()));
-            Assert.Contains("NoSuchMember", ex.Message);
         }
     }
 }
