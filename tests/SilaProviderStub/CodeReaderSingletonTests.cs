@@ -27,7 +27,7 @@ namespace Quasavel.Tests.SilaProviderStub
         {
             string picture = Path.Combine(Path.GetTempPath(), "SilaProviderStubTests-" + rackCode + ".txt");
             File.WriteAllText(picture, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pictures", "Rack96.txt")).Replace("RK000123", rackCode));
-            Environment.SetEnvironmentVariable("EasyCodeII_CameraPicture", picture);
+            Environment.SetEnvironmentVariable(easycodeii_idreaderLib.COM_Class.CameraPictureVariable, picture);
         }
 
         private static void AssertResponse(CsCmndResponse response, int returnCode, string messageStart)

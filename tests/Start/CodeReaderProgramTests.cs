@@ -28,7 +28,7 @@ namespace Quasavel.Tests.Start
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
             };
-            start.EnvironmentVariables["EasyCodeII_CameraPicture"] = "Pictures/Rack96.txt";
+            start.EnvironmentVariables[easycodeii_idreaderLib.COM_Class.CameraPictureVariable] = "Pictures/Rack96.txt";
             using (var process = Process.Start(start))
             {
                 try

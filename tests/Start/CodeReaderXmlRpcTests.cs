@@ -25,7 +25,7 @@ namespace Quasavel.Tests.Start
 
             public Listener()
             {
-                Environment.SetEnvironmentVariable("EasyCodeII_CameraPicture",
+                Environment.SetEnvironmentVariable(easycodeii_idreaderLib.COM_Class.CameraPictureVariable,
                     Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pictures", "Rack96.txt"));
                 if (SynchronizationContext.Current == null)
                 {
