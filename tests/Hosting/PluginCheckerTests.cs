@@ -1,7 +1,5 @@
-using System.CodeDom.Compiler;
-using System.IO;
 using System.Reflection;
-using Microsoft.CSharp;
+using Quasavel.Tests.SiLAServiceProvider;
 using Xunit;
 
 namespace Quasavel.Tests.Hosting
@@ -12,15 +10,6 @@ namespace Quasavel.Tests.Hosting
     /// </summary>
     public class PluginCheckerTests
     {
-        private const string BadPlugin = @"
-            using Quasavel.SiLA.ServiceProvider;
-            [SiLAServiceProviderPluginClass]
-            public class BadPlugin
-            {
-                [SiLACommandCallback(CommandSet.custom, CallbackType.asynchronous)]
-                public void Move(int steps) { }
-            }";
-
         [Theory]
         [InlineData("reader", 0)]
         [InlineData("bad", -1)]
@@ -28,21 +17,13 @@ namespace Quasavel.Tests.Hosting
         public void Checker_ExitCode(string plugin, int expected)
         {
             string[] args = plugin == null ? new string[0]
-                : new[] { plugin == "reader" ? typeof(Quasavel.TELLEZA.Sila.Drivers.RenbeTorPlugin).Assembly.Location : CompileBadPlugin() };
+                : new[] { plugin == "reader" ? typeof(Quasavel.TELLEZA.Sila.Drivers.RenbeTorPlugin).Assembly.Location
+                    : PluginLoaderTests.CompilePlugin("CommandSet.custom, CallbackType.asynchronous", "Move(int steps)") };
             MethodInfo main = Assembly.Load("SiLAServicePluginChecker")
                 .GetType("SiLAServicePluginChecker.SiLAServiceProviderPluginChecker")
                 .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
 
             Assert.Equal(expected, (int)main.Invoke(null, new object[] { args }));
-        }
-
-        private static string CompileBadPlugin()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "BadPlugin-" + System.Guid.NewGuid().ToString("N") + ".dll");
-            var parameters = new CompilerParameters(new[] { typeof(Quasavel.SiLA.ServiceProvider.PluginLoader).Assembly.Location }, path);
-            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, BadPlugin);
-            Assert.False(results.Errors.HasErrors);
-            return path;
         }
     }
 }

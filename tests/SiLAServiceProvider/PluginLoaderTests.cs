@@ -11,7 +11,7 @@ namespace Quasavel.Tests.SiLAServiceProvider
     public class PluginLoaderTests
     {
         /// <summary> Compiles a plug-in DLL with one callback of the given attribute and signature. </summary>
-        private static string CompilePlugin(string attribute, string signature)
+        internal static string CompilePlugin(string attribute, string signature)
         {
             string path = Path.Combine(Path.GetTempPath(), "plugin" + Guid.NewGuid().ToString("N") + ".dll");
             var parameters = new CompilerParameters(new[] { "System.dll", typeof(PluginLoader).Assembly.Location }, path);
