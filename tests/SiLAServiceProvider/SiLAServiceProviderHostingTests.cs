@@ -2,10 +2,10 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 using Quasavel.SiLA.Common;
-using Quasavel.SiLA.Common.ServiceContracts;
 using Quasavel.SiLA.Common.ServiceHosting;
 using Quasavel.SiLA.ServiceProvider;
 using Quasavel.SiLAServiceProvider.ServiceHosting;
+using Quasavel.Tests.Hosting;
 using Xunit;
 
 namespace Quasavel.Tests.SiLAServiceProvider
@@ -45,24 +45,6 @@ namespace Quasavel.Tests.SiLAServiceProvider
         SiLAReturnValue Fake_Measure(int requestId, string lockId, string sampleName, int repeats);
     }
 
-    /// <summary> The client's event receiver: it collects the response events of finished commands. </summary>
-    public class FakeEventReceiver : ISiLAEventReceiver
-    {
-        public readonly System.Collections.Concurrent.BlockingCollection<int> Responses = new System.Collections.Concurrent.BlockingCollection<int>();
-
-        public SiLAReturnValue DataEvent(int requestId, string dataValue) { return new SiLAReturnValue { returnCode = 1 }; }
-
-        public SiLAReturnValue ErrorEvent(int requestId, SiLAReturnValue returnValue, ref string continuationTask) { return new SiLAReturnValue { returnCode = 1 }; }
-
-        public SiLAReturnValue ResponseEvent(int requestId, SiLAReturnValue returnValue, string responseData)
-        {
-            Responses.Add(requestId * 100 + returnValue.returnCode);
-            return new SiLAReturnValue { returnCode = 1 };
-        }
-
-        public SiLAReturnValue StatusEvent(string deviceId, SiLAReturnValue returnValue, string eventDescription) { return new SiLAReturnValue { returnCode = 1 }; }
-    }
-
     public class SiLAServiceProviderHostingTests
     {
         [Fact]
@@ -79,10 +61,7 @@ namespace Quasavel.Tests.SiLAServiceProvider
                 DeviceAddress = "loopback"
             };
             ServiceHost host = new SiLAServiceProviderHosting(deviceConfig.UrlName).CreateHost(deviceConfig, "localhost", 1024);
-            var receiver = new FakeEventReceiver();
-            var receiverHost = new ServiceHost(new EventReceiverWrapper(receiver), new Uri("http://localhost:" + receiverPort + "/events"));
-            receiverHost.AddServiceEndpoint(typeof(ISiLAEventReceiver), new BasicHttpBinding(), "");
-            receiverHost.Open();
+            var receiver = new SiLAHostRun("http://localhost:" + port + "/FakeDevice", receiverPort);
             host.Open();
             try
             {
@@ -105,15 +84,12 @@ namespace Quasavel.Tests.SiLAServiceProvider
 
                 // The device command is refused before Reset and Initialize, and accepted after.
                 Assert.Equal(SiLAReturnCodes.CommandNotAllowedInThisState, client.Fake_Measure(2, "", "s", 1).returnCode);
-                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Reset(3, "", "fake1", "http://localhost:" + receiverPort + "/events", "", "PT1S", false).returnCode);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Reset(3, "", "fake1", receiver.ReceiverUrl, "", "PT1S", false).returnCode);
                 WaitForState(client, State.standby);
                 Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Initialize(4, "").returnCode);
                 WaitForState(client, State.idle);
                 Assert.Equal(SiLAReturnCodes.AsynchronousCommandAccepted, client.Fake_Measure(5, "", "sample", 3).returnCode);
-                // Reset (3) and Initialize (4) have sent their responses too; request 5 ends with code 3.
-                int response;
-                while (receiver.Responses.TryTake(out response, 5000) && response != 503) { }
-                Assert.Equal(503, response);
+                Assert.Equal(SiLAReturnCodes.AsynchronousCommandHasFinished, receiver.Response(5).Item2.returnCode);
                 Assert.Equal("sample3", FakeDevicePlugin.Measured);
                 WaitForState(client, State.idle);
                 ((IClientChannel)client).Close();
@@ -121,7 +97,7 @@ namespace Quasavel.Tests.SiLAServiceProvider
             finally
             {
                 host.Close();
-                receiverHost.Close();
+                receiver.Dispose();
             }
         }
 
