@@ -26,7 +26,7 @@ namespace Quasavel.SiLA.Common
         continuing,
         standbyExecutingCommand,
 
-        // The state machine's names (009): each is the state above it stands for.
+        // The state machine's names (009): each is the state above it stands for; ClosingDown has none.
         Off = startup,
         Busy = resetting,
         Standby = standby,
