@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using Quasavel.SiLA.Common;
 using Quasavel.SiLA.ServiceConsumer;
@@ -33,6 +34,13 @@ namespace SiLAClientExample
                     Console.WriteLine("  {0}: {1}", parameter.Attributes["name"].Value, parameter.InnerText);
                 }
             }
+            // The device is back in idle only after its response event: the next command waits for that.
+            SpinWait.SpinUntil(() =>
+            {
+                var status = new GetStatusCommand();
+                device.Execute(status);
+                return status.State == State.idle;
+            }, TimeSpan.FromSeconds(10));
         }
 
         static int Main(string[] args)
