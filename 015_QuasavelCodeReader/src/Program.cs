@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading;
 using Quasavel.CodeReader.Core;
 
@@ -6,7 +7,8 @@ namespace Quasavel.CodeReader
 {
     /// <summary>
     /// Starts the code reader: the controller, which starts the services its app.config enables (SiLA hosts,
-    /// discovery, XML-RPC), and the reader model with the profiles that XML-RPC RunProfile looks up; ends on ENTER.
+    /// discovery, XML-RPC), with the simulation picture its app.config names, and the reader model with the profiles
+    /// that XML-RPC RunProfile looks up; ends on ENTER.
     /// </summary>
     internal static class Program
     {
@@ -16,6 +18,8 @@ namespace Quasavel.CodeReader
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
             var controller = Controller.Instance;
+            // The picture that a "Simulation" run analyses.
+            controller.SimulationPictureFilePath = ConfigurationManager.AppSettings["SimulationPictureFilePath"];
             ReaderModel.Current = new ReaderModel(controller);
             ReaderModel.Current.LoadProfiles();
 

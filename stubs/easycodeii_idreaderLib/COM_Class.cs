@@ -3,11 +3,12 @@
 //
 // Its "picture" is a text file (see StandInPicture): Camera_LoadPicture takes one; the camera's take-picture
 // calls grab the file named by the environment variable EasyCodeII_CameraPicture (the scene in front of the
-// camera). Decoding reads the codes that the picture lists, for the groups and positions that the code
-// settings file Settings\Barcode\<name>.barcodesettings.xml under the program path defines (Group elements
-// with Name, Positions, Columns for "A1" position texts, Optional when an empty position is no rack error);
-// a position with no code in the picture reads as a failed read. The program path is the EasyCodeII folder beside
-// this assembly. Every call returns 0 or one of the error numbers of Application_GetErrorText.
+// camera). While the camera is armed for its trigger, creating the file named by the environment variable
+// EasyCodeII_TriggerButton pushes its trigger button. Decoding reads the codes that the picture lists, for the
+// groups and positions that the code settings file Settings\Barcode\<name>.barcodesettings.xml under the program
+// path defines (Group elements with Name, Positions, Columns for "A1" position texts, Optional when an empty
+// position is no rack error); a position with no code in the picture reads as a failed read. The program path is
+// the EasyCodeII folder beside this assembly. Every call returns 0 or one of the error numbers of Application_GetErrorText.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,11 @@ namespace easycodeii_idreaderLib
         /// Names the picture file the camera grabs.
         /// </summary>
         public const string CameraPictureVariable = "EasyCodeII_CameraPicture";
+
+        /// <summary>
+        /// Names the file whose appearing pushes the camera's trigger button.
+        /// </summary>
+        const string TriggerButtonVariable = "EasyCodeII_TriggerButton";
 
         const string Version = "2.0.0";
 
@@ -212,7 +218,8 @@ namespace easycodeii_idreaderLib
         }
 
         /// <summary>
-        /// Arms the camera: the picture is grabbed when the trigger is pushed.
+        /// Arms the camera: the picture is grabbed when the trigger is pushed, by software or by the button
+        /// (the file named by TriggerButtonVariable appearing; it is deleted).
         /// </summary>
         public int Camera_TakePictureAsynchronous_Triggered()
         {
@@ -223,6 +230,18 @@ namespace easycodeii_idreaderLib
                 _triggerArmed = true;
                 _grabRunning = true;
             }
+            string buttonPath = Environment.GetEnvironmentVariable(TriggerButtonVariable);
+            if (!string.IsNullOrEmpty(buttonPath))
+                Task.Run(() =>
+                {
+                    while (_triggerArmed && !File.Exists(buttonPath))
+                        Thread.Sleep(100);
+                    if (_triggerArmed)
+                    {
+                        File.Delete(buttonPath);
+                        Camera_TakePictureAsynchronous_SoftwareTrigger();
+                    }
+                });
             return 0;
         }
 

@@ -11,9 +11,9 @@ using Xunit;
 namespace Quasavel.Tests.Start
 {
     /// <summary>
-    /// The start program as the README runs it: its app.config enables the XML-RPC listener (12345), the
-    /// discovery service (34569) and the SiLA hosts of SiLAServiceProviderConfig.xml (8088, shared with the
-    /// hosting tests), whose reader plug-in drives the program's controller; ENTER ends it.
+    /// The start program as the README runs it: its app.config names the simulation picture and enables the
+    /// XML-RPC listener (12345), the discovery service (34569) and the SiLA hosts of SiLAServiceProviderConfig.xml
+    /// (8088, shared with the hosting tests), whose reader plug-in drives the program's controller; ENTER ends it.
     /// </summary>
     [Collection("Controller")]
     public class CodeReaderProgramTests
@@ -45,6 +45,9 @@ namespace Quasavel.Tests.Start
                         Assert.Equal("1.0.0.0", connection.ReadResponse().Data[0]);
                         connection.Write(new SimpleXmlRpcCommand("RunProfile", "B0", "default", "Immediate", "", "false"));
                         Assert.Contains("BeginGroup:Tubes", connection.ReadResponse().Data);
+                        // A simulation run analyses the picture that the program's config names.
+                        connection.Write(new SimpleXmlRpcCommand("RunProfile", "B2", "default", "Simulation", "", "false"));
+                        Assert.Contains(connection.ReadResponse().Data, d => d.Contains("CodeValue=TB000096;"));
                     }
 
                     using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
