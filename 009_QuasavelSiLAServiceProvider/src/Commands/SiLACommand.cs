@@ -79,15 +79,22 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
         {
             if (SyncIsCommandExecutionAllowed(silaContext))
             {
-                if (this.InvokeSiLAExtensionCallback(this.SyncCallbackMethodInfo, silaContext))
+                bool isSuccess = this.InvokeSiLAExtensionCallback(this.SyncCallbackMethodInfo, silaContext);
+
+                // One thread at a time fires the state machine: the async part fires its own
+                // triggers from its task.
+                lock (this.Context.StateMachine)
                 {
-                    // The trigger is fired only after the sync callback succeeded or raised a
-                    // recoverable error; any other failure fires CommandExecutionFailed instead.
-                    this.Context.StateMachine.Fire(this.CommandTrigger, this);
-                }
-                else
-                {
-                    this.Context.StateMachine.Fire(Trigger.CommandExecutionFailed);
+                    if (isSuccess)
+                    {
+                        // The trigger is fired only after the sync callback succeeded or raised a
+                        // recoverable error; any other failure fires CommandExecutionFailed instead.
+                        this.Context.StateMachine.Fire(this.CommandTrigger, this);
+                    }
+                    else
+                    {
+                        this.Context.StateMachine.Fire(Trigger.CommandExecutionFailed);
+                    }
                 }
             }
         }
@@ -160,9 +167,15 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
                             // out.
                             this.Context.LockTimeoutTimerReset();
                             var silaContext = this.AsyncPreparation();
-                            this.AsyncBeforeSendResponse(silaContext);
+                            lock (this.Context.StateMachine)
+                            {
+                                this.AsyncBeforeSendResponse(silaContext);
+                            }
                             this.AsyncSendResponse(silaContext);
-                            this.AsyncAfterSendResponse(silaContext);
+                            lock (this.Context.StateMachine)
+                            {
+                                this.AsyncAfterSendResponse(silaContext);
+                            }
                         }
                         catch (Exception ex)
                         {
