@@ -1118,6 +1118,10 @@ namespace Quasavel.CodeReader.Core
             // therefore has no effect on this run.
             this.SetCanceled(false);
 
+            // An empty document for this run first, so a profile error below is recorded in it and
+            // not in the previous run's document (or in none on the first run).
+            _codeReaderDoc = new CodeReaderDocument();
+
             // A null profile or parameter keeps the one from the previous run.
             if (readerProfile != null)
             {
@@ -2831,15 +2835,26 @@ namespace Quasavel.CodeReader.Core
 
             // One host is created and opened per configured device instance. The log line reads
             // the first base address, so each host needs at least one.
-            foreach (var instance in config.DeviceInstances)
+            try
             {
-                var silaHost = new SiLAServiceProviderHosting(instance.UrlName);
-                var serviceHost = silaHost.CreateHost(instance, Environment.MachineName, 1024);
-                serviceHost.Open();
-                serviceHosts.Add(serviceHost);
+                foreach (var instance in config.DeviceInstances)
+                {
+                    var silaHost = new SiLAServiceProviderHosting(instance.UrlName);
+                    var serviceHost = silaHost.CreateHost(instance, Environment.MachineName, 1024);
+                    // Listed before Open, so a host whose Open fails is aborted below too.
+                    serviceHosts.Add(serviceHost);
+                    serviceHost.Open();
 
-                SiLA.ServiceProvider.SiLAServiceProviderLogger.LogInfo("Hosting services");
-                SiLA.ServiceProvider.SiLAServiceProviderLogger.LogInfo(serviceHost.BaseAddresses[0].AbsoluteUri + "?singleWsdl");
+                    SiLA.ServiceProvider.SiLAServiceProviderLogger.LogInfo("Hosting services");
+                    SiLA.ServiceProvider.SiLAServiceProviderLogger.LogInfo(serviceHost.BaseAddresses[0].AbsoluteUri + "?singleWsdl");
+                }
+            }
+            catch
+            {
+                // A device that fails ends the start: every host of it is aborted, so none keeps
+                // its port open unknown to the caller.
+                serviceHosts.ForEach(serviceHost => serviceHost.Abort());
+                throw;
             }
 
             return serviceHosts;

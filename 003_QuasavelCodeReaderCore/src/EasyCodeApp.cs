@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
@@ -65,7 +66,7 @@ namespace Quasavel.CodeReader.Core
         // Singleton
         static readonly Lazy<EasyCodeApp> LazySingleton = new Lazy<EasyCodeApp>(() => new EasyCodeApp());
         static readonly NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
-        static Dictionary<int, string> _dictErrorText = new Dictionary<int, string>();
+        static ConcurrentDictionary<int, string> _dictErrorText = new ConcurrentDictionary<int, string>();
 
         easycodeii_idreaderLib.COM_Class _app;
 
@@ -231,9 +232,10 @@ namespace Quasavel.CodeReader.Core
         }
 
         /// <summary>
-        /// Looks up error texts and caches them in a static dictionary, so each number goes to the
-        /// COM object only once. If the lookup throws, the text comes back as whatever the ref
-        /// holds, possibly null, and nothing is cached, so the next call tries again.
+        /// Looks up error texts and caches them in a static dictionary, shared by the device's event
+        /// threads and the callers, so each number goes to the COM object only once. If the lookup
+        /// throws, the text comes back as whatever the ref holds, possibly null, and nothing is
+        /// cached, so the next call tries again.
         /// </summary>
         public string ApplicationGetErrorText(int errorNumber)
         {
@@ -245,9 +247,9 @@ namespace Quasavel.CodeReader.Core
             try
             {
                 _app.Application_GetErrorText(errorNumber, ref errorText);
-                // Add throws if another thread cached the same number first. That exception is
-                // swallowed by the catch below, and the text already fetched is still returned.
-                _dictErrorText.Add(errorNumber, errorText);
+                // Where another thread cached the same number first, its text stays and the text
+                // already fetched is still returned.
+                _dictErrorText.TryAdd(errorNumber, errorText);
             }
             catch
             {
@@ -592,10 +594,10 @@ namespace Quasavel.CodeReader.Core
 
         /// <summary>
         /// Waits in 2-second slices for the finished event. Between slices it asks the COM object
-        /// whether decoding still runs. If decoding stops without the event arriving, the result is
-        /// taken as 0 (success). Otherwise it returns the code set by the event handler. There is
-        /// no overall timeout, so it waits as long as the analyser keeps reporting that it is
-        /// running.
+        /// whether decoding still runs. If decoding stops without the event arriving, even at the
+        /// last look after the running check, the result is taken as 0 (success). Otherwise it
+        /// returns the code set by the event handler. There is no overall timeout, so it waits as
+        /// long as the analyser keeps reporting that it is running.
         /// </summary>
         public int AnalyseCodeWaitForCompletion()
         {
@@ -616,8 +618,8 @@ namespace Quasavel.CodeReader.Core
             while (isRunning);
 
             // Reaching here without the signal means the loop ended because the analyser was no
-            // longer running, not because the event came.
-            if (!result)
+            // longer running; an event that came during the running check still counts.
+            if (!result && !_eventDecodeCompleted.WaitOne(0))
             {
                 _decodeResult = 0;
             }
@@ -978,8 +980,8 @@ namespace Quasavel.CodeReader.Core
 
         #region Simple Functions
         /// <summary>
-        /// Opens the camera, takes a picture, and closes it unless keepCameraOpen is set. If the
-        /// picture fails, Check throws before the close, so the camera stays open.
+        /// Opens the camera, takes a picture, and closes it unless keepCameraOpen is set, also when
+        /// the picture fails.
         /// </summary>
         public void EasyStepTakePicture(
             string cameraSettings,
@@ -988,11 +990,16 @@ namespace Quasavel.CodeReader.Core
             Log.Debug("> EasyStepTakePicture( cameraSettings='{0}' keepCameraOpen={1})", cameraSettings, keepCameraOpen);
 
             this.CameraOpen(cameraSettings);
-            this.CameraTakePicure();
-
-            if (!keepCameraOpen)
+            try
             {
-                this.CameraClose();
+                this.CameraTakePicure();
+            }
+            finally
+            {
+                if (!keepCameraOpen)
+                {
+                    this.CameraClose();
+                }
             }
             Log.Debug("< EasyStepTakePicture()");
         }

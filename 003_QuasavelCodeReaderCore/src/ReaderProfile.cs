@@ -97,8 +97,9 @@ namespace Quasavel.CodeReader.Core
             {
                 return _readerProfileRacksCollection;
             }
-            // Moves the collection-changed handler from the old collection to the new one so only
-            // the current list is tracked.
+            // Moves the collection-changed handlers from the old collection to the new one so only
+            // the current list is tracked. The modification hooks, which the constructor sets on the
+            // first collection, move with its racks.
             set
             {
                 var oldCol = _readerProfileRacksCollection;
@@ -109,6 +110,13 @@ namespace Quasavel.CodeReader.Core
                     if (oldCol != null)
                     {
                         oldCol.CollectionChanged -= ProfileRacks_OnCollectionChanged;
+                        oldCol.CollectionChanged -= ReaderProfileRacksCollection_CollectionChanged;
+                        oldCol.ToList().ForEach(DisconnectForModifications);
+                        if (value != null)
+                        {
+                            value.CollectionChanged += ReaderProfileRacksCollection_CollectionChanged;
+                            value.ToList().ForEach(ConnectForModifications);
+                        }
                     }
                     if (_readerProfileRacksCollection != null)
                     {
@@ -216,9 +224,8 @@ namespace Quasavel.CodeReader.Core
         }
 
         /// <summary>
-        /// Sets IsModified on any edit to the profile or nested settings. Only the collection
-        /// present now is subscribed here; a collection assigned later gets only the handler from
-        /// the setter.
+        /// Sets IsModified on any edit to the profile or nested settings. The collection present now
+        /// is subscribed here; a collection assigned later is subscribed by the setter.
         /// </summary>
         void ConnectForModifications()
         {
@@ -300,8 +307,8 @@ namespace Quasavel.CodeReader.Core
             {
                 IsModified = true;
             }
-            // Racks added or removed are hooked or unhooked; Replace and Reset are not handled, so
-            // those racks are not tracked.
+            // Racks added, removed or replaced are hooked or unhooked; Reset (Clear) names no racks,
+            // so the cleared racks stay hooked.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -314,6 +321,16 @@ namespace Quasavel.CodeReader.Core
                     foreach (ReaderProfileRack item in e.OldItems)
                     {
                         DisconnectForModifications(item);
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (ReaderProfileRack item in e.OldItems)
+                    {
+                        DisconnectForModifications(item);
+                    }
+                    foreach (ReaderProfileRack item in e.NewItems)
+                    {
+                        ConnectForModifications(item);
                     }
                     break;
                 default:

@@ -945,8 +945,10 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                     return false;
                 }
                 value = tempValue;
+                return true;
             }
-            return true;
+            // An absent parameter is reported as not given and leaves the value as it is.
+            return false;
         }
 
         private bool GetStringValues(string valueName, List<String> parameterNames, List<String> parameterValues, ref List<String> values)

@@ -32,6 +32,8 @@ namespace InstallSettings
         public InstallActionInputBox()
         {
             InitializeComponent();
+            // A box closed without one of its buttons (by its title bar) changes no file.
+            this.InstallAction = InstallAction.DontCopy;
         }
 
         protected override void OnLoad(EventArgs e)

@@ -158,6 +158,15 @@ namespace InstallSettings
 
                             foreach (var relatedBarcodeFile in relatedBarcodeFiles)
                             {
+                                // "name.*" also matches the files of a rack type named like
+                                // "name.2"; each file belongs to the longest rack type name it starts with.
+                                var barcodeFileName = Path.GetFileName(relatedBarcodeFile);
+                                if (rackTypesSourceFiles.Select(Path.GetFileNameWithoutExtension).Any(other =>
+                                    other.Length > sourceRackTypeInfo.FileNameWithoutExtension.Length
+                                    && barcodeFileName.StartsWith(other + ".", StringComparison.OrdinalIgnoreCase)))
+                                {
+                                    continue;
+                                }
                                 var barcodeFileInfo = new FileItem(_sourceRoot, _destinationRoot, relatedBarcodeFile);
                                 // Claimed here so the last loop does not add it again as an
                                 // unlinked file.

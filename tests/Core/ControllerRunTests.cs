@@ -12,10 +12,11 @@ namespace Quasavel.Tests.Core
     {
         private static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
 
-        private static CodeReaderDocument RunOnPicture(string pictureFile)
+        private static CodeReaderDocument RunOnPicture(string pictureFile, Action<ReaderProfile> change = null)
         {
             var controller = Controller.Instance;
             var profile = ReaderProfile.Load(Path.Combine(BinDir, "Settings", "Profiles", "default.idprofile"));
+            change?.Invoke(profile);
             var parameter = new AnalysePictureParameter { PictureSource = PictureSource.File, PictureFileName = Path.Combine(BinDir, "Pictures", pictureFile) };
             controller.RunProfile(profile, parameter, false);
             return controller.Document;
@@ -32,6 +33,29 @@ namespace Quasavel.Tests.Core
             Assert.Equal(96, tubes.Count);
             Assert.Equal("TB000001", tubes[0].CodeValue);
             Assert.Equal("TB000015", tubes[14].CodeValue);
+        }
+
+        [Fact]
+        public void RunProfileIdentifiesTheLabwareFirst()
+        {
+            var doc = RunOnPicture("Rack96.txt", profile => profile.EnableIdentifyingLabware = true);
+
+            Assert.Equal(0, doc.ErrorInfo.ErrorNumber);
+            Assert.Equal("Rack96", doc.LabwareIdentification.SuccessResult.LabwareIdentificationSettings);
+            Assert.True(doc.LabwareIdentification.SuccessResult.LabwareTypeIdentified);
+            Assert.Equal(PositionDirection.LeftToRight, doc.RackOrientation);
+            Assert.Equal("RK000123", doc.CodeIdentification.RackCode.CodeValue);
+        }
+
+        [Fact]
+        public void RunProfileWithADisabledProfileReportsInANewDocument()
+        {
+            RunOnPicture("Rack96.txt");
+            var doc = RunOnPicture("Rack96.txt", profile => profile.ReaderProfileRacksCollection[0].RackType = null);
+
+            Assert.Equal(830, doc.ErrorInfo.ErrorNumber);
+            Assert.Equal("Profile is not valid.", doc.ErrorInfo.ErrorMessage);
+            Assert.Null(doc.CodeIdentification);
         }
 
         [Fact]

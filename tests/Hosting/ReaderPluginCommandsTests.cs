@@ -31,6 +31,10 @@ namespace Quasavel.Tests.Hosting
                     + "<Parameter name=\"CodeMask\" parameterType=\"String\"><String>Side=RK.*</String></Parameter></ParameterSet>";
                 Assert.Equal(3, Run(sila, 3, "SetParameters", ("paramsXML", parameters)).Item2.returnCode);
                 Assert.Contains("Side=RK.*", Run(sila, 4, "GetParameters").Item3);
+                // Code masks alone: the profile and the trigger mode stay.
+                Assert.Equal(3, Run(sila, 12, "SetParameters", ("paramsXML", "<ParameterSet><Parameter name=\"CodeMask\" parameterType=\"String\">"
+                    + "<String>Tubes=TB.*</String></Parameter></ParameterSet>")).Item2.returnCode);
+                Assert.Contains("Tubes=TB.*", Run(sila, 13, "GetParameters").Item3);
                 Assert.Contains("RK000123", Run(sila, 5, "ReadCode").Item3);
                 Assert.Contains("TB000096", Run(sila, 6, "ReadMultipleCodes").Item3);
                 Assert.Equal(3, Run(sila, 7, "IDR_ReadCamera").Item2.returnCode);

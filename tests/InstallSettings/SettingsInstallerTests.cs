@@ -16,7 +16,10 @@ namespace Quasavel.Tests.Install
         private string Src(string rel) => Write(Path.Combine(_root, "src", rel), null);
         private string Dst(string rel) => Path.Combine(_root, "dst", rel);
 
-        public void Dispose() => Directory.Delete(_root, true);
+        public void Dispose()
+        {
+            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+        }
 
         private static string Write(string path, string text)
         {
@@ -102,6 +105,17 @@ namespace Quasavel.Tests.Install
 
             Assert.Equal(expectedVersion, SettingsInstaller.GetRackTypeVersion(Dst("Settings/RackTypes/R96.idrack")));
             Assert.Equal(expectedVersion, File.ReadAllText(Dst("EasyCodeII/Settings/barcode/R96.cfg")));
+        }
+
+        [Fact]
+        public void ConflictBoxClosedWithoutAChoice_CopiesNothing()
+        {
+            using (var box = new InstallActionInputBox())
+            {
+                box.Shown += (sender, e) => box.Close();
+                box.ShowDialog();
+                Assert.Equal(InstallAction.DontCopy, box.InstallAction);
+            }
         }
 
         [Fact]

@@ -94,13 +94,13 @@ namespace Quasavel.Tests.SilaProviderStub
         {
             AssertResponse(_reader.SetParameters(ParameterSet(Param("Profile", "default") + Param("StoreImage.PictureFormat", "bmp")
                 + Param("StoreImage.PicturePercentage", "50") + Param("CameraTriggerMode", "TriggerButton")
-                + Param("CodeMask", "Tubes=^TB") + Param("CodeMask", "NoGroupMask"))), 3, Succeeded);
+                + Param("CodeMask", "Tubes=^TB") + Param("CodeMask", "Side=^RK"))), 3, Succeeded);
 
             string xml = null;
             AssertResponse(_reader.GetParameters(ref xml), 3, Succeeded);
             var parameters = XmlSerializerHelper.DeserializeFromXmlString<ParameterSet>(xml).ParameterList;
             Assert.Equal(new[] { "Profile=default", "StoreImage.PictureFormat=bmp", "StoreImage.PicturePercentage=50",
-                "CameraTriggerMode=TriggerButton", "CodeMask=Tubes=^TB", "CodeMask=NoGroupMask" },
+                "CameraTriggerMode=TriggerButton", "CodeMask=Tubes=^TB", "CodeMask=Side=^RK" },
                 parameters.ConvertAll(p => p.Name + "=" + p.Value));
         }
 
@@ -132,7 +132,7 @@ namespace Quasavel.Tests.SilaProviderStub
         {
             CameraSees("RK500002");
             _reader.SetParameters(ParameterSet(Param("Profile", "default") + Param("CameraTriggerMode", "Immediate")
-                + Param("CodeMask", "Tubes=^TB00000[1-5]$") + Param("CodeMask", "NoGroupMask")));
+                + Param("CodeMask", "Tubes=^TB00000[1-5]$")));
             AssertResponse(_reader.ReadCode(), 3, Succeeded);
 
             string rackCode = null;

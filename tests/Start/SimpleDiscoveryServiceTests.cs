@@ -26,6 +26,11 @@ namespace Quasavel.Tests.Start
                     Assert.Contains("bdc_ipaddress \"127.0.0.1\"", reply);
                     Assert.Contains("bdc_modulename \"I.D. Reader\"", reply);
                     Assert.Contains("bdc_modulenumber 4711 ", reply);
+
+                    // An earlier parameter whose name ends with the header id's name is not the header id.
+                    query = Encoding.ASCII.GetBytes("QUASAVEL_BROADCAST old_bdc_headerid 1 bdc_headerid 2271560481");
+                    client.Send(query, query.Length, new IPEndPoint(IPAddress.Loopback, 34571));
+                    Assert.Contains("bdc_counter 2 ", Encoding.ASCII.GetString(client.Receive(ref from)));
                 }
             }
             finally

@@ -8,13 +8,14 @@ namespace Quasavel.CodeReader.Core.Communication
 	{
 		internal static string FindParameterValue(string hamSmartString, string parameterName)
 		{
-			// Ordinal-insensitive substring search. The first hit wins even inside another name or
-			// value, so "Mode" also matches "ScanMode".
-			var iPosParameter = hamSmartString.IndexOf(parameterName);
-			if (iPosParameter == -1)
+			// The name must stand alone, between white space or the string's ends, so "Mode" does
+			// not match "ScanMode".
+			var parameterMatch = System.Text.RegularExpressions.Regex.Match(hamSmartString,
+				@"(?<!\S)" + System.Text.RegularExpressions.Regex.Escape(parameterName) + @"(?!\S)");
+			if (!parameterMatch.Success)
 				return null;
 
-			var iPosValueBegin = iPosParameter + parameterName.Length;
+			var iPosValueBegin = parameterMatch.Index + parameterName.Length;
 
 			// after parameter name we have to find white space(s)
 			for (; iPosValueBegin < hamSmartString.Length; iPosValueBegin++)

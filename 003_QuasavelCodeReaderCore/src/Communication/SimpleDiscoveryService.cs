@@ -552,9 +552,10 @@ namespace Quasavel.CodeReader.Core.Communication
       }
       catch (Exception ex) // broad exception handling in lieu of documentation
       {
+        // Not rethrown: this runs on a thread-pool I/O callback, where an exception would end the
+        // host process.
         Log.Error("Failed to process SocketCommunication command: Catch {0}: {1}",
           ex.GetType().Name, ex.ToString());
-        throw;
       }
     }
 

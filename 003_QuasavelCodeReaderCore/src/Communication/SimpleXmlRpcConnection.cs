@@ -644,6 +644,13 @@ namespace Quasavel.CodeReader.Core.Communication
 
             try
             {
+                // Checked again under the busy flag: another connection's run may have replaced the
+                // document since the check above.
+                if (controller.Document != document)
+                {
+                    throw new SimpleXmlRpcException(Error_ExportResults_NoDataAvailable, SimpleXmlRpcStrings.Error_ReportResults_NoDataAvailable);
+                }
+
                 var log = LogServiceLocator.GetInstance();
                 log.Info(string.Format(SimpleXmlRpcStrings.LogEntry_ReportResults, _remoteEndPoint));
 

@@ -15,8 +15,8 @@ namespace Quasavel.CodeReader.Core.Export
 
         /// <summary>
         /// Slot 0 is overwritten on every export with the delimiter's last non-whitespace
-        /// character, so the quoting check follows the delimiter in use. The other three characters
-        /// always force quoting.
+        /// character, or its last character when all are white space (a tab), so the quoting check
+        /// follows the delimiter in use. The other three characters always force quoting.
         /// </summary>
         private readonly char[] _specialCharsToQuote = new[] { ',', '"', '\r', '\n' };
 
@@ -78,7 +78,7 @@ namespace Quasavel.CodeReader.Core.Export
             }
 
             // determine special chars to quote
-            _specialCharsToQuote[0] = '\0';
+            _specialCharsToQuote[0] = delimiter.Length > 0 ? delimiter[delimiter.Length - 1] : '\0';
             for (int i = 0; i < delimiter.Length; i++)
             {
                 char c = delimiter[i];

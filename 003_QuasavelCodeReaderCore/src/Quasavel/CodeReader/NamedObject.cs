@@ -27,9 +27,8 @@ namespace Quasavel.CodeReader
 
         public override int GetHashCode()
         {
-            // Kept as the reference hash, so equal objects may hash differently in hash-based
-            // collections.
-            return base.GetHashCode();
+            // From the same Id and Label that Equals compares, so equal objects hash alike.
+            return Id ^ (Label != null ? Label.GetHashCode() : 0);
         }
 
         public override string ToString()

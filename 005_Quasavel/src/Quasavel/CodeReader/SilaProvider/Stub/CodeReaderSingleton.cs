@@ -251,11 +251,11 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
                                         var elems = parameter.Value.Split( new char[] { '=' }, 2 );
                                         if( elems.Length != 2 )
                                         {
-                                            Log.Error( "Invalid CodeMask parameter '{0}': Missing 'GroupName='", parameter.Value );
+                                            throw new ArgumentException( string.Format( "Invalid CodeMask parameter '{0}': Missing 'GroupName='", parameter.Value ), "CodeMask" );
                                         }
                                         else if( string.IsNullOrWhiteSpace( elems[1] ) )
                                         {
-                                            Log.Error( "Invalid CodeMask parameter '{0}': Mask is empty", parameter.Value );
+                                            throw new ArgumentException( string.Format( "Invalid CodeMask parameter '{0}': Mask is empty", parameter.Value ), "CodeMask" );
                                         }
                                         newCodeMaskList.Add( parameter.Value );
                                     }
