@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 using Quasavel.SiLA.Common.Utils;
 
@@ -65,7 +66,7 @@ namespace Quasavel.SiLA.Common
                    (SiLADeviceClassVersion == di.SiLADeviceClassVersion ||
                     SiLADeviceClassVersion != null && SiLADeviceClassVersion.Equals(di.SiLADeviceClassVersion)) &&
                    (SiLASubDeviceClass == di.SiLASubDeviceClass ||
-                    SiLASubDeviceClass != null && SiLASubDeviceClass.Equals(di.SiLASubDeviceClass)) &&
+                    SiLASubDeviceClass != null && di.SiLASubDeviceClass != null && SiLASubDeviceClass.SequenceEqual(di.SiLASubDeviceClass)) &&
                    (DeviceManufacturer == di.DeviceManufacturer ||
                     DeviceManufacturer != null && DeviceManufacturer.Equals(di.DeviceManufacturer)) &&
                    (DeviceName == di.DeviceName || DeviceName != null && DeviceName.Equals(di.DeviceName)) &&
@@ -76,15 +77,15 @@ namespace Quasavel.SiLA.Common
         }
 
         /// <summary>
-        /// XOR of the member hashes, with null counting as 0; it follows the same by-reference rule
-        /// for the sub-class array that Equals uses.
+        /// XOR of the member hashes, with null counting as 0; the sub-class array counts by its
+        /// length, since Equals compares its elements.
         /// </summary>
         public override int GetHashCode()
         {
             return (Wsdl != null ? Wsdl.GetHashCode() : 0) ^
                    (SiLAInterfaceVersion != null ? SiLAInterfaceVersion.GetHashCode() : 0) ^ SiLADeviceClass ^
                    (SiLADeviceClassVersion != null ? SiLADeviceClassVersion.GetHashCode() : 0) ^
-                   (SiLASubDeviceClass != null ? SiLASubDeviceClass.GetHashCode() : 0) ^
+                   (SiLASubDeviceClass != null ? SiLASubDeviceClass.Length : 0) ^
                    (DeviceManufacturer != null ? DeviceManufacturer.GetHashCode() : 0) ^
                    (DeviceName != null ? DeviceName.GetHashCode() : 0) ^
                    (DeviceSerialNumber != null ? DeviceSerialNumber.GetHashCode() : 0) ^

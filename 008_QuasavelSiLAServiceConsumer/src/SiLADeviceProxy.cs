@@ -15,7 +15,7 @@ namespace Quasavel.SiLA.ServiceConsumer
     {
         private int requestId;
         private readonly object requestIdLock = new object();
-        private AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+        private readonly object responseLock = new object();
         private ConcurrentDictionary<int, ISiLACommand> commandsToWaitFor = new ConcurrentDictionary<int, ISiLACommand>();
         private bool disposed = false;
 
@@ -124,7 +124,16 @@ namespace Quasavel.SiLA.ServiceConsumer
             {
                 throw new InvalidOperationException($"Unable to add command {command}");
             }
-            command.SyncReturnValue = ServiceProvider.ExecuteCommand(command.Name, command.Parameters);
+            try
+            {
+                command.SyncReturnValue = ServiceProvider.ExecuteCommand(command.Name, command.Parameters);
+            }
+            catch
+            {
+                // A command that could not be sent waits for nothing.
+                commandsToWaitFor.TryRemove(command.RequestId, out _);
+                throw;
+            }
             // if command.SyncReturnValue.ReturnCode != 2 => Command already finished as SiLASyncCommand
             if (command.SyncReturnValue.returnCode != 2)
             {
@@ -139,9 +148,9 @@ namespace Quasavel.SiLA.ServiceConsumer
         }
 
         /// <summary>
-        /// Only one wake-up event is shared by all pending commands, so any command's response
-        /// wakes this loop. The timeout restarts on each wake-up rather than bounding the whole
-        /// wait, and a TimeSpan of -1 ms waits forever.
+        /// Every response wakes all waiting loops, and each looks for its own command. The timeout
+        /// restarts on each wake-up rather than bounding the whole wait, and a TimeSpan of -1 ms
+        /// waits forever.
         /// </summary>
         public SiLAReturnValue WaitForExecutionFinished(ISiLACommand command, TimeSpan timeout)
         {
@@ -152,16 +161,19 @@ namespace Quasavel.SiLA.ServiceConsumer
             {
                 return null;
             }
-            do
+            lock (responseLock)
             {
-                if (commandsToWaitFor[command.RequestId].AsyncReturnValue != null)
+                do
                 {
-                    ISiLACommand removedCommand;
-                    commandsToWaitFor.TryRemove(command.RequestId, out removedCommand);
-                    return command.AsyncReturnValue;
+                    if (commandsToWaitFor[command.RequestId].AsyncReturnValue != null)
+                    {
+                        ISiLACommand removedCommand;
+                        commandsToWaitFor.TryRemove(command.RequestId, out removedCommand);
+                        return command.AsyncReturnValue;
+                    }
                 }
+                while (Monitor.Wait(responseLock, timeout));
             }
-            while (autoResetEvent.WaitOne(timeout));
             throw new TimeoutException(command.ToString());
         }
 
@@ -177,16 +189,19 @@ namespace Quasavel.SiLA.ServiceConsumer
         }
 
         /// <summary>
-        /// The return value is stored before the event is signalled, so a woken waiter always finds
-        /// it.
+        /// The return value is stored under the lock that the waiters wait on, so a woken waiter
+        /// always finds it.
         /// </summary>
         private void ResponseEvent(int requestId, SiLAReturnValue returnValue, string responseData)
         {
             if (commandsToWaitFor.TryGetValue(requestId, out var command))
             {
                 command.ReceivedDataRaw.Add(responseData);
-                command.AsyncReturnValue = returnValue;
-                autoResetEvent.Set();
+                lock (responseLock)
+                {
+                    command.AsyncReturnValue = returnValue;
+                    Monitor.PulseAll(responseLock);
+                }
             }
         }
 

@@ -16,6 +16,7 @@ namespace Quasavel.SiLA.ServiceProvider
     internal sealed class EventReceiverProxyWrapper : ISiLAEventReceiverProxy
     {
         private object eventReceiverProxy;
+        private ICommunicationObject eventReceiverChannelFactory;
         private Type silaEventReceiverContractType;
         private Type silaReturnValueType;
         private ISiLAReturnValueTransformer silaReturnValueTransformer;
@@ -84,13 +85,15 @@ namespace Quasavel.SiLA.ServiceProvider
         {
             try
             {
-                // Failures are only logged, which leaves the previous proxy (or null) in place,
-                // and later event calls go to it.
                 CreateClient(CreateBinding(), new EndpointAddress(EventReceiverUri));
             }
             catch (Exception ex)
             {
+                // Failures are logged; no proxy is left, so no event goes to the previous receiver,
+                // and the URI is forgotten, so setting it again tries again.
                 SiLAServiceProviderLogger.LogError(ex);
+                eventReceiverProxy = null;
+                eventReceiverUri = null;
             }
         }
 
@@ -123,6 +126,12 @@ namespace Quasavel.SiLA.ServiceProvider
             var obj = Activator.CreateInstance(genericType, new object[] { binding, address});
             var method = obj.GetType().GetMethod("CreateChannel", new Type[] { });
             eventReceiverProxy = method.Invoke(obj, null);
+            // The factory of the previous receiver is closed with its channel.
+            if (eventReceiverChannelFactory != null)
+            {
+                eventReceiverChannelFactory.Abort();
+            }
+            eventReceiverChannelFactory = (ICommunicationObject)obj;
         }
 
         public SiLAReturnValue DataEvent(int requestId, string dataValue)
@@ -135,9 +144,12 @@ namespace Quasavel.SiLA.ServiceProvider
         public SiLAReturnValue ErrorEvent(int requestId, SiLAReturnValue returnValue, ref string continuationTask)
         {
             var transformedReturnValue = this.silaReturnValueTransformer.Transform(returnValue);
-            // Only the local copy of continuationTask is passed, so any value the receiver returns
-            // is not written back to the caller.
-            return ExecuteMethod(MethodInfo.GetCurrentMethod(), requestId, transformedReturnValue, continuationTask);
+            // The receiver's reply writes its continuation task into the parameter array, from
+            // where it is handed back to the caller.
+            var parameters = new object[] { requestId, transformedReturnValue, continuationTask };
+            var result = ExecuteMethod(MethodInfo.GetCurrentMethod(), parameters);
+            continuationTask = (string)parameters[2];
+            return result;
         }
 
         public SiLAReturnValue ResponseEvent(int requestId, SiLAReturnValue returnValue, string responseData)

@@ -41,7 +41,7 @@ namespace SiLAServiceProviderExecuter
                 Console.ReadLine();
 
                 // serviceHosts is still null here when CreateHosts threw, so CloseHosts must
-                // tolerate null; hosts opened before a failure are lost, not closed.
+                // tolerate null; CreateHosts has aborted the hosts of a failed start.
                 CloseHosts(serviceHosts);
             }
         }
@@ -57,24 +57,33 @@ namespace SiLAServiceProviderExecuter
 
             var ret = new List<ServiceHost>();
 
-            // A failure on any device aborts the loop, so later devices are never hosted.
-            foreach (SiLADeviceInstanceConfiguration sila in serviceProvidersConfig.DeviceInstances)
+            // A failure on any device ends the start: the hosts created so far, the failed one
+            // included, are aborted, and later devices are never hosted.
+            try
             {
-                // Rewrites the configured relative path in place to sit under the executable's
-                // directory, e.g. "Plugins\Dev.dll" becomes "<exeDir>\Plugins\Dev.dll".
-                sila.PluginDllPath = assemblyPath + "\\" + sila.PluginDllPath;
+                foreach (SiLADeviceInstanceConfiguration sila in serviceProvidersConfig.DeviceInstances)
+                {
+                    // Rewrites the configured relative path in place to sit under the executable's
+                    // directory, e.g. "Plugins\Dev.dll" becomes "<exeDir>\Plugins\Dev.dll".
+                    sila.PluginDllPath = assemblyPath + "\\" + sila.PluginDllPath;
                 
-                var hosting = new SiLAServiceProviderHosting(sila.UrlName);
-                var host = hosting.CreateHost(sila, Environment.MachineName, 1024);
+                    var hosting = new SiLAServiceProviderHosting(sila.UrlName);
+                    var host = hosting.CreateHost(sila, Environment.MachineName, 1024);
                 
-                // The host is added to the list only after Open succeeds.
-                host.Open();
-                ret.Add(host);
+                    // The host is added to the list before Open, so a failed Open is aborted too.
+                    ret.Add(host);
+                    host.Open();
 
-                SiLAServiceProviderLogger.LogInfo("Hosting services");
-                // Only the first base address is logged; "?singleWsdl" requests the WCF service
-                // description as one document.
-                SiLAServiceProviderLogger.LogInfo(host.BaseAddresses[0].AbsoluteUri + "?singleWsdl");                
+                    SiLAServiceProviderLogger.LogInfo("Hosting services");
+                    // Only the first base address is logged; "?singleWsdl" requests the WCF service
+                    // description as one document.
+                    SiLAServiceProviderLogger.LogInfo(host.BaseAddresses[0].AbsoluteUri + "?singleWsdl");                
+                }
+            }
+            catch
+            {
+                ret.ForEach(host => host.Abort());
+                throw;
             }
 
             return ret;

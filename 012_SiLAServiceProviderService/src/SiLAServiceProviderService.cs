@@ -61,22 +61,32 @@ namespace SiLAServiceProviderService
             List<ServiceHost> serviceHosts = new List<ServiceHost>();
 
             // re-load the plugin assemblies (install paths can change)
-            foreach (SiLADeviceInstanceConfiguration d in config.DeviceInstances)
+            try
             {
-                // convert the plugin path to an absolute path for reloading
-                d.PluginDllPath = assemblyPath + @"\" + d.PluginDllPath;
+                foreach (SiLADeviceInstanceConfiguration d in config.DeviceInstances)
+                {
+                    // convert the plugin path to an absolute path for reloading
+                    d.PluginDllPath = assemblyPath + @"\" + d.PluginDllPath;
 
-                SiLAServiceProviderHosting serviceProvider = new SiLAServiceProviderHosting(d.UrlName);
+                    SiLAServiceProviderHosting serviceProvider = new SiLAServiceProviderHosting(d.UrlName);
 
-                // create the service host
-                ServiceHost serviceHost = serviceProvider.CreateHost(d, Environment.MachineName, 1024);
-                // Opened before being added, so a host whose Open throws is never stored.
-                serviceHost.Open();
-                serviceHosts.Add(serviceHost);
+                    // create the service host
+                    ServiceHost serviceHost = serviceProvider.CreateHost(d, Environment.MachineName, 1024);
+                    // Added before being opened, so a host whose Open throws is aborted below too.
+                    serviceHosts.Add(serviceHost);
+                    serviceHost.Open();
 
-                SiLAServiceProviderLogger.LogInfo("Hosting services");
-                // Only the first base address is logged, so CreateHost must supply at least one.
-                SiLAServiceProviderLogger.LogInfo(serviceHost.BaseAddresses[0].AbsoluteUri + "?singleWsdl");
+                    SiLAServiceProviderLogger.LogInfo("Hosting services");
+                    // Only the first base address is logged, so CreateHost must supply at least one.
+                    SiLAServiceProviderLogger.LogInfo(serviceHost.BaseAddresses[0].AbsoluteUri + "?singleWsdl");
+                }
+            }
+            catch
+            {
+                // A device that fails ends the start: the hosts created so far are aborted, so
+                // none keeps its port open while OnStop knows of none.
+                serviceHosts.ForEach(serviceHost => serviceHost.Abort());
+                throw;
             }
 
             return serviceHosts;

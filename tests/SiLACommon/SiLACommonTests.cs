@@ -40,6 +40,7 @@ namespace Quasavel.Tests.SiLACommon
             dynamic identification = Activator.CreateInstance(types[typeof(DeviceIdentification)]);
             identification.SiLADeviceClass = 14;
             identification.DeviceName = "reader";
+            identification.SiLASubDeviceClass = new[] { 1, 2 };
 
             SiLAReturnValue copy = SiLAReturnValue.CreateFrom((object)generated);
             Assert.Equal("returnCode=3, message=done, duration=PT1M30S, deviceClass=0", copy.ToString());
@@ -47,6 +48,7 @@ namespace Quasavel.Tests.SiLACommon
             DeviceIdentification identificationCopy = DeviceIdentification.CreateFrom((object)identification);
             Assert.Equal(14, identificationCopy.SiLADeviceClass);
             Assert.Equal("reader", identificationCopy.DeviceName);
+            Assert.True(new DeviceIdentification { SiLADeviceClass = 14, DeviceName = "reader", SiLASubDeviceClass = new[] { 1, 2 } }.Equals(identificationCopy));
             Assert.Equal(State.paused, Enums.GetStateFrom(Enum.ToObject(types[typeof(State)], (int)State.paused)));
         }
 

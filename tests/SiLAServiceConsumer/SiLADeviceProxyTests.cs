@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Quasavel.SiLA.Common;
 using Quasavel.SiLA.Common.ServiceHosting;
@@ -24,6 +28,35 @@ namespace Quasavel.Tests.SiLAServiceConsumer
             doc.LoadXml("<ParameterSet><Parameter name=\"codeListXML\"><String>4711</String></Parameter></ParameterSet>");
             silaContext.ResponseEventData = doc;
         }
+
+        [SiLACommandCallback(CommandSet.optional, CallbackType.asynchronous)]
+        public void GetConfiguration(AsyncCallbackSiLAContext silaContext, int configLevel, string password)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A device that starts every command (2) and a receiver whose response events the test raises.
+    /// </summary>
+    public sealed class FakeDevice : ISiLAServiceProviderProxy, IEventReceiver
+    {
+        public string SiLANamespace => "http://sila.coop";
+        public IDictionary<string, MethodInfo> Commands => null;
+        public void ParseWsdl(Uri wsdlBaseUri) { }
+        public SiLAReturnValue ExecuteCommand(string commandName, params object[] parameters) => new SiLAReturnValue { returnCode = 2 };
+        public SiLAReturnValue ExecuteCommand(string commandName, IDictionary<string, object> namedParameters) => new SiLAReturnValue { returnCode = 2 };
+        public string Host { set { } }
+        public int Port { set { } }
+        public Uri EventReceiverUri => new Uri("http://localhost/");
+        public bool IsStarted { get; private set; }
+        public event Action<int, string> DataEventHandler;
+        public event Action<int, SiLAReturnValue, string> ErrorEventHandler;
+        public event Action<int, SiLAReturnValue, string> ResponseEventHandler;
+        public event Action<string, SiLAReturnValue, string> StatusEventHandler;
+        public void Start(string silaNamespace) => IsStarted = true;
+        public void Stop() => IsStarted = false;
+        public void Dispose() { }
+        public void Respond(int requestId) => ResponseEventHandler(requestId, new SiLAReturnValue { returnCode = 3 }, "");
     }
 
     public sealed class DeviceHostFixture : IDisposable
@@ -92,6 +125,36 @@ namespace Quasavel.Tests.SiLAServiceConsumer
                 Assert.Equal(2, proxy.ExecuteAsync(read).returnCode);
                 Assert.Equal(3, proxy.WaitForExecutionFinished(read, TimeSpan.FromSeconds(30)).returnCode);
                 Assert.Contains(read.ReceivedDataRaw, data => data != null && data.Contains("4711"));
+
+                // The configuration commands run in idle too.
+                Assert.True(SpinWait.SpinUntil(() => { var status = new GetStatusCommand(); proxy.Execute(status); return status.State == State.idle; }, 5000));
+                var configuration = new GetConfigurationCommand(1, "");
+                Assert.Equal(2, proxy.Execute(configuration, TimeSpan.FromSeconds(30)).returnCode);
+                Assert.Equal(3, configuration.AsyncReturnValue.returnCode);
+            }
+        }
+
+        [Fact]
+        public void ConcurrentWaits_EachWakesForItsOwnResponse()
+        {
+            var device = new FakeDevice();
+            var proxy = (SiLADeviceProxy)Activator.CreateInstance(typeof(SiLADeviceProxy), BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new object[] { device, device }, null);
+            proxy.Connect(new Uri("http://localhost/"));
+            for (int i = 0; i < 5; i++)
+            {
+                var first = new SiLACommand("First");
+                var second = new SiLACommand("Second");
+                proxy.ExecuteAsync(first);
+                proxy.ExecuteAsync(second);
+                var secondWait = Task.Run(() => proxy.WaitForExecutionFinished(second, TimeSpan.FromSeconds(5)));
+                Thread.Sleep(100);                                          // the other command's waiter waits first
+                var firstWait = Task.Run(() => proxy.WaitForExecutionFinished(first, TimeSpan.FromSeconds(5)));
+                Thread.Sleep(100);
+                device.Respond(first.RequestId);
+                Assert.Equal(3, firstWait.Result.returnCode);
+                device.Respond(second.RequestId);
+                Assert.Equal(3, secondWait.Result.returnCode);
             }
         }
 

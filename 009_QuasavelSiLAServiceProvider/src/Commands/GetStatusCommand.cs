@@ -49,17 +49,17 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 
 		/// <summary>
 		/// The internal states LOCKED_DURABLY, LOCKED_UPDATABLY, EXECUTING_SIMULATION and
-		/// ERROR_HANDLING are not part of the published state set, so they are folded into STANDBY,
-		/// ERROR or ERRORHANDLING before reporting; Pausing, Unpausing and Aborting report busy;
-		/// every other state is passed through unchanged.
+		/// ERROR_HANDLING are not part of the published state set, so they are folded into STANDBY
+		/// (both locks), ERROR or ERRORHANDLING before reporting; Pausing, Unpausing and Aborting
+		/// report busy; every other state is passed through unchanged.
 		/// </summary>
 		private State GetSilaState()
 		{
 			//we have to map the internal states to spec defined states
-			if (Context.StateMachine.State == State.LOCKED_DURABLY)
+			if (Context.StateMachine.State == State.LOCKED_DURABLY
+					|| Context.StateMachine.State == State.LOCKED_UPDATABLY)
 				return State.STANDBY;
-			else if (Context.StateMachine.State == State.LOCKED_UPDATABLY
-					|| Context.StateMachine.State == State.EXECUTING_SIMULATION)
+			else if (Context.StateMachine.State == State.EXECUTING_SIMULATION)
 				return State.ERROR;
 			else if (Context.StateMachine.State == State.ERROR_HANDLING)
 				return State.ERRORHANDLING;

@@ -35,9 +35,9 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 			//GetConfiguration and SetConfiguration are non-mandatory commands but shall also be possible in State STANDBY
 			if (IsGetOrSetConfigurationCommand())
 			{
-				// GetConfiguration and SetConfiguration run only in STANDBY; any other state
+				// GetConfiguration and SetConfiguration run in STANDBY and IDLE; any other state
 				// rejects them with INVALID_LOCKIDENTIFIER.
-				if (!this.Context.StateMachine.IsInState(State.STANDBY))
+				if (!this.Context.StateMachine.IsInState(State.STANDBY) && !this.Context.StateMachine.IsInState(State.IDLE))
 				{
 					SiLADataConverter.SetReturnCodeAndMessage(silaContext, SiLAReturnCode.INVALID_LOCKIDENTIFIER);
 
@@ -56,7 +56,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 
 		/// <summary>
 		/// Matches by method name only, so a plugin callback named exactly like either enum member
-		/// gets the STANDBY rule.
+		/// gets the STANDBY and IDLE rule.
 		/// </summary>
 		private bool IsGetOrSetConfigurationCommand()
 		{
