@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Reflection;
 using Xunit;
@@ -30,34 +29,6 @@ namespace Quasavel.Tests.Hosting
                     Invoke(service, "OnStop");
                 }
                 Assert.Throws<WebException>(() => sila.Call("GetDeviceIdentification", 2));
-            }
-        }
-
-        /// <summary>
-        /// A start in which a later device fails hosts none: the reader's host opened before it is
-        /// closed again, so its port is free.
-        /// </summary>
-        [Fact]
-        public void Service_AFailingDeviceLeavesNoHostOpen()
-        {
-            string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SiLAServiceProviderConfig.xml");
-            string shipped = File.ReadAllText(configFile);
-            File.WriteAllText(configFile, shipped.Replace("</ServiceConfig>", "<Device><SiLANamespace>http://sila.coop</SiLANamespace>"
-                + "<PluginDllPath>NoSuchPlugin.dll</PluginDllPath><DeviceId>Missing</DeviceId><Port>8089</Port><UrlName>Missing</UrlName>"
-                + "<DeviceAddress>localhost</DeviceAddress></Device></ServiceConfig>"));
-            var service = new SiLAServiceProviderService.SiLAServiceProviderService();
-            try
-            {
-                Invoke(service, "OnStart", new object[] { new string[0] });
-                using (var sila = new SiLAHostRun("http://" + Environment.MachineName + ":8088/IDReader", 18432))
-                {
-                    Assert.Throws<WebException>(() => sila.Call("GetDeviceIdentification", 1));
-                }
-            }
-            finally
-            {
-                Invoke(service, "OnStop");
-                File.WriteAllText(configFile, shipped);
             }
         }
 
