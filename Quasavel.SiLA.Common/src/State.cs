@@ -26,7 +26,7 @@ namespace Quasavel.SiLA.Common
         continuing,
         standbyExecutingCommand,
 
-        // The state machine's names (009): each is the state above it stands for; ClosingDown has none.
+        // The state machine's names (Quasavel.SiLA.ServiceProvider): each is the state above it stands for; ClosingDown has none.
         Off = startup,
         Busy = resetting,
         Standby = standby,
@@ -41,7 +41,7 @@ namespace Quasavel.SiLA.Common
         ErrorRecoveryRequired = inError,
         ClosingDown = standbyExecutingCommand + 1,
 
-        // The names GetStatus reports and maps from (009).
+        // The names GetStatus reports and maps from (Quasavel.SiLA.ServiceProvider).
         STANDBY = standby,
         IDLE = idle,
         ERROR = inError,

@@ -10,7 +10,7 @@ namespace SiLAClientExample
     /// <summary>
     /// Connects to a running SiLA device host, resets and initializes the reader, reads its status
     /// and identification, chooses a profile and reads the codes, printing each answer.
-    /// Arguments: the device URL (e.g. http://hostname:8088/IDReader for the 010 host) and
+    /// Arguments: the device URL (e.g. http://hostname:8088/IDReader for the SiLAServiceProviderExecuter host) and
     /// optionally a profile name (default "default") and the event receiver's port (default 49781).
     /// </summary>
     static class Program

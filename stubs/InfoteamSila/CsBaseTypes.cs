@@ -1,6 +1,6 @@
-// Stand-in for the base types of the native SiLA host that loads 005's CodeReaderSingleton:
+// Stand-in for the base types of the native SiLA host that loads Quasavel.CodeReader.SilaProvider.Stub's CodeReaderSingleton:
 // the command response the host reads back after each call, and the return value of a SiLA event.
-// Only the members 005 uses.
+// Only the members Quasavel.CodeReader.SilaProvider.Stub uses.
 
 namespace Ch.InfoteamSoftware.Sila.CsBaseTypes
 {

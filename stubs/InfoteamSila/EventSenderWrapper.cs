@@ -1,4 +1,4 @@
-// Stand-in for the native SiLA host's event sender, which 005 gets from the host to send an error event.
+// Stand-in for the native SiLA host's event sender, which Quasavel.CodeReader.SilaProvider.Stub gets from the host to send an error event.
 // The host hands the event's continuation tasks (ContinuationTask XML in the StringBuilder) to the client,
 // which chooses one; the host writes the choice back into the same XML as its SelectedTask.
 // Here the choice is made through SelectedTaskType (set by the caller standing for the client); when it is

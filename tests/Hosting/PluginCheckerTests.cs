@@ -5,7 +5,7 @@ using Xunit;
 namespace Quasavel.Tests.Hosting
 {
     /// <summary>
-    /// Runs 011's Main on 006's plug-in, on a plug-in whose callback breaks the rules and without
+    /// Runs SiLAServicePluginChecker's Main on Quasavel.TELLEZA.Sila.Drivers's plug-in, on a plug-in whose callback breaks the rules and without
     /// an argument.
     /// </summary>
     public class PluginCheckerTests

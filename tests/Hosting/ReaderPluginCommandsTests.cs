@@ -11,7 +11,7 @@ namespace Quasavel.Tests.Hosting
     public class ReaderPluginCommandsTests
     {
         /// <summary>
-        /// 006's commands over SOAP reach the Controller and the reader stand-in; each response event
+        /// Quasavel.TELLEZA.Sila.Drivers's commands over SOAP reach the Controller and the reader stand-in; each response event
         /// carries the result, the reading commands the codes of the camera's picture.
         /// </summary>
         [Fact]

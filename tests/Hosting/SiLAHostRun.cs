@@ -24,7 +24,7 @@ namespace Quasavel.Tests.Hosting
         private readonly string url;
         public readonly string ReceiverUrl;
 
-        /// <summary>Hosts 006's plug-in as 010 does, on the given loopback port (receiver on port + 1).</summary>
+        /// <summary>Hosts Quasavel.TELLEZA.Sila.Drivers's plug-in as SiLAServiceProviderExecuter does, on the given loopback port (receiver on port + 1).</summary>
         public SiLAHostRun(int port) : this("http://localhost:" + port + "/IDReader", port + 1)
         {
             var config = new SiLADeviceInstanceConfiguration

@@ -10,7 +10,7 @@ namespace Quasavel.Tests.Hosting
     public class SiLAServiceProviderServiceTests
     {
         /// <summary>
-        /// 012's OnStart hosts the devices of SiLAServiceProviderConfig.xml beside it (006's reader
+        /// SiLAServiceProviderService's OnStart hosts the devices of SiLAServiceProviderConfig.xml beside it (Quasavel.TELLEZA.Sila.Drivers's reader
         /// on port 8088 of this machine); OnStop closes them.
         /// </summary>
         [Fact]

@@ -1,6 +1,6 @@
 // Stands for the native C++ standard library types (std::string, std::vector, their allocators,
-// iterators and stream buffers, std::exception) that 004's decompiled Module1 reaches only through
-// pointers and byte offsets. Plain declarations without members; compiled into 004 (Module1.csproj).
+// iterators and stream buffers, std::exception) that the decompiled Module1 reaches only through
+// pointers and byte offsets. Plain declarations without members; compiled into Module1.csproj.
 namespace std
 {
     internal struct _Bool_struct { }

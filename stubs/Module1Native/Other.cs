@@ -1,7 +1,7 @@
-// Stands for the remaining native types 004's Module1 names: the plug-in's own native command
+// Stands for the remaining native types Module1 names: the plug-in's own native command
 // classes (Quasavel.CodeReader.SilaProvider.Plugin, whose code is not part of this fragment), the
 // C++/CLI marshalling helper's context (msclr.interop.details) and the BadConversion exception.
-// Plain declarations without members; compiled into 004 (Module1.csproj).
+// Plain declarations without members; compiled into Module1.csproj.
 internal struct BadConversion { }
 
 namespace msclr.interop.details

@@ -1,7 +1,7 @@
-// Stands for the native types of the other vendor's SiLA service provider framework, which 004's
+// Stands for the native types of the other vendor's SiLA service provider framework, which Module1's
 // Module1 names under two namespaces: ch.infoteamsoftware.sila.serviceprovider (Module1.cs) and
 // ch.lorderen.sila.serviceprovider (Module1.2.cs). Plain declarations without members, reached only
-// through pointers and byte offsets; compiled into 004 (Module1.csproj).
+// through pointers and byte offsets; compiled into Module1.csproj.
 namespace ch.infoteamsoftware.sila.serviceprovider
 {
     internal struct bi { }

@@ -1,7 +1,7 @@
-// Stands for the native functions that 004's decompiled Module1 (Module1.cs, Module1.2.cs) calls but
+// Stands for the native functions that the decompiled Module1 (Module1.cs, Module1.2.cs) calls but
 // does not define: the C++ runtime (operator new/delete, memmove), the C++ standard library's string,
 // vector, allocator, iterator and stream-buffer members, and members of the other vendor's native SiLA
-// types. Declarations only, with no body; compiled into 004 (Module1.csproj).
+// types. Declarations only, with no body; compiled into Module1.csproj.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ch.lorderen.sila.serviceprovider;
