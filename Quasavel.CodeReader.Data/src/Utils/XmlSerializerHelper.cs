@@ -49,11 +49,11 @@ namespace Quasavel.CodeReader.Data.Utils
             StringBuilder strBuilder = new StringBuilder();
             // The writer has to be closed before strBuilder is read, or the last elements may
             // still sit in its buffer.
-            using (XmlWriter stringWriter = XmlWriter.Create(strBuilder, settings))
+            using (XmlWriter xmlWriter = XmlWriter.Create(strBuilder, settings))
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-                xmlSerializer.Serialize(stringWriter, obj);
-                stringWriter.Flush();
+                xmlSerializer.Serialize(xmlWriter, obj);
+                xmlWriter.Flush();
             }
 
             // Logs the whole XML at debug level, which can be large for racks with many tubes.
@@ -147,9 +147,9 @@ namespace Quasavel.CodeReader.Data.Utils
         /// <summary>
         /// Reads straight from the XDocument tree, so no XML declaration has to be present.
         /// </summary>
-        public static T Deserialize<T>(System.Xml.Linq.XDocument doc)
+        public static T Deserialize<T>(XDocument doc)
         {
-            using (System.Xml.XmlReader reader = doc.CreateReader())
+            using (XmlReader reader = doc.CreateReader())
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
                 return (T)xmlSerializer.Deserialize(reader);
