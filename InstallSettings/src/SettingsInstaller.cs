@@ -345,8 +345,7 @@ namespace InstallSettings
                 return new string[0];
             }
 
-            var matchingFiles = Directory.GetFiles(path, searchPattern, searchOption);
-            return matchingFiles;
+            return Directory.GetFiles(path, searchPattern, searchOption);
         }
 
         protected virtual void OnExecuteProgress(ExecuteEventArgs e)
