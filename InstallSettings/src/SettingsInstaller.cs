@@ -258,14 +258,14 @@ namespace InstallSettings
 
             // Only files that will be copied count toward the total, so ProcessedBytes ends equal
             // to TotalBytes even when files are skipped.
-            var totalBytes = allSettingFilesList.Aggregate(0L, (l, item) =>
+            var totalBytes = allSettingFilesList.Aggregate(0L, (sum, item) =>
             {
                 if (item.InstallAction != InstallAction.DontCopy)
                 {
-                    l += item.SourceFileInfo.Length;
+                    sum += item.SourceFileInfo.Length;
                 }
 
-                return l;
+                return sum;
             });
 
             long processedBytes = 0;
