@@ -13,7 +13,7 @@ namespace InstallSettings
         /// <summary>
         /// Only disables the keep-both button in OnLoad. The button and its label stay visible.
         /// </summary>
-        public bool HideButtonCopyButKeepBothFiles { get; set; }
+        public bool DisableButtonCopyButKeepBothFiles { get; set; }
         // The number of next conflicts. If this is 0, the "Do this for the next conflicts" check box is hidden.
         public int NumberOfNextConflicts { get; set; }
         public InstallAction InstallAction { get; set; }
@@ -39,7 +39,7 @@ namespace InstallSettings
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            buttonCopyButKeepBothFiles.Enabled = !this.HideButtonCopyButKeepBothFiles;
+            buttonCopyButKeepBothFiles.Enabled = !this.DisableButtonCopyButKeepBothFiles;
 
             // A null heading keeps the designer text. The three option labels below are assigned
             // even when null, which leaves them blank.

@@ -62,7 +62,7 @@ namespace InstallSettings
                             }
 
                             box.Text = "Install Profile";
-                            box.HideButtonCopyButKeepBothFiles = false;
+                            box.DisableButtonCopyButKeepBothFiles = false;
                             box.Heading = string.Format("There is already a profile with the same name: {0}.", conflictProfile.FileNameWithoutExtension);
                             box.SubHeading = "Click the profile you want to keep";
 
@@ -127,7 +127,7 @@ namespace InstallSettings
                             box.Text = "Install Rack Type";
                             // Keep-both is disabled for rack types, so LabelCopyButKeepBothFiles
                             // is left unset and its label stays blank.
-                            box.HideButtonCopyButKeepBothFiles = true; // Only replace or don't copy.
+                            box.DisableButtonCopyButKeepBothFiles = true; // Only replace or don't copy.
                             box.Heading = string.Format("There is already a rack type with the same name: {0}.", conflictRackType.FileNameWithoutExtension);
                             box.SubHeading = "Click the rack type you want to keep";
 
