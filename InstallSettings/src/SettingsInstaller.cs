@@ -116,7 +116,7 @@ namespace InstallSettings
                 // last loop checks ContainsKey for that reason.
                 _allSettingFiles.Add(sourceRackTypeInfo.Key, sourceRackTypeInfo);
 
-                // if rack type fail exists in destination we should check version
+                // if rack type file exists in destination we should check version
                 // (because we want to copy only if there is conflict and not just because file exist in destination folder)
                 if (sourceRackTypeInfo.ExistsInDestination)
                 {
