@@ -44,8 +44,7 @@ namespace Quasavel.SiLA.Common
             // Example: State.idle is row 4 and "Pause" is column 9, which gives
             // AsynchronousCommandAccepted. In State.busy (row 1), "Abort" (column 0) also gives
             // AsynchronousCommandAccepted.
-            var returnCode = returnCodes[stateIndex, commandIndex];
-            return returnCode;
+            return returnCodes[stateIndex, commandIndex];
         }
 
         /// <summary>

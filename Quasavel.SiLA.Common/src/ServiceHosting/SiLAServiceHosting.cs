@@ -45,8 +45,7 @@ namespace Quasavel.SiLA.Common.ServiceHosting
             endpoint.Contract.Name = ContractName;
             endpoint.Contract.Behaviors.Add(new OutParametersWsdlExportBehavior());
             // Publishes the service description over HTTP GET at the base address.
-            var smb = new ServiceMetadataBehavior {HttpGetEnabled = true};
-            host.Description.Behaviors.Add(smb);
+            host.Description.Behaviors.Add(new ServiceMetadataBehavior {HttpGetEnabled = true});
 
             // Removes the debug behavior, which also removes its help page on the base address.
             host.Description.Behaviors.Remove(typeof(ServiceDebugBehavior));

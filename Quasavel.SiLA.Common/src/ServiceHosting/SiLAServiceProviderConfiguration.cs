@@ -30,10 +30,9 @@ namespace Quasavel.SiLA.Common.ServiceHosting
                 // With no resolver, external entities and DTD references in the file are not
                 // fetched.
                 textReader.XmlResolver = null;
-                // ReSharper disable once PossibleNullReferenceException
-                var configuration = new XmlSerializer(typeof(SiLAServiceProviderConfiguration)).Deserialize(textReader) as SiLAServiceProviderConfiguration;
                 // Null if the root element deserializes to another type.
-                return configuration;
+                // ReSharper disable once PossibleNullReferenceException
+                return new XmlSerializer(typeof(SiLAServiceProviderConfiguration)).Deserialize(textReader) as SiLAServiceProviderConfiguration;
             }
         }
 
