@@ -14,8 +14,8 @@ namespace Quasavel.SiLA.Common.Utils
     {
         /// <summary> Gets a member value from the raw data object, by using its deepest correct static type as known by lambda args. </summary>
         /// <typeparam name="T"> Generic type parameter. </typeparam>
-        /// <param name="rawData">     			(sic). </param>
-        /// <param name="memberLambda">			(sic). </param>
+        /// <param name="rawData">     			The object to read the member from. </param>
+        /// <param name="memberLambda">			A lambda of the form '() => x.Member' that names the member. </param>
         /// <returns> The member value. </returns>
         public static object GetMemberValue<T>(this object rawData, Expression<Func<T>> memberLambda)
         {
