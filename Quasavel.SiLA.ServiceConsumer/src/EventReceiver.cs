@@ -206,7 +206,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 		private SiLAReturnValue CreateReturnValueToDevice() {
 			SiLAReturnValue silaReturnValue = new SiLAReturnValue();
 			// Every reply reports Success with zero duration, whatever the event carried.
-			silaReturnValue.returnCode = (int)SiLAReturnCode.Success;
+			silaReturnValue.returnCode = SiLAReturnCodes.Success;
 			silaReturnValue.message = SiLAReturnCodes.SiLAReturnCodeToMessageMapping[silaReturnValue.returnCode];
 			silaReturnValue.duration = Duration.FromSeconds(0).GetISO8601Duration();
 			// deviceClass is 0 unless assigned; this class never assigns it.

@@ -98,7 +98,7 @@ namespace Quasavel.SiLA.ServiceConsumer
         {
             ThrowIfDisposed();
             ThrowIfNotConnected();
-            return Execute(command, TimeSpan.FromMilliseconds(-1));
+            return Execute(command, Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>
@@ -134,8 +134,8 @@ namespace Quasavel.SiLA.ServiceConsumer
                 commandsToWaitFor.TryRemove(command.RequestId, out _);
                 throw;
             }
-            // if command.SyncReturnValue.ReturnCode != 2 => Command already finished as SiLASyncCommand
-            if (command.SyncReturnValue.returnCode != 2)
+            // if command.SyncReturnValue.ReturnCode != AsynchronousCommandAccepted => Command already finished as SiLASyncCommand
+            if (command.SyncReturnValue.returnCode != SiLAReturnCodes.AsynchronousCommandAccepted)
             {
                 commandsToWaitFor.TryRemove(command.RequestId, out command);
             }
@@ -144,7 +144,7 @@ namespace Quasavel.SiLA.ServiceConsumer
 
         public SiLAReturnValue WaitForExecutionFinished(ISiLACommand command)
         {
-            return WaitForExecutionFinished(command, TimeSpan.FromMilliseconds(-1));
+            return WaitForExecutionFinished(command, Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>
