@@ -167,8 +167,7 @@ namespace Quasavel.SiLA.ServiceConsumer
                 {
                     if (commandsToWaitFor[command.RequestId].AsyncReturnValue != null)
                     {
-                        ISiLACommand removedCommand;
-                        commandsToWaitFor.TryRemove(command.RequestId, out removedCommand);
+                        commandsToWaitFor.TryRemove(command.RequestId, out _);
                         return command.AsyncReturnValue;
                     }
                 }

@@ -129,7 +129,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 		/// <param name="wsdlFilePath">The path to wsdl file.</param>
 		/// <returns></returns>
 		private MetadataSet ImportWsdl(string wsdlFilePath) {
-			System.Web.Services.Description.ServiceDescription serviceDescription = new System.Web.Services.Description.ServiceDescription();
+			System.Web.Services.Description.ServiceDescription serviceDescription;
 
 			using (XmlReader reader = XmlReader.Create(wsdlFilePath)) {
 				// Reads one document only; its imports are not resolved.
@@ -232,8 +232,7 @@ namespace Quasavel.SiLA.ServiceConsumer {
 			compilerParameters.TreatWarningsAsErrors = true;
 			compilerParameters.WarningLevel = 4;
 
-			CompilerResults compilerResults = new CompilerResults(new TempFileCollection());
-			compilerResults = codeProvider.CompileAssemblyFromDom(compilerParameters, codeCompileUnit);
+			CompilerResults compilerResults = codeProvider.CompileAssemblyFromDom(compilerParameters, codeCompileUnit);
 			if (compilerResults.Errors.HasErrors) {
 				throw new InvalidOperationException(String.Format("Code compilation has errors: {0}", String.Join(Environment.NewLine, compilerResults.Errors.Cast<CompilerError>())));
 			}
