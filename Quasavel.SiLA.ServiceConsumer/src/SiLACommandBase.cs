@@ -90,16 +90,16 @@ namespace Quasavel.SiLA.ServiceConsumer {
 		/// Throws if an parameter is not matching the regular needs.
 		/// </summary>
 		/// <param name="parameters">The parameters.</param>
-		/// <param name="expextedParameterName">The parameter name which is expected in the parameters to make it an regular command e.g. requestId.</param>
-		/// <param name="expextedType">The type of the expected parameter.</param>
+		/// <param name="expectedParameterName">The parameter name which is expected in the parameters to make it an regular command e.g. requestId.</param>
+		/// <param name="expectedType">The type of the expected parameter.</param>
 		/// <exception cref="System.ArgumentException">Thrown if there is no parameter which matches.</exception>
-		protected void ThrowIfParameterWrong(ParameterInfo[] parameters, string expextedParameterName, Type expextedType) {
+		protected void ThrowIfParameterWrong(ParameterInfo[] parameters, string expectedParameterName, Type expectedType) {
 			// Both name and exact type must match; a requestId declared as long or int? fails the
 			// check.
-			ParameterInfo parameterInfo = parameters.SingleOrDefault(p => p.Name == expextedParameterName && p.ParameterType == expextedType);
+			ParameterInfo parameterInfo = parameters.SingleOrDefault(p => p.Name == expectedParameterName && p.ParameterType == expectedType);
 
 			if (parameterInfo == null) {
-				throw new ArgumentException(string.Concat("One parameter needs to be ", expextedParameterName, " (", expextedType, ")"));
+				throw new ArgumentException(string.Concat("One parameter needs to be ", expectedParameterName, " (", expectedType, ")"));
 			}
 		}
 
