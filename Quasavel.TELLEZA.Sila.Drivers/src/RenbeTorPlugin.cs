@@ -310,9 +310,9 @@ namespace Quasavel.TELLEZA.Sila.Drivers
             doc.AppendChild(parmSet);
             parmSet.AppendChild(CreateParameterNode(doc, "Profile", profileName, "String"));
             parmSet.AppendChild(CreateParameterNode(doc, "CameraTriggerMode", _cameraTriggerMode.ToString(), "Integer"));
-            foreach (string s in _codeMaskList)
+            foreach (string codeMask in _codeMaskList)
             {
-                parmList.AppendChild(CreateParameterNode(doc, "CodeMask", s, "String"));
+                parmList.AppendChild(CreateParameterNode(doc, "CodeMask", codeMask, "String"));
             }
             parmSet.AppendChild(parmList);
 
@@ -440,12 +440,12 @@ namespace Quasavel.TELLEZA.Sila.Drivers
 
                 AnalysePictureParameter parameter = new AnalysePictureParameter();
                 char[] delimeterChars = { '=' };
-                foreach (string s in _codeMaskList)
+                foreach (string codeMask in _codeMaskList)
                 {
-                    string[] splitArr = s.Split(delimeterChars, 2);
+                    string[] splitArr = codeMask.Split(delimeterChars, 2);
                     if (splitArr.Length != 2)
                     {
-                        Log.Error("Reject invalid entry in code mask list: '{0}'", s);
+                        Log.Error("Reject invalid entry in code mask list: '{0}'", codeMask);
                     }
                     else
                     {
@@ -457,15 +457,15 @@ namespace Quasavel.TELLEZA.Sila.Drivers
 
                 if (_objController.Document.CodeIdentification != null)
                 {
-                    CodeGroup cg = _objController.Document.CodeIdentification.FindCodeGroup("Side");
-                    if (cg != null)
+                    CodeGroup codeGroup = _objController.Document.CodeIdentification.FindCodeGroup("Side");
+                    if (codeGroup != null)
                     {
                         //Rack barcode is on the side of barcode tube rack.
                         string rackBarcodes = "";
-                        foreach (Code c in cg.CodeItems)
+                        foreach (Code code in codeGroup.CodeItems)
                         {
                             if (rackBarcodes.Length > 0) rackBarcodes += "\n";
-                            rackBarcodes += c.CodeValue;
+                            rackBarcodes += code.CodeValue;
                         }
                         rackBarcode = rackBarcodes;
                     }
@@ -509,12 +509,12 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                 
                 AnalysePictureParameter parameter = new AnalysePictureParameter();
                 char[] delimeterChars = { '=' };
-                foreach (string s in _codeMaskList)
+                foreach (string codeMask in _codeMaskList)
                 {
-                    string[] splitArr = s.Split(delimeterChars, 2);
+                    string[] splitArr = codeMask.Split(delimeterChars, 2);
                     if (splitArr.Length != 2)
                     {
-                        Log.Error("Reject invalid entry in code mask list: '{0}'", s);
+                        Log.Error("Reject invalid entry in code mask list: '{0}'", codeMask);
                     }
                     else
                     {
@@ -575,16 +575,16 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                     {
                         throw new ApplicationException("Action cancelled");
                     }
-                    int ec = _objController.TakePictureAwaitCompletion();
+                    int errorCode = _objController.TakePictureAwaitCompletion();
 
                     if (_objController.IsCanceled)
                     {
                         throw new ApplicationException("Action cancelled");
                     }
 
-                    if (ec != 0)
+                    if (errorCode != 0)
                     {
-                        throw new EasyCodeException(ec, _objController.GetErrorMessage(ec));
+                        throw new EasyCodeException(errorCode, _objController.GetErrorMessage(errorCode));
                     }
                 }
                 else
@@ -669,28 +669,28 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                 RackCodeResult rackCodeResult = new RackCodeResult();
                 if (doc.CodeIdentification != null)
                 {
-                    CodeGroup cg = doc.CodeIdentification.FindCodeGroup("Side");
-                    if (cg != null)
+                    CodeGroup codeGroup = doc.CodeIdentification.FindCodeGroup("Side");
+                    if (codeGroup != null)
                     {
-                        rackCodeResult.SideCode = cg;
+                        rackCodeResult.SideCode = codeGroup;
                     }
-                    cg = doc.CodeIdentification.FindCodeGroup("BottomTL");
-                    if (cg != null)
+                    codeGroup = doc.CodeIdentification.FindCodeGroup("BottomTL");
+                    if (codeGroup != null)
                     {
-                        rackCodeResult.BottomCodeTL = cg;
+                        rackCodeResult.BottomCodeTL = codeGroup;
                     }
-                    cg = doc.CodeIdentification.FindCodeGroup("BottomBR");
-                    if (cg != null)
+                    codeGroup = doc.CodeIdentification.FindCodeGroup("BottomBR");
+                    if (codeGroup != null)
                     {
-                        rackCodeResult.BottomCodeBR = cg;
+                        rackCodeResult.BottomCodeBR = codeGroup;
                     }
                     rackCodesXml = XmlSerializerHelper.SerializeToXmlString<RackCodeResult>(rackCodeResult, false, false);
 
                     TubeCodeResult tubeCodeResult = new TubeCodeResult();
-                    cg = doc.CodeIdentification.FindCodeGroup("Tubes");
-                    if (cg != null)
+                    codeGroup = doc.CodeIdentification.FindCodeGroup("Tubes");
+                    if (codeGroup != null)
                     {
-                        tubeCodeResult.TubeCode = cg;
+                        tubeCodeResult.TubeCode = codeGroup;
                     }
                     tubeCodesXml = XmlSerializerHelper.SerializeToXmlString<TubeCodeResult>(tubeCodeResult, false, false);
 
@@ -767,10 +767,10 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                         throw new ApplicationException("Action cancelled");
                     }
 
-                    int ec = _objController.TakePictureAwaitCompletion();
-                    if (ec != 0)
+                    int errorCode = _objController.TakePictureAwaitCompletion();
+                    if (errorCode != 0)
                     { 
-                        throw new EasyCodeException(ec, _objController.GetErrorMessage(ec)); 
+                        throw new EasyCodeException(errorCode, _objController.GetErrorMessage(errorCode)); 
                     }
                 }
                 if (_objController.IsCanceled)
