@@ -335,22 +335,22 @@ namespace Quasavel.TELLEZA.Sila.Drivers
             Log.Debug("> SetParameters requestId={0}, lockId='{1}', paramsXml=\n\t'{2}')",
                 silaContext.CurrentRequestId, silaContext.CurrentLockId, paramsXML);
             
-            List<String> _parameterNames = null;
-            List<String> _parameterValues = null;
+            List<String> parameterNames = null;
+            List<String> parameterValues = null;
             
             List<string> codeMaskList = null;
             string profileName = "";
             string cameraTriggerModeString = "";
             List<string> codeMaskStringList = new List<string>();
 
-            if (ExtractXMLData(paramsXML, out _parameterNames, out _parameterValues))
+            if (ExtractXMLData(paramsXML, out parameterNames, out parameterValues))
             {
                 try
                 {
                     /*
                      * Profile (string)
                      */
-                    if (GetStringValue("Profile", _parameterNames, _parameterValues, ref profileName))
+                    if (GetStringValue("Profile", parameterNames, parameterValues, ref profileName))
                     {
                         string profilePath = ReaderProfileFile.NameToPath(profileName);
                         try
@@ -365,7 +365,7 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                     /*
                     * CameraTriggerMode (string)
                     */
-                    if (GetStringValue("CameraTriggerMode", _parameterNames, _parameterValues, ref cameraTriggerModeString))
+                    if (GetStringValue("CameraTriggerMode", parameterNames, parameterValues, ref cameraTriggerModeString))
                     {
                         CameraTriggerMode cameraTriggerMode;
                         if (Enum.TryParse<CameraTriggerMode>(cameraTriggerModeString, out cameraTriggerMode))
@@ -380,7 +380,7 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                     /*
                      * CodeMask (string) list: 'groupname=Mask'
                      */
-                    if (GetStringValues("CodeMask", _parameterNames, _parameterValues, ref codeMaskStringList)
+                    if (GetStringValues("CodeMask", parameterNames, parameterValues, ref codeMaskStringList)
                         && codeMaskStringList.Count > 0)
                     {
                         codeMaskList = new List<string>();
@@ -439,10 +439,10 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                 }
 
                 AnalysePictureParameter parameter = new AnalysePictureParameter();
-                char[] delimeterChars = { '=' };
+                char[] delimiterChars = { '=' };
                 foreach (string codeMask in _codeMaskList)
                 {
-                    string[] splitArr = codeMask.Split(delimeterChars, 2);
+                    string[] splitArr = codeMask.Split(delimiterChars, 2);
                     if (splitArr.Length != 2)
                     {
                         Log.Error("Reject invalid entry in code mask list: '{0}'", codeMask);
@@ -508,10 +508,10 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                 }
                 
                 AnalysePictureParameter parameter = new AnalysePictureParameter();
-                char[] delimeterChars = { '=' };
+                char[] delimiterChars = { '=' };
                 foreach (string codeMask in _codeMaskList)
                 {
-                    string[] splitArr = codeMask.Split(delimeterChars, 2);
+                    string[] splitArr = codeMask.Split(delimiterChars, 2);
                     if (splitArr.Length != 2)
                     {
                         Log.Error("Reject invalid entry in code mask list: '{0}'", codeMask);
@@ -736,21 +736,21 @@ namespace Quasavel.TELLEZA.Sila.Drivers
 
             try
             {
-                bool hasCamera = false;
+                bool useCamera = false;
                 if (string.Compare("Camera", pictureSource, true) == 0)
                 {
-                    hasCamera = true;
+                    useCamera = true;
                 }
                 else if (string.Compare("Present", pictureSource, true) == 0)
                 {
-                    hasCamera = false;
+                    useCamera = false;
                 }
                 else
                 {
                     throw new ArgumentException(string.Format("Argument '{0}' is not a valid PictureSource. Valid values are 'camera', 'present'", pictureSource), "pictureSource");
                 }
 
-                if (hasCamera)
+                if (useCamera)
                 {
                     _objController.SetCanceled(false);
                     _objController.OpenCamera(true);
