@@ -651,9 +651,7 @@ namespace Quasavel.TELLEZA.Sila.Drivers
                 Quasavel.CodeReader.Core.Communication.BarcodeMasksString.Parse(barcodeGroupsAndMasks, out names, out masks);
                 for(int i = 0; i < names.Count; i++)
                 {
-                    string name = names[i];
-                    string mask = masks[i];
-                    parameter.BarcodeReadingParameter.AddCodeMask(name, mask);
+                    parameter.BarcodeReadingParameter.AddCodeMask(names[i], masks[i]);
                 }
                 parameter.PictureSource = ((cameraTriggerModeEnum == CameraTriggerMode.Immediate) ? PictureSource.ImmediateAnalyse : PictureSource.WaitForAnalyse);
 
