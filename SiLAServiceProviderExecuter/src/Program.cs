@@ -61,14 +61,14 @@ namespace SiLAServiceProviderExecuter
             // included, are aborted, and later devices are never hosted.
             try
             {
-                foreach (SiLADeviceInstanceConfiguration sila in serviceProvidersConfig.DeviceInstances)
+                foreach (SiLADeviceInstanceConfiguration deviceConfig in serviceProvidersConfig.DeviceInstances)
                 {
                     // Rewrites the configured relative path in place to sit under the executable's
                     // directory, e.g. "Plugins\Dev.dll" becomes "<exeDir>\Plugins\Dev.dll".
-                    sila.PluginDllPath = assemblyPath + "\\" + sila.PluginDllPath;
+                    deviceConfig.PluginDllPath = assemblyPath + "\\" + deviceConfig.PluginDllPath;
                 
-                    var hosting = new SiLAServiceProviderHosting(sila.UrlName);
-                    var host = hosting.CreateHost(sila, Environment.MachineName, 1024);
+                    var hosting = new SiLAServiceProviderHosting(deviceConfig.UrlName);
+                    var host = hosting.CreateHost(deviceConfig, Environment.MachineName, 1024);
                 
                     // The host is added to the list before Open, so a failed Open is aborted too.
                     ret.Add(host);
