@@ -93,7 +93,7 @@ namespace SiLAServiceProviderExecuter
         /// Loads the <see cref="SiLAServiceProviderConfiguration"/> from the given file.
         /// </summary>
         /// <param name="assemblyPath">
-        /// The path to the configuration file.
+        /// The folder of the executable, which holds the configuration file.
         /// </param>
         /// <returns>the <see cref="SiLAServiceProviderConfiguration"/>.</returns>
         private static SiLAServiceProviderConfiguration LoadConfigurationFile(string assemblyPath)
