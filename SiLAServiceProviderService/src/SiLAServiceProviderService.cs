@@ -63,15 +63,15 @@ namespace SiLAServiceProviderService
             // re-load the plugin assemblies (install paths can change)
             try
             {
-                foreach (SiLADeviceInstanceConfiguration d in config.DeviceInstances)
+                foreach (SiLADeviceInstanceConfiguration deviceConfig in config.DeviceInstances)
                 {
                     // convert the plugin path to an absolute path for reloading
-                    d.PluginDllPath = assemblyPath + @"\" + d.PluginDllPath;
+                    deviceConfig.PluginDllPath = assemblyPath + @"\" + deviceConfig.PluginDllPath;
 
-                    SiLAServiceProviderHosting serviceProvider = new SiLAServiceProviderHosting(d.UrlName);
+                    SiLAServiceProviderHosting serviceProvider = new SiLAServiceProviderHosting(deviceConfig.UrlName);
 
                     // create the service host
-                    ServiceHost serviceHost = serviceProvider.CreateHost(d, Environment.MachineName, 1024);
+                    ServiceHost serviceHost = serviceProvider.CreateHost(deviceConfig, Environment.MachineName, 1024);
                     // Added before being opened, so a host whose Open throws is aborted below too.
                     serviceHosts.Add(serviceHost);
                     serviceHost.Open();
