@@ -107,7 +107,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 
             // Code 2 is the default for the sync stage; it holds unless the state check or the
             // callback replaces it.
-            silaContext.SetReturnCodeAndMessage(2);
+            silaContext.SetReturnCodeAndMessage(SiLAReturnCodes.AsynchronousCommandAccepted);
 
             return silaContext;
         }
@@ -198,7 +198,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
             var silaContext = new AsyncCallbackSiLAContext(RequestId, LockId, this.Context.DriverConfiguration, this.Context.StateMachineInfo);
 
             // Code 3 is the default for the async stage unless the callback changes it.
-            silaContext.SetReturnCodeAndMessage(3);
+            silaContext.SetReturnCodeAndMessage(SiLAReturnCodes.AsynchronousCommandHasFinished);
 
             this.IsAsyncPartExecutionUnrecoverableErrorOccured = !this.InvokeSiLAExtensionCallback(this.AsyncCallbackMethodInfo, silaContext);
 
@@ -282,7 +282,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
             }
             else
             {
-                silaContext.ReturnCode = 1000000;
+                silaContext.ReturnCode = SiLAReturnCodes.FatalError;
             }
             
             return isSuccess;

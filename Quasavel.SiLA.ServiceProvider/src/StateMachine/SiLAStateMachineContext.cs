@@ -398,12 +398,12 @@ namespace Quasavel.SiLA.ServiceProvider.StateMachine
             // reports return code 6, not 5.
             bool containsError = false;
 
-            int returnCode = 2; // <-- Return code = 'OK'
+            int returnCode = SiLAReturnCodes.AsynchronousCommandAccepted;
 
             // Check request ID
             if (!CheckRequestId(command.RequestId))
             {
-                returnCode = 6; // <-- Return code = <request ID>
+                returnCode = SiLAReturnCodes.ErrorOnRequestId;
                 containsError = true;
             }
             else
@@ -411,7 +411,7 @@ namespace Quasavel.SiLA.ServiceProvider.StateMachine
                 // Check lock ID; GetStatus carries none and is answered whoever holds the lock
                 if (!(command is IGetStatusCommand) && !CheckLockId(command.LockId))
                 {
-                    returnCode = 5; // <-- Return code = [lock ID]
+                    returnCode = SiLAReturnCodes.ErrorOnLockId;
                     containsError = true;
                 }
             }
