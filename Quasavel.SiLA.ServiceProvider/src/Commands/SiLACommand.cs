@@ -69,13 +69,13 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
             // code and no callback is invoked.
             if (SyncExecuteExtensionAllowed(silaContext))
             {
-                SyncExecuteCommandSpecifcPart(silaContext);
+                SyncExecuteCommandSpecificPart(silaContext);
             }
 
             return silaContext.CreateResponse();
         }
 
-        private void SyncExecuteCommandSpecifcPart(SyncCallbackSiLAContext silaContext)
+        private void SyncExecuteCommandSpecificPart(SyncCallbackSiLAContext silaContext)
         {
             if (SyncIsCommandExecutionAllowed(silaContext))
             {
@@ -251,7 +251,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 
                 callbackMethodInfo.Invoke(CallbackMethodsObject, param);
 
-                this.LogReturnedFromFromCallback(callbackMethodInfo);
+                this.LogReturnedFromCallback(callbackMethodInfo);
             }
             catch (TargetInvocationException targetInvocationException)
             {
@@ -338,7 +338,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
             LogCallbackInvoke("entering callback", methodInfo);
         }
 
-        protected void LogReturnedFromFromCallback(MethodInfo methodInfo)
+        protected void LogReturnedFromCallback(MethodInfo methodInfo)
         {
             LogCallbackInvoke("returned from callback", methodInfo);
         }
