@@ -23,19 +23,19 @@ namespace Quasavel.SiLA.ServiceProvider.Plugin.CallbackSyntaxCheck
 		public override void CheckCallbacksSyntax(IEnumerable<MethodInfo> methodInfos)
 		{
 			string actualMethodName;
-			MethodInfo expectedMethods;
+			MethodInfo expectedMethod;
 			foreach (MethodInfo actualMethod in methodInfos)
 			{
 				actualMethodName = actualMethod.Name;
 				// GetMethod by name throws AmbiguousMatchException if the interface has overloads
 				// of that name.
-				expectedMethods = specificationInterface.GetMethod(actualMethodName);
-				if (expectedMethods == null)
+				expectedMethod = specificationInterface.GetMethod(actualMethodName);
+				if (expectedMethod == null)
 				{
 					PluginLoader.HandleError(string.Format("The method {0} is not allowed according to the specification {1}.", actualMethodName, specificationInterface.Name));
 					continue;
 				}
-				CheckMethodParametersConformity(expectedMethods, actualMethod);
+				CheckMethodParametersConformity(expectedMethod, actualMethod);
 			}
 		}
 	}
