@@ -30,11 +30,11 @@ namespace Quasavel.SiLA.ServiceProvider
             get { return extensionMethodTypes; }
         }
 
-        public IEnumerable<MethodInfo> GetCallbacks(MethodInfo[] methodInfos, CommandSet commandType, CallbackType callbackType)
+        public IEnumerable<MethodInfo> GetCallbacks(MethodInfo[] methodInfos, CommandSet commandSet, CallbackType callbackType)
         {
             return methodInfos.Where(methodInfo => methodInfo.GetCustomAttributes(typeof(SiLACommandCallbackAttribute), true)
                                                              .Cast<SiLACommandCallbackAttribute>()
-                                                             .Any(attribute => attribute.CommandSet == commandType && attribute.CallbackType == callbackType));
+                                                             .Any(attribute => attribute.CommandSet == commandSet && attribute.CallbackType == callbackType));
         }
 
         /// <summary>

@@ -20,10 +20,10 @@ namespace Quasavel.SiLA.ServiceProvider.ServiceHosting.DynamicServiceExtension
 		/// get the callbacks matching the command
 		/// </summary>
 		/// <param name="methodInfos">all available methods</param>
-		/// <param name="commandType">the requested command set</param>
+		/// <param name="commandSet">the requested command set</param>
 		/// <param name="callbackType">the requested callback type</param>
 		/// <returns></returns>
-		IEnumerable<MethodInfo> GetCallbacks(MethodInfo[] methodInfos, CommandSet commandType, CallbackType callbackType);
+		IEnumerable<MethodInfo> GetCallbacks(MethodInfo[] methodInfos, CommandSet commandSet, CallbackType callbackType);
 
 		/// <summary>
 		///   Loads all plugins dlls from the specified folder.
