@@ -123,15 +123,15 @@ namespace Quasavel.SiLA.ServiceProvider
             // Builds ChannelFactory<T> for the runtime contract type, because T is not known at
             // compile time.
             var genericType = typeof(ChannelFactory<>).MakeGenericType(this.silaEventReceiverContractType);
-            var obj = Activator.CreateInstance(genericType, new object[] { binding, address});
-            var method = obj.GetType().GetMethod("CreateChannel", new Type[] { });
-            eventReceiverProxy = method.Invoke(obj, null);
+            var channelFactory = Activator.CreateInstance(genericType, new object[] { binding, address});
+            var method = channelFactory.GetType().GetMethod("CreateChannel", new Type[] { });
+            eventReceiverProxy = method.Invoke(channelFactory, null);
             // The factory of the previous receiver is closed with its channel.
             if (eventReceiverChannelFactory != null)
             {
                 eventReceiverChannelFactory.Abort();
             }
-            eventReceiverChannelFactory = (ICommunicationObject)obj;
+            eventReceiverChannelFactory = (ICommunicationObject)channelFactory;
         }
 
         public SiLAReturnValue DataEvent(int requestId, string dataValue)
