@@ -99,7 +99,7 @@ namespace Quasavel.SiLA.ServiceProvider
 
         private CustomBinding CreateBinding()
         {
-            var webBinding = new CustomBinding
+            return new CustomBinding
             {
                 Elements = 
                 {   
@@ -114,8 +114,6 @@ namespace Quasavel.SiLA.ServiceProvider
 
                 }
             };
-
-            return webBinding;
         }
 
         public void CreateClient(Binding binding, EndpointAddress address)

@@ -127,8 +127,7 @@ namespace Quasavel.SiLA.ServiceProvider.Commands
 
             if (customAttributes.Length == 1)
             {
-                var defaultDurationAttribute = (customAttributes[0] as DefaultDurationAttribute);
-                return defaultDurationAttribute.Duration;
+                return (customAttributes[0] as DefaultDurationAttribute).Duration;
             }
 
             return Duration.FromSeconds(0);

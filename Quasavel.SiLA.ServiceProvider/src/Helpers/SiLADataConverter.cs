@@ -59,28 +59,24 @@ namespace Quasavel.SiLA.ServiceProvider.Helpers
         /// </summary>
         internal static SiLAReturnValue CreateResponse(this SyncCallbackSiLAContext silaContext)
         {
-            var returnValue = new SiLAReturnValue()
+            return new SiLAReturnValue()
                               {
                                   duration = silaContext.Duration.GetISO8601Duration(), 
                                   deviceClass = silaContext.DeviceClass, 
                                   returnCode = silaContext.ReturnCode,
                                   message = silaContext.Message
                               };
-
-            return returnValue;
         }
 
         internal static SiLAReturnValue CreateResponse(this AsyncCallbackSiLAContext silaContext, TimeSpan duration)
         {
-            var returnValue = new SiLAReturnValue()
+            return new SiLAReturnValue()
                               {
                                   duration = new Duration(duration).GetISO8601Duration(),
                                   deviceClass = silaContext.DeviceClass,
                                   returnCode = silaContext.ReturnCode,
                                   message = silaContext.Message
                               };
-
-            return returnValue;
         }
     }
 }

@@ -48,9 +48,7 @@ namespace Quasavel.SiLA.ServiceProvider.Utils
 
             // Invoke with a null target works only because the method looked up is static; the
             // target type must have a public static method of that name taking one argument.
-            var retValue = this.targetType.GetMethod(methodName).Invoke(null, new object[] { returnValue });
-
-            return retValue;
+            return this.targetType.GetMethod(methodName).Invoke(null, new object[] { returnValue });
         }
     }
 }
