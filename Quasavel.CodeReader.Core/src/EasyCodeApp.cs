@@ -401,7 +401,7 @@ namespace Quasavel.CodeReader.Core
             Log.Debug("< CameraClose()");
         }
 
-        public void CameraTakePicure()
+        public void CameraTakePicture()
         {
             Log.Debug("> CameraTakePicure()");
             Check(_cameraLastError = _app.Camera_TakePicture());
@@ -649,11 +649,11 @@ namespace Quasavel.CodeReader.Core
             Log.Debug("< AnalyseCodeSaveResult out rackId={0}", rackId);
         }
 
-        public void AnalyesCodeExportRackPicture(
+        public void AnalyseCodeExportRackPicture(
             int easyCodeRackId,
             bool saveAsynchron,
             string pictureFileName,
-            string picureFileFormat,
+            string pictureFileFormat,
             bool includeAnalyserDrawings,
             bool cropPicture,
             int pictureSizePercent)
@@ -663,7 +663,7 @@ namespace Quasavel.CodeReader.Core
                     easyCodeRackId,
                     saveAsynchron,
                     pictureFileName,
-                    picureFileFormat,
+                    pictureFileFormat,
                     includeAnalyserDrawings,
                     cropPicture,
                     pictureSizePercent
@@ -992,7 +992,7 @@ namespace Quasavel.CodeReader.Core
             this.CameraOpen(cameraSettings);
             try
             {
-                this.CameraTakePicure();
+                this.CameraTakePicture();
             }
             finally
             {
