@@ -29,7 +29,7 @@ namespace Quasavel.CodeReader.Core
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
         // Predefined EasyCode parameter constants
-        protected const String ParameterName_TubesPositionDirecton = "[Tubes].Labware.PositionDirection";
+        protected const String ParameterName_TubesPositionDirection = "[Tubes].Labware.PositionDirection";
 
         /// <summary>
         /// Throws InvalidEnumArgumentException for any value outside the three known directions,
@@ -56,7 +56,7 @@ namespace Quasavel.CodeReader.Core
         internal static string CreateParameter_TubesPositionDirection(PositionDirection positionDirection)
         {
             // Builds a full entry such as "[Tubes].Labware.PositionDirection=LeftToRight".
-            return ParameterName_TubesPositionDirecton + "=" + MapPositionDirectionToParameterValue(positionDirection);
+            return ParameterName_TubesPositionDirection + "=" + MapPositionDirectionToParameterValue(positionDirection);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Quasavel.CodeReader.Core
                 String parameter = arrayBarcodeReadingParameter[i];
                 // This is a prefix match, so a longer parameter name that starts with the same
                 // text would also match.
-                if (parameter.StartsWith(ParameterName_TubesPositionDirecton))
+                if (parameter.StartsWith(ParameterName_TubesPositionDirection))
                 {
                     ParsePositionDirection(parameter, ref value);
                     break;
@@ -96,9 +96,9 @@ namespace Quasavel.CodeReader.Core
                 for (int i = 0; i < parameterList.Length; i++)
                 {
                     String parameter = parameterList[i];
-                    if (parameter.StartsWith(ParameterName_TubesPositionDirecton))
+                    if (parameter.StartsWith(ParameterName_TubesPositionDirection))
                     {
-                        parameterList[i] = ParameterName_TubesPositionDirecton + "=" + newPositionDirectionValue; ;
+                        parameterList[i] = ParameterName_TubesPositionDirection + "=" + newPositionDirectionValue;
                         found = true;
                         break;
                     }
@@ -116,7 +116,7 @@ namespace Quasavel.CodeReader.Core
                 {
                     parameterList = new String[1];
                 }
-                parameterList[parameterList.Length - 1] = ParameterName_TubesPositionDirecton + "=" + newPositionDirectionValue;
+                parameterList[parameterList.Length - 1] = ParameterName_TubesPositionDirection + "=" + newPositionDirectionValue;
             }
         }
 
