@@ -810,7 +810,7 @@ namespace Quasavel.CodeReader.Core
                 {
                     // Both error numbers switch the trigger LED off before rethrowing. All other
                     // errors leave it as set above.
-                    if (e.ErrorNumber == 14)
+                    if (e.ErrorNumber == ErrorNumber.EasyCode_GrabCameraPictureError)
                     {
                         if (this.CameraHasTriggerButton)
                         {                            
@@ -818,7 +818,7 @@ namespace Quasavel.CodeReader.Core
                         }
                     }
                     else
-                    if (e.ErrorNumber == 19)
+                    if (e.ErrorNumber == ErrorNumber.EasyCode_ExternalCameraTriggerNotActivated)
                     {
                         if (this.CameraHasTriggerButton)
                         {
@@ -852,7 +852,7 @@ namespace Quasavel.CodeReader.Core
                     {
                         // Exceptions that are not EasyCodeException share number 830, the same
                         // number RunProfile uses for them.
-                        _codeReaderDoc.ErrorInfo.ErrorNumber = 830;
+                        _codeReaderDoc.ErrorInfo.ErrorNumber = ErrorNumber.IDReader_Profile_Error;
                         _codeReaderDoc.ErrorInfo.ErrorMessage = e.Message;
                     }
                 }
@@ -1217,7 +1217,7 @@ namespace Quasavel.CodeReader.Core
             {
                 Log.Error("Catch {0}", e.ToString());
                 // Number 831 marks a cancelled run and selects the "canceled" log line below.
-                _codeReaderDoc.ErrorInfo.ErrorNumber = 831;
+                _codeReaderDoc.ErrorInfo.ErrorNumber = ErrorNumber.IDReader_Profile_RunCanceled;
                 _codeReaderDoc.ErrorInfo.ErrorMessage = Properties.Strings.Error_IDReader_Profile_RunCanceled;
             }
             catch (EasyCodeException e)
@@ -1230,16 +1230,16 @@ namespace Quasavel.CodeReader.Core
             {
                 // Exceptions that are neither cancellation nor library errors are reported as 830
                 // with their message.
-                _codeReaderDoc.ErrorInfo.ErrorNumber = 830;
+                _codeReaderDoc.ErrorInfo.ErrorNumber = ErrorNumber.IDReader_Profile_Error;
                 _codeReaderDoc.ErrorInfo.ErrorMessage = e.Message;
             }
             
             switch( this.Document.ErrorInfo.ErrorNumber )
             {
-                case 0:
+                case ErrorNumber.Succeeded:
                     _appLog.Info(string.Format("Picture decoded in {0:F1} seconds.", Document.DocumentProperties.DecodeDuration));
                 break;
-                case 831:
+                case ErrorNumber.IDReader_Profile_RunCanceled:
                     _appLog.Error(string.Format("Picture decoding canceled."));
                 break;
                 default:
@@ -1644,10 +1644,10 @@ namespace Quasavel.CodeReader.Core
                                 // Side codes with error 106 are rewritten to 823 with the
                                 // "expected code not detected" text, so the rack code reports a
                                 // missing code.
-                                var decodedSideCodeWithError = groupSide.CodeItems.Where(p => p.Error == 106);
+                                var decodedSideCodeWithError = groupSide.CodeItems.Where(p => p.Error == ErrorNumber.EasyCode_Barcode_NoCodeDetected);
                                 foreach (Data.Code c in decodedSideCodeWithError)
                                 {
-                                    c.Error = 823;
+                                    c.Error = ErrorNumber.IDReader_Barcode_ExpectedCodeNotDetected;
                                     c.ErrorMessage = Properties.Strings.Error_IDReader_Barcode_ExpectedCodeNotDetected;
                                 }
                             }
@@ -1669,7 +1669,7 @@ namespace Quasavel.CodeReader.Core
                         // If no orientation is determined 
                         //   there is no need to continue reading the rack.
                         Document.RackOrientation = PositionDirection.None;
-                        Document.ErrorInfo.ErrorNumber = 820;
+                        Document.ErrorInfo.ErrorNumber = ErrorNumber.IDReader_RackOrientation_Undefined;
                         Document.ErrorInfo.ErrorMessage = Properties.Strings.Error_IDReader_RackOrientation_Undefined;
                         Log.Debug("< RunProfile_AnalysePicture");
                         return;
@@ -1703,7 +1703,7 @@ namespace Quasavel.CodeReader.Core
                         if ((codeBottomTLCode != null) && (codeBottomBRCode != null) &&
                             (codeBottomTLCode.Error == 0) && (codeBottomBRCode.Error == 0))
                         {
-                            this.Document.ErrorInfo.ErrorNumber = 822;
+                            this.Document.ErrorInfo.ErrorNumber = ErrorNumber.IDReader_BothBottomCodesDetected;
                             this.Document.ErrorInfo.ErrorMessage = Properties.Strings.Error_IDReader_BothBottomCodesDetected;
                             // Returning here skips tube decoding. The document carries error 822,
                             // while the orientation status is already Completed.
@@ -2614,7 +2614,7 @@ namespace Quasavel.CodeReader.Core
                         // For any error other than 103, a non-empty read value is appended to the
                         // message, then cleared. A failed position therefore always has an empty
                         // CodeValue.
-                        if (!string.IsNullOrEmpty(code.CodeValue) && (dbRecordContainer.Error != 103))
+                        if (!string.IsNullOrEmpty(code.CodeValue) && (dbRecordContainer.Error != ErrorNumber.EasyCode_Barcode_MoreThanOneCodeFound))
                         {
                             // Barcode was decoded, but format does not fit format mask defined for this container
                             code.ErrorMessage = code.ErrorMessage + " (Last read barcode: '" + code.CodeValue + "')";
