@@ -1974,7 +1974,7 @@ namespace Quasavel.CodeReader.Core
                 }
 
                 // Rack orientation fixed
-                if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, 1, 2))
+                if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, (int)LabwareOrientationMethod.FixOrientationTopLeft, (int)LabwareOrientationMethod.FixOrientationBottomRight))
                 {
                     LabwareOrientationMethod rackOrientationMethodId = (LabwareOrientationMethod)rackOrientationMethod.Id;
                     switch (rackOrientationMethodId)
@@ -1991,7 +1991,7 @@ namespace Quasavel.CodeReader.Core
                 }
                 else
                     // Side code detected or error
-                    if (this.CurrentRackType.HasSideCode && (rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, 3, 4))
+                    if (this.CurrentRackType.HasSideCode && (rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, (int)LabwareOrientationMethod.SideCodeA1TopLeft, (int)LabwareOrientationMethod.SideCodeA1BottomRight))
                     {
                         var codeGroup = codeIdentification.FindCodeGroup("Side");
                         // A missing Side group or an empty group sets nothing and falls through to
@@ -2031,7 +2031,7 @@ namespace Quasavel.CodeReader.Core
                     }
                     else
                         // Bottom code detected or error
-                        if (this.CurrentRackType.HasBottomCode && (rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, 5, 5))
+                        if (this.CurrentRackType.HasBottomCode && (rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, (int)LabwareOrientationMethod.BottomCode, (int)LabwareOrientationMethod.BottomCode))
                         {
                             Code firstTopLeftCode = null;
                             Code firstBottomRightCode = null;
@@ -2074,7 +2074,7 @@ namespace Quasavel.CodeReader.Core
                         }
                         else
                             // Tube orientation evaluated during code reading process
-                            if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, 6, 6))
+                            if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, (int)LabwareOrientationMethod.Contour, (int)LabwareOrientationMethod.Contour))
                             {
                                 // Relies on the labware identification success result of this run.
                                 if (labwareIdentification.SuccessResult.LabwareOrientationIdentified)
@@ -2095,7 +2095,7 @@ namespace Quasavel.CodeReader.Core
                             }
                             else
                                 // Ask the user to decide
-                                if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, 100, 100))
+                                if ((rackOrientationMethod != null) && this.CheckRange(rackOrientationMethod.Id, (int)LabwareOrientationMethod.AskOperator, (int)LabwareOrientationMethod.AskOperator))
                                 {
                                     // The caller passes None, so the user is asked unless an
                                     // earlier step already set an orientation.
