@@ -1502,31 +1502,31 @@ namespace Quasavel.CodeReader.Core
                 // because codeReadingSettings contains a rack template point to detect the
                 // bottom code (EasyCodeReaderX_XRack_BottomRight_Code_Symbology.xml)
 
-                BarcodeReadingParameter barcodeReadingParameter = new BarcodeReadingParameter();
+                BarcodeReadingParameter rackReadingParameter = new BarcodeReadingParameter();
                 // The first pass reads only side and bottom codes, with tubes off. The second pass
                 // reads only tubes. The two lists are filled in parallel below.
-                barcodeReadingParameter.AddGroup("Tubes", false);
+                rackReadingParameter.AddGroup("Tubes", false);
 
-                BarcodeReadingParameter barcodeReadingParameter2 = new BarcodeReadingParameter();
-                barcodeReadingParameter2.AddGroup("Tubes", true);
+                BarcodeReadingParameter tubeReadingParameter = new BarcodeReadingParameter();
+                tubeReadingParameter.AddGroup("Tubes", true);
 
                 if (this.CurrentRackType.HasSideCode)
-                    barcodeReadingParameter2.AddGroup("Side", false);
+                    tubeReadingParameter.AddGroup("Side", false);
                 if (this.CurrentRackType.HasBottomCode)
                 {
-                    barcodeReadingParameter2.AddGroup("BottomBR", false);
-                    barcodeReadingParameter2.AddGroup("BottomTL", false);
+                    tubeReadingParameter.AddGroup("BottomBR", false);
+                    tubeReadingParameter.AddGroup("BottomTL", false);
 
                     // Bottom groups are switched on by decodeBottomCode in the first pass only.
                     // The second pass always carries them switched off.
-                    barcodeReadingParameter.AddGroup("BottomTL", decodeBottomCode);
-                    barcodeReadingParameter.AddGroup("BottomBR", decodeBottomCode);
+                    rackReadingParameter.AddGroup("BottomTL", decodeBottomCode);
+                    rackReadingParameter.AddGroup("BottomBR", decodeBottomCode);
                 }
 
                 if (this.CurrentRackType.HasSideCode)
                 {
-                    barcodeReadingParameter2.AddGroup("Side", false);
-                    barcodeReadingParameter.AddGroup("Side", decodeSideCode);
+                    tubeReadingParameter.AddGroup("Side", false);
+                    rackReadingParameter.AddGroup("Side", decodeSideCode);
                 }
 
                 bool codeMaskedUsedAlready = false;
@@ -1535,8 +1535,8 @@ namespace Quasavel.CodeReader.Core
                 if ((this.Parameter.BarcodeReadingParameter != null) && (this.Parameter.BarcodeReadingParameter.CodeMasks.Count != 0))
                 {
                     codeMaskedUsedAlready = true;
-                    barcodeReadingParameter.CodeMasks.AddRange(this.Parameter.BarcodeReadingParameter.CodeMasks);
-                    barcodeReadingParameter2.CodeMasks.AddRange(this.Parameter.BarcodeReadingParameter.CodeMasks);
+                    rackReadingParameter.CodeMasks.AddRange(this.Parameter.BarcodeReadingParameter.CodeMasks);
+                    tubeReadingParameter.CodeMasks.AddRange(this.Parameter.BarcodeReadingParameter.CodeMasks);
                 }
 
                 // Only Side Code Mask
@@ -1549,8 +1549,8 @@ namespace Quasavel.CodeReader.Core
                             // The side mask goes into both passes. The bottom mask goes into the
                             // first pass and onto BottomTL only. The tube mask goes into the
                             // second pass only.
-                            barcodeReadingParameter.AddCodeMask("Side", this.CurrentReaderProfileRack.SideCodeSettings.CodeMask);
-                            barcodeReadingParameter2.AddCodeMask("Side", this.CurrentReaderProfileRack.SideCodeSettings.CodeMask);
+                            rackReadingParameter.AddCodeMask("Side", this.CurrentReaderProfileRack.SideCodeSettings.CodeMask);
+                            tubeReadingParameter.AddCodeMask("Side", this.CurrentReaderProfileRack.SideCodeSettings.CodeMask);
                         }
                     }
                 }
@@ -1565,13 +1565,13 @@ namespace Quasavel.CodeReader.Core
                         && (this.CurrentReaderProfileRack.SideCodeSettings.CodeTypes.Count > 0))
                     {
                         // disrupt off set type
-                        barcodeReadingParameter.Parameter.Add("[Side].1DBarCode.Type=off");
+                        rackReadingParameter.Parameter.Add("[Side].1DBarCode.Type=off");
                         // These lines must follow the "off" line: the library reads them in order,
                         // so only the listed types end up on.
                         foreach (string codeType in this.CurrentReaderProfileRack.SideCodeSettings.CodeTypes)
                         {
                             string barcodeTypeNaturalMode = BarcodeTypes.MapToEasyCode(codeType);
-                            barcodeReadingParameter.Parameter.Add(string.Format("[Side].1DBarCode.Type.{0}=on", barcodeTypeNaturalMode));
+                            rackReadingParameter.Parameter.Add(string.Format("[Side].1DBarCode.Type.{0}=on", barcodeTypeNaturalMode));
                         }
                     }
 
@@ -1581,16 +1581,16 @@ namespace Quasavel.CodeReader.Core
                     {
                         case BarcodeChecksumMode.Required:
                             {
-                                barcodeReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=Required");
+                                rackReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=Required");
                             }
                             break;
                         case BarcodeChecksumMode.None:
                             {
-                                barcodeReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=None");
+                                rackReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=None");
                             }
                             break;
                         case BarcodeChecksumMode.Optional:
-                            barcodeReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=Optional");
+                            rackReadingParameter.Parameter.Add("[Side].1DBarCode.CheckSum=Optional");
                             break;
                     }
                 }
@@ -1603,7 +1603,7 @@ namespace Quasavel.CodeReader.Core
                     {
                         if (!string.IsNullOrEmpty(this.CurrentReaderProfileRack.BottomCodeSettings.CodeMask))
                         {
-                            barcodeReadingParameter.AddCodeMask("BottomTL", this.CurrentReaderProfileRack.BottomCodeSettings.CodeMask);
+                            rackReadingParameter.AddCodeMask("BottomTL", this.CurrentReaderProfileRack.BottomCodeSettings.CodeMask);
                         }
                     }
                 }
@@ -1613,7 +1613,7 @@ namespace Quasavel.CodeReader.Core
                 {
                     if (!string.IsNullOrEmpty(this.CurrentReaderProfileRack.TubeCodeSettings.CodeMask))
                     {
-                        barcodeReadingParameter2.AddCodeMask("Tubes", this.CurrentReaderProfileRack.TubeCodeSettings.CodeMask);
+                        tubeReadingParameter.AddCodeMask("Tubes", this.CurrentReaderProfileRack.TubeCodeSettings.CodeMask);
                     }
                 }
 
@@ -1624,21 +1624,21 @@ namespace Quasavel.CodeReader.Core
                 ProcessingStatus status = Core.ProcessingStatus.Failed;
                 try
                 {
-                    CodeIdentification codeIdentification1 = null;
+                    CodeIdentification rackCodeIdentification = null;
 
                     // The first pass runs only when a side or bottom code is needed. Otherwise
                     // Document.CodeIdentification stays null until the tube pass fills it.
                     if (decodeSideCode || decodeBottomCode)
                     {
-                        codeIdentification1 = this.ReadCode(this.CurrentReaderProfileRack.RackType.EasyCodeCodeSettings, barcodeReadingParameter,
+                        rackCodeIdentification = this.ReadCode(this.CurrentReaderProfileRack.RackType.EasyCodeCodeSettings, rackReadingParameter,
                         this.Parameter.Description, labwareIdentificationData);
 
                         // If side code is decoded, but it returned error wrongly expected then 
                         //   set error number and message explicitly. A rack code is expected anyway,
                         //   but has no error, if side code is decoded.
-                        if (codeIdentification1 != null)
+                        if (rackCodeIdentification != null)
                         {
-                            var groupSide = codeIdentification1.FindCodeGroup("Side");
+                            var groupSide = rackCodeIdentification.FindCodeGroup("Side");
                             if (groupSide != null)
                             {
                                 // Side codes with error 106 are rewritten to 823 with the
@@ -1653,7 +1653,7 @@ namespace Quasavel.CodeReader.Core
                             }
                         }
 
-                        Document.CodeIdentification = codeIdentification1;
+                        Document.CodeIdentification = rackCodeIdentification;
                     }
 
                     if (this.IsCanceled) throw new CanceledException();
@@ -1851,24 +1851,24 @@ namespace Quasavel.CodeReader.Core
 
                         EasyCodeParameterList.SetTubesPositionDirection(ref labwareIdentificationData, Document.RackOrientation);
 
-                        CodeIdentification codeIdentification2 = this.ReadCode(this.CurrentReaderProfileRack.RackType.EasyCodeCodeSettings, barcodeReadingParameter2,
+                        CodeIdentification tubeCodeIdentification = this.ReadCode(this.CurrentReaderProfileRack.RackType.EasyCodeCodeSettings, tubeReadingParameter,
                             this.Parameter.Description, labwareIdentificationData);
 
                         // Use side code as rack code, if not explicitly set.
                         if (Document.CodeIdentification == null)
                         {
-                            Document.CodeIdentification = codeIdentification2;
+                            Document.CodeIdentification = tubeCodeIdentification;
                         }
                         else
                         {
                             // Merging: the second pass's rack replaces the first only when it
                             // carries an error. Its groups are appended to those from the first
                             // pass.
-                            if (codeIdentification2.Rack.Error != 0)
+                            if (tubeCodeIdentification.Rack.Error != 0)
                             {
-                                Document.CodeIdentification.Rack = codeIdentification2.Rack;
+                                Document.CodeIdentification.Rack = tubeCodeIdentification.Rack;
                             }
-                            Document.CodeIdentification.CodeGroups.AddRange(codeIdentification2.CodeGroups);
+                            Document.CodeIdentification.CodeGroups.AddRange(tubeCodeIdentification.CodeGroups);
                         }
 
                         // When no error occured during previous detections results can carry an error
