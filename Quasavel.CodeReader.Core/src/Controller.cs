@@ -87,9 +87,9 @@ namespace Quasavel.CodeReader.Core
 
             try
             {
-                var xrackProfile = XElement.Load(fileName);
+                var targetDeviceXml = XElement.Load(fileName);
 
-                var selectedTargetDeviceType = xrackProfile.Descendants("TargetDeviceType").ToList();
+                var selectedTargetDeviceType = targetDeviceXml.Descendants("TargetDeviceType").ToList();
 
                 // Exactly one TargetDeviceType element is required. Zero or several, a missing
                 // file, or a value that is not an enum name all fall back to IDReader.
@@ -1082,10 +1082,10 @@ namespace Quasavel.CodeReader.Core
         {
             Log.Debug("> InvokeTakePictureAsyncFinished( errorCode='{0}')", errorCode);
 
-            TakePictureAsyncFinishedEventHandler blockedTakePictureAsyncFinished = this.TakePictureAsyncFinished;
-            if (blockedTakePictureAsyncFinished != null)
+            TakePictureAsyncFinishedEventHandler handler = this.TakePictureAsyncFinished;
+            if (handler != null)
             {
-                blockedTakePictureAsyncFinished(errorCode);
+                handler(errorCode);
             }
             Log.Debug("< InvokeTakePictureAsyncFinished()");
         }
@@ -1396,11 +1396,11 @@ namespace Quasavel.CodeReader.Core
 
                 // This list is parallel to ReaderProfileRacksCollection. The returned settings
                 // string is mapped back to its rack by index.
-                var arrRackTypesIndex = _readerProfile.ReaderProfileRacksCollection.Select(p => p.RackType.EasyCodeLabwareSettings).ToList();
+                var rackLabwareSettings = _readerProfile.ReaderProfileRacksCollection.Select(p => p.RackType.EasyCodeLabwareSettings).ToList();
 
                 // Returns labwareIdentificationSettings of successul labware identification result
                 LabwareIdentificationResult labwareIdentificationResult =
-                    this.IdentifyLabwareWithSettingsList(arrRackTypesIndex, this.Parameter.Description, false);
+                    this.IdentifyLabwareWithSettingsList(rackLabwareSettings, this.Parameter.Description, false);
 
                 swIdentifyLabware.Stop();
                 Document.DocumentProperties.DecodeDuration += swIdentifyLabware.Elapsed.TotalSeconds;
@@ -1417,7 +1417,7 @@ namespace Quasavel.CodeReader.Core
                 labwareIdentificationData = labwareIdentificationResult.ArrayCodeReadingLabwareData;
                 // FindIndex compares strings, so when two racks share the same settings the first
                 // of them is taken.
-                int index = arrRackTypesIndex.FindIndex(p => p == labwareIdentificationResult.LabwareIdentificationSettings);
+                int index = rackLabwareSettings.FindIndex(p => p == labwareIdentificationResult.LabwareIdentificationSettings);
                 this.CurrentReaderProfileRack = _readerProfile.ReaderProfileRacksCollection[index];
 
                 // The rack location is also determined by the orientation flags!
@@ -2319,12 +2319,12 @@ namespace Quasavel.CodeReader.Core
                 catch
                 {
                 }
-                var blockedUserIntervention = this.UserIntervention;
-                if (blockedUserIntervention != null)
+                var handler = this.UserIntervention;
+                if (handler != null)
                 {
                     // Handlers run synchronously, and the answer is read from eventargs after they
                     // return.
-                    blockedUserIntervention(this, eventargs);
+                    handler(this, eventargs);
                 }
             }
             finally
@@ -2368,10 +2368,10 @@ namespace Quasavel.CodeReader.Core
 
             this.ProcessingStatus = args;
 
-            var blockedProcessingStatusChanged = this.ProcessingStatusChanged;
-            if (blockedProcessingStatusChanged != null)
+            var handler = this.ProcessingStatusChanged;
+            if (handler != null)
             {
-                blockedProcessingStatusChanged(this, args);
+                handler(this, args);
             }
 
             Log.Debug("< InvokeProcessingStatusChanged");
