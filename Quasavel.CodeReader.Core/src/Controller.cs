@@ -287,8 +287,7 @@ namespace Quasavel.CodeReader.Core
 
         public void CheckStartError()
         {
-            int startError = this.StartError;
-            _app.Check(startError);
+            _app.Check(this.StartError);
         }
 
         private int? _startError = null;
@@ -1055,7 +1054,7 @@ namespace Quasavel.CodeReader.Core
                 // Runs the profile on a long-running task so the library's finished-event thread
                 // returns at once. reportResults is true because nothing else would export a
                 // trigger-button run.
-                Task task = Task.Factory.StartNew(() =>
+                Task.Factory.StartNew(() =>
                     {
                         // Run profile on last picture from camera
                         RunProfile(null, parameter, true);
@@ -1070,8 +1069,7 @@ namespace Quasavel.CodeReader.Core
             error = _takePictureError;
             // Checks without blocking. The error is only meaningful when this returns true and no
             // cancel set the event.
-            bool hasPicture = _takePictureEndEvent.WaitOne(0);
-            return hasPicture;
+            return _takePictureEndEvent.WaitOne(0);
         }
 
         public delegate void TakePictureAsyncFinishedEventHandler(int errorCode);

@@ -186,8 +186,7 @@ namespace Quasavel.CodeReader.Core
             get
             {
                 string prgPath = this.ApplicationGetProgramPath();
-                string dir = Path.Combine(prgPath, LabwareIdentificationSettingsRelativeDir);
-                return dir;
+                return Path.Combine(prgPath, LabwareIdentificationSettingsRelativeDir);
             }
         }
 
@@ -196,8 +195,7 @@ namespace Quasavel.CodeReader.Core
             get
             {
                 string prgPath = this.ApplicationGetProgramPath();
-                string dir = Path.Combine(prgPath, LabwareIdentificationDemoSettingsRelativeDir);
-                return dir;
+                return Path.Combine(prgPath, LabwareIdentificationDemoSettingsRelativeDir);
             }
         }
 
@@ -206,8 +204,7 @@ namespace Quasavel.CodeReader.Core
             get
             {
                 string prgPath = this.ApplicationGetProgramPath();
-                string dir = Path.Combine(prgPath, CameraSettingsRelativeDir);
-                return dir;
+                return Path.Combine(prgPath, CameraSettingsRelativeDir);
             }
         }
 
@@ -216,8 +213,7 @@ namespace Quasavel.CodeReader.Core
             get
             {
                 string prgPath = this.ApplicationGetProgramPath();
-                string dir = Path.Combine(prgPath, CodeSettingsRelativeDir);
-                return dir;
+                return Path.Combine(prgPath, CodeSettingsRelativeDir);
             }
         }
 

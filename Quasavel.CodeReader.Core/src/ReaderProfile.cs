@@ -367,8 +367,7 @@ namespace Quasavel.CodeReader.Core
 
         public List<string> GetEasyCodeLabwareIdentificationSettings()
         {
-            var list = ReaderProfileRacksCollection.Select(readerProfileRack => readerProfileRack.RackType.EasyCodeLabwareSettings).ToList();
-            return list;
+            return ReaderProfileRacksCollection.Select(readerProfileRack => readerProfileRack.RackType.EasyCodeLabwareSettings).ToList();
         }
 
         public void Save()
