@@ -1250,7 +1250,7 @@ namespace Quasavel.CodeReader.Core
             // completion, so a listener does not wait forever on a stage that never started. A
             // successful run ends on DecodeCode, which matches no case here, so nothing extra is
             // sent.
-            switch(_lastCompletedProcessingArgs)
+            switch(_lastCompletedProcessingTask)
             {
                 case ProcessingTask.TakePicture:
                     // Decode Rack and Code failed, because picture was not decoded.
@@ -2349,7 +2349,7 @@ namespace Quasavel.CodeReader.Core
             get;
             private set;
         }
-        private ProcessingTask _lastCompletedProcessingArgs = ProcessingTask.Uninitialized;
+        private ProcessingTask _lastCompletedProcessingTask = ProcessingTask.Uninitialized;
         public event EventHandler<ProcessingStatusEventArgs> ProcessingStatusChanged;
 
         protected void InvokeProcessingStatusChanged(ProcessingStatusEventArgs args)
@@ -2361,7 +2361,7 @@ namespace Quasavel.CodeReader.Core
             // Failed notices for the stages that did not run.
             if (args.IsCompleted)
             {
-                _lastCompletedProcessingArgs = args.ProcessingTask;
+                _lastCompletedProcessingTask = args.ProcessingTask;
             }
 
             this.ProcessingStatus = args;
