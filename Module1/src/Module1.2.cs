@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using ch.lorderen.sila.serviceprovider;
+using ch.infoteamsoftware.sila.serviceprovider;
 
 internal unsafe partial class Module1
 {

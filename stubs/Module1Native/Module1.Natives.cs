@@ -4,8 +4,7 @@
 // types. Declarations only, with no body; compiled into Module1.csproj.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using ch.lorderen.sila.serviceprovider;
-using sp = ch.infoteamsoftware.sila.serviceprovider;
+using ch.infoteamsoftware.sila.serviceprovider;
 
 internal unsafe partial class Module1
 {
@@ -41,7 +40,7 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bhw(std.au* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bhx(std.au* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void ckd(std.au* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern sp.cParameter* bkd(sp.cParameter* _First, sp.cParameter* _Last, sp.cParameter* _Dest, std.bl* _Al, int _Cat, std._Nonscalar_ptr_iterator_tag _Tag);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cParameter* bkd(cParameter* _First, cParameter* _Last, cParameter* _Dest, std.bl* _Al, int _Cat, std._Nonscalar_ptr_iterator_tag _Tag);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bvb(std.be* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bvd(std.bg* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern int* bjq(uint _Count, int _Ptr);
@@ -91,6 +90,6 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cet(cString* s, cString* _Right);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cnr(cString* s, cString* _Right);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cod(cString* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern sp.cParameter* byt(sp.cParameter* s, sp.cParameter* _Right);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern sp.bi* bhy(sp.bi* s, sp.bi* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cParameter* byt(cParameter* s, cParameter* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern bi* bhy(bi* s, bi* _Right);
 }
