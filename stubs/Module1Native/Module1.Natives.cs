@@ -1,4 +1,4 @@
-// Stands for the native functions that the decompiled Module1 (Module1.cs, Module1.2.cs) calls but
+// Stands for the native functions that the decompiled Module1 (Module1.cs, Module1.SilaArrays.cs) calls but
 // does not define: the C++ runtime (operator new/delete, memmove), the C++ standard library's string,
 // vector, allocator, iterator and stream-buffer members, and members of the other vendor's native SiLA
 // types. Declarations only, with no body; compiled into Module1.csproj.
