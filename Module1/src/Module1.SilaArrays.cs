@@ -9,32 +9,27 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int CompareString(std.ao* left, std.ao* right)
     {
-        int result = bzt(left, 0u, *(uint*)((byte*)left + 16), dfm(right), bgq(right));
-        return result;
+        return bzt(left, 0u, *(uint*)((byte*)left + 16), dfm(right), bgq(right));
     }
 
     internal static int GetFirstValue(bi* value)
     {
-        int result = *(int*)((byte*)value + 4);
-        return result;
+        return *(int*)((byte*)value + 4);
     }
 
     internal static int GetSecondValue(bi* value)
     {
-        int result = *(int*)((byte*)value + 8);
-        return result;
+        return *(int*)((byte*)value + 8);
     }
 
     internal static double GetFirstDouble(fc* value)
     {
-        double result = *(double*)((byte*)value + 8);
-        return result;
+        return *(double*)((byte*)value + 8);
     }
 
     internal static double GetSecondDouble(fc* value)
     {
-        double result = *(double*)((byte*)value + 16);
-        return result;
+        return *(double*)((byte*)value + 16);
     }
 
     internal static std.eh* InitParameterIterator(std.eh* iterator, cParameter* pointer)
@@ -53,22 +48,19 @@ internal unsafe partial class Module1
             ckd(vector);
         }
 
-        cParameter* result = (cParameter*)(*(byte**)vector + position * 52u);
-        return result;
+        return (cParameter*)(*(byte**)vector + position * 52u);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringEquals(std.ao* left, std.ao* right)
     {
-        bool result = CompareString(left, right) == 0;
-        return result;
+        return CompareString(left, right) == 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringArrayIsValid(cArrayOfString* array)
     {
-        bool result = true;
-        return result;
+        return true;
     }
 
     /// <summary>
@@ -89,8 +81,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int GetStringArrayLength(cArrayOfString* array)
     {
-        int result = *(int*)((byte*)array + 20);
-        return result;
+        return *(int*)((byte*)array + 20);
     }
 
     /// <summary>
@@ -149,8 +140,7 @@ internal unsafe partial class Module1
 
     internal static uint StringVectorSize(std.fg* vector)
     {
-        uint result = (uint)((*(byte**)((byte*)vector + 4) - *(byte**)vector) >> 5);
-        return result;
+        return (uint)((*(byte**)((byte*)vector + 4) - *(byte**)vector) >> 5);
     }
 
     /// <summary>
@@ -163,8 +153,7 @@ internal unsafe partial class Module1
             cmf(vector);
         }
 
-        cString* result = (cString*)(*(byte**)vector + position * 32u);
-        return result;
+        return (cString*)(*(byte**)vector + position * 32u);
     }
 
     /// <summary>
@@ -172,8 +161,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static cString* StringVectorElement(std.fg* vector, uint position)
     {
-        cString* result = (cString*)(*(byte**)vector + position * 32u);
-        return result;
+        return (cString*)(*(byte**)vector + position * 32u);
     }
 
     internal static void StringVectorPushBack(std.fg* vector, cString* value)
@@ -214,8 +202,7 @@ internal unsafe partial class Module1
 
     internal static uint StringVectorCapacity(std.fg* vector)
     {
-        uint result = (uint)((*(byte**)((byte*)vector + 8) - *(byte**)vector) >> 5);
-        return result;
+        return (uint)((*(byte**)((byte*)vector + 8) - *(byte**)vector) >> 5);
     }
 
     internal static std.fi* StringVectorBegin(std.fg* vector, std.fi* iterator)
@@ -286,8 +273,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringVectorInside(std.fg* vector, cString* pointer)
     {
-        bool result = pointer < *(cString**)((byte*)vector + 4) && *(cString**)vector <= pointer;
-        return result;
+        return pointer < *(cString**)((byte*)vector + 4) && *(cString**)vector <= pointer;
     }
 
     internal static void StringVectorReserveForGrowth(std.fg* vector, uint count)
@@ -374,8 +360,7 @@ internal unsafe partial class Module1
 
     internal static uint StringVectorMaxSize(std.fg* vector)
     {
-        uint result = StringAllocatorMaxSize((std.fh*)((byte*)vector + 12));
-        return result;
+        return StringAllocatorMaxSize((std.fh*)((byte*)vector + 12));
     }
 
     /// <summary>
@@ -397,8 +382,7 @@ internal unsafe partial class Module1
 
     internal static cString* StringAllocatorAllocate(std.fh* allocator, uint count)
     {
-        cString* result = cnh(count, 0);
-        return result;
+        return cnh(count, 0);
     }
 
     internal static std.ff* StringConstIteratorConstruct(std.ff* iterator, cString* pointer, std._Container_base0* vector)
@@ -411,8 +395,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringConstIteratorNotEqual(std.ff* iterator, std.ff* right)
     {
-        bool result = !StringConstIteratorEquals(iterator, right);
-        return result;
+        return !StringConstIteratorEquals(iterator, right);
     }
 
     internal static std.fi* StringIteratorConstruct(std.fi* iterator, cString* pointer, std._Container_base0* vector)
@@ -424,8 +407,7 @@ internal unsafe partial class Module1
     internal static uint StringAllocatorMaxSize(std.fh* allocator)
     {
         uint count = 134217727u;
-        uint result = 0u < count ? count : 1u;
-        return result;
+        return 0u < count ? count : 1u;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -434,8 +416,7 @@ internal unsafe partial class Module1
         // Only the pointers are compared. Iterators over different vectors can compare unequal
         // even at the same logical position.
         StringConstIteratorCompat(iterator, right);
-        bool result = *(cString**)iterator == *(cString**)right;
-        return result;
+        return *(cString**)iterator == *(cString**)right;
     }
 
     internal static void StringConstIteratorCompat(std.ff* iterator, std.ff* right)
@@ -448,21 +429,18 @@ internal unsafe partial class Module1
     /// </summary>
     internal static cString* StringVectorCopyIterators(std.fg* vector, std.ff first, std.ff last, cString* pointer)
     {
-        cString* result = cnk(first, last, pointer, (std.fh*)((byte*)vector + 12));
-        return result;
+        return cnk(first, last, pointer, (std.fh*)((byte*)vector + 12));
     }
 
     internal static cString* CopyStrings(cString* first, cString* last, cString* destination)
     {
         std._Nonscalar_ptr_iterator_tag category = GetIteratorCategory(first, destination);
-        cString* result = CopyStrings(first, last, destination, category);
-        return result;
+        return CopyStrings(first, last, destination, category);
     }
 
     internal static cString* StringVectorUninitializedCopy(std.fg* vector, cString* first, cString* last, cString* pointer)
     {
-        cString* result = UninitializedCopyStrings(first, last, pointer, (std.fh*)((byte*)vector + 12));
-        return result;
+        return UninitializedCopyStrings(first, last, pointer, (std.fh*)((byte*)vector + 12));
     }
 
     internal static cString* StringAddressOf(cString* value)
@@ -483,8 +461,7 @@ internal unsafe partial class Module1
     internal static cString* MoveStrings(cString* first, cString* last, cString* destination)
     {
         std._Nonscalar_ptr_iterator_tag category = GetIteratorCategory(first, destination);
-        cString* result = MoveStrings(first, last, destination, category);
-        return result;
+        return MoveStrings(first, last, destination, category);
     }
 
     internal static void DestroyStrings(cString* first, cString* last, std.fh* allocator)
@@ -495,8 +472,7 @@ internal unsafe partial class Module1
 
     internal static cString* StringVectorUninitializedMove(std.fg* vector, cString* first, cString* last, cString* pointer)
     {
-        cString* result = UninitializedMoveStrings(first, last, pointer, (std.fh*)((byte*)vector + 12));
-        return result;
+        return UninitializedMoveStrings(first, last, pointer, (std.fh*)((byte*)vector + 12));
     }
 
     internal static void StringAllocatorConstructElement(std.fh* allocator, cString* pointer, cString* value)
@@ -528,8 +504,7 @@ internal unsafe partial class Module1
     internal static cString* UninitializedCopyStrings(cString* first, cString* last, cString* destination, std.fh* allocator)
     {
         std._Nonscalar_ptr_iterator_tag category = GetIteratorCategory(first, destination);
-        cString* result = cnu(first, last, destination, allocator, category);
-        return result;
+        return cnu(first, last, destination, allocator, category);
     }
 
     internal static cString* StringReference(cString* value)
@@ -572,8 +547,7 @@ internal unsafe partial class Module1
     internal static cString* UninitializedMoveStrings(cString* first, cString* last, cString* destination, std.fh* allocator)
     {
         std._Nonscalar_ptr_iterator_tag category = GetIteratorCategory(first, destination);
-        cString* result = cny(first, last, destination, allocator, StringValueTypeTag(first), category);
-        return result;
+        return cny(first, last, destination, allocator, StringValueTypeTag(first), category);
     }
 
     internal static std._Nonscalar_ptr_iterator_tag GetConstIteratorCategory(std.ff* iterator, cString** pointer)
@@ -603,8 +577,7 @@ internal unsafe partial class Module1
 
     internal static cString* StringConstIteratorValue(std.ff* iterator)
     {
-        cString* result = *(cString**)iterator;
-        return result;
+        return *(cString**)iterator;
     }
 
     /// <summary>
@@ -629,8 +602,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IntArrayIsValid(cArrayOfInt* array)
     {
-        bool result = true;
-        return result;
+        return true;
     }
 
     internal static void DestroyBase(dd* value)
@@ -648,8 +620,7 @@ internal unsafe partial class Module1
 
     internal static int GetIntArrayLength(cArrayOfInt* array)
     {
-        int result = *(int*)((byte*)array + 20);
-        return result;
+        return *(int*)((byte*)array + 20);
     }
 
     /// <summary>
@@ -721,8 +692,7 @@ internal unsafe partial class Module1
 
     internal static uint IntVectorSize(std.fl* vector)
     {
-        uint result = (uint)((*(byte**)((byte*)vector + 4) - *(byte**)vector) >> 3);
-        return result;
+        return (uint)((*(byte**)((byte*)vector + 4) - *(byte**)vector) >> 3);
     }
 
     /// <summary>
@@ -735,8 +705,7 @@ internal unsafe partial class Module1
             cqi(vector);
         }
 
-        cInt* result = (cInt*)(*(byte**)vector + position * 8u);
-        return result;
+        return (cInt*)(*(byte**)vector + position * 8u);
     }
 
     /// <summary>
@@ -744,8 +713,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static cInt* IntVectorElement(std.fl* vector, uint position)
     {
-        cInt* result = (cInt*)(*(byte**)vector + position * 8u);
-        return result;
+        return (cInt*)(*(byte**)vector + position * 8u);
     }
 
     /// <summary>
@@ -822,8 +790,7 @@ internal unsafe partial class Module1
 
     internal static cInt* IntIteratorValue(std.fm* iterator)
     {
-        cInt* result = cqt(iterator);
-        return result;
+        return cqt(iterator);
     }
 
     internal static std.fm* IntIteratorIncrement(std.fm* iterator)
@@ -835,14 +802,12 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IntConstIteratorNotEqual(std.fk* iterator, std.fk* right)
     {
-        bool result = !cqv(iterator, right);
-        return result;
+        return !cqv(iterator, right);
     }
 
     internal static uint IntVectorCapacity(std.fl* vector)
     {
-        uint result = (uint)((*(byte**)((byte*)vector + 8) - *(byte**)vector) >> 3);
-        return result;
+        return (uint)((*(byte**)((byte*)vector + 8) - *(byte**)vector) >> 3);
     }
 
     internal static std.fk* IntVectorBegin(std.fl* vector, std.fk* iterator)
@@ -900,7 +865,6 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IntVectorInside(std.fl* vector, cInt* pointer)
     {
-        bool result = pointer < *(cInt**)((byte*)vector + 4) && *(cInt**)vector <= pointer;
-        return result;
+        return pointer < *(cInt**)((byte*)vector + 4) && *(cInt**)vector <= pointer;
     }
 }
