@@ -646,17 +646,17 @@ internal unsafe partial class Module1
             {
                 // The source fits in the live elements. It is assigned over them, the tail is
                 // destroyed, and last becomes first + 8 × size(right).
-                cInt* newLast = crt(*rightFirst, *rightLast, *first);
+                cInt* newLast = CopyInts(*rightFirst, *rightLast, *first);
                 IntVectorDestroy(vector, newLast, *last);
                 *last = (cInt*)((byte*)*first + IntVectorSize(right) * 8u);
             }
             else if (IntVectorSize(right) <= IntVectorCapacity(vector))
             {
                 // Assigns over the live part and constructs the remainder in spare capacity with
-                // cru.
+                // IntVectorUninitializedCopy.
                 cInt* middle = (cInt*)((byte*)*rightFirst + IntVectorSize(vector) * 8u);
-                crt(*rightFirst, middle, *first);
-                *last = cru(vector, middle, *rightLast, *last);
+                CopyInts(*rightFirst, middle, *first);
+                *last = IntVectorUninitializedCopy(vector, middle, *rightLast, *last);
             }
             else
             {
@@ -665,12 +665,12 @@ internal unsafe partial class Module1
                 if (*first != null)
                 {
                     IntVectorDestroy(vector, *first, *last);
-                    cqn((std.fn*)((byte*)vector + 12), *first, (uint)(((byte*)*end - (byte*)*first) >> 3));
+                    IntAllocatorDeallocate((std.fn*)((byte*)vector + 12), *first, (uint)(((byte*)*end - (byte*)*first) >> 3));
                 }
 
                 if (IntVectorBuy(vector, IntVectorSize(right)))
                 {
-                    *last = cru(vector, *rightFirst, *rightLast, *first);
+                    *last = IntVectorUninitializedCopy(vector, *rightFirst, *rightLast, *first);
                 }
             }
         }
@@ -680,13 +680,13 @@ internal unsafe partial class Module1
 
     internal static std.fm* IntVectorBegin(std.fl* vector, std.fm* iterator)
     {
-        cqs(iterator, *(cInt**)vector, (std._Container_base0*)vector);
+        IntIteratorConstruct(iterator, *(cInt**)vector, (std._Container_base0*)vector);
         return iterator;
     }
 
     internal static std.fm* IntVectorEnd(std.fl* vector, std.fm* iterator)
     {
-        cqs(iterator, *(cInt**)((byte*)vector + 4), (std._Container_base0*)vector);
+        IntIteratorConstruct(iterator, *(cInt**)((byte*)vector + 4), (std._Container_base0*)vector);
         return iterator;
     }
 
@@ -717,7 +717,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Reads the index of a value inside the vector before cqg may reallocate, then copies from the
+    /// Reads the index of a value inside the vector before IntVectorReserveForGrowth may reallocate, then copies from the
     /// new block.
     /// </summary>
     internal static void IntVectorPushBack(std.fl* vector, cInt* value)
@@ -727,27 +727,27 @@ internal unsafe partial class Module1
         cInt** end = (cInt**)((byte*)vector + 8);
         std.fn* allocator = (std.fn*)((byte*)vector + 12);
 
-        if (IntVectorInside(vector, crv(value)))
+        if (IntVectorInside(vector, IntAddressOf(value)))
         {
-            uint index = (uint)(((byte*)crv(value) - (byte*)*first) >> 3);
+            uint index = (uint)(((byte*)IntAddressOf(value) - (byte*)*first) >> 3);
             if (*last == *end)
             {
-                cqg(vector, 1u);
+                IntVectorReserveForGrowth(vector, 1u);
             }
 
-            cqj(vector, *last, *last);
-            crw(allocator, *last, (cInt*)((byte*)*first + index * 8u));
+            IntVectorOrphanRange(vector, *last, *last);
+            ConstructIntFromElement(allocator, *last, (cInt*)((byte*)*first + index * 8u));
             *last = (cInt*)((byte*)*last + 8);
         }
         else
         {
             if (*last == *end)
             {
-                cqg(vector, 1u);
+                IntVectorReserveForGrowth(vector, 1u);
             }
 
-            cqj(vector, *last, *last);
-            crx(allocator, *last, value);
+            IntVectorOrphanRange(vector, *last, *last);
+            ConstructIntFromValue(allocator, *last, value);
             *last = (cInt*)((byte*)*last + 8);
         }
     }
@@ -795,14 +795,14 @@ internal unsafe partial class Module1
 
     internal static std.fm* IntIteratorIncrement(std.fm* iterator)
     {
-        cqu((std.fk*)iterator);
+        IntConstIteratorIncrement((std.fk*)iterator);
         return iterator;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IntConstIteratorNotEqual(std.fk* iterator, std.fk* right)
     {
-        return !cqv(iterator, right);
+        return !IntConstIteratorEquals(iterator, right);
     }
 
     internal static uint IntVectorCapacity(std.fl* vector)
@@ -812,13 +812,13 @@ internal unsafe partial class Module1
 
     internal static std.fk* IntVectorBegin(std.fl* vector, std.fk* iterator)
     {
-        crj(iterator, *(cInt**)vector, (std._Container_base0*)vector);
+        IntConstIteratorConstruct(iterator, *(cInt**)vector, (std._Container_base0*)vector);
         return iterator;
     }
 
     internal static std.fk* IntVectorEnd(std.fl* vector, std.fk* iterator)
     {
-        crj(iterator, *(cInt**)((byte*)vector + 4), (std._Container_base0*)vector);
+        IntConstIteratorConstruct(iterator, *(cInt**)((byte*)vector + 4), (std._Container_base0*)vector);
         return iterator;
     }
 
@@ -842,14 +842,14 @@ internal unsafe partial class Module1
             return false;
         }
 
-        // Counts above cqy go to cra instead of allocating.
-        if (cqy(vector) < capacity)
+        // Counts above IntVectorMaxSize go to cra instead of allocating.
+        if (IntVectorMaxSize(vector) < capacity)
         {
             cra(vector);
         }
         else
         {
-            *first = crb((std.fn*)((byte*)vector + 12), capacity);
+            *first = IntAllocatorAllocate((std.fn*)((byte*)vector + 12), capacity);
             *last = *first;
             *end = (cInt*)((byte*)*first + capacity * 8u);
         }
@@ -859,7 +859,7 @@ internal unsafe partial class Module1
 
     internal static void IntVectorDestroy(std.fl* vector, cInt* first, cInt* last)
     {
-        csc(first, last, (std.fn*)((byte*)vector + 12));
+        DestroyInts(first, last, (std.fn*)((byte*)vector + 12));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

@@ -65,24 +65,24 @@ internal unsafe partial class Module1
 
     // std::vector<cInt>
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cpw(std.fl* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqg(std.fl* s, uint _Count);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorReserveForGrowth(std.fl* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqi(std.fl* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqj(std.fl* s, cInt* _First, cInt* _Last);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern uint cqy(std.fl* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorOrphanRange(std.fl* s, cInt* _First, cInt* _Last);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern uint IntVectorMaxSize(std.fl* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cra(std.fl* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* cru(std.fl* s, cInt* _First, cInt* _Last, cInt* _Dest);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqn(std.fn* _Al, cInt* _Ptr, uint _Count);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* crb(std.fn* _Al, uint _Count);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void crw(std.fn* _Al, cInt* _Pdest, cInt* _Src);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void crx(std.fn* _Al, cInt* _Pdest, cInt* _Src);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void csc(cInt* _First, cInt* _Last, std.fn* _Al);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* crt(cInt* _First, cInt* _Last, cInt* _Dest);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* crv(cInt* _Val);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqs(std.fm* s, cInt* _Ptr, std._Container_base0* _Pvector);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* IntVectorUninitializedCopy(std.fl* s, cInt* _First, cInt* _Last, cInt* _Dest);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntAllocatorDeallocate(std.fn* _Al, cInt* _Ptr, uint _Count);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* IntAllocatorAllocate(std.fn* _Al, uint _Count);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void ConstructIntFromElement(std.fn* _Al, cInt* _Pdest, cInt* _Src);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void ConstructIntFromValue(std.fn* _Al, cInt* _Pdest, cInt* _Src);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void DestroyInts(cInt* _First, cInt* _Last, std.fn* _Al);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* CopyInts(cInt* _First, cInt* _Last, cInt* _Dest);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* IntAddressOf(cInt* _Val);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntIteratorConstruct(std.fm* s, cInt* _Ptr, std._Container_base0* _Pvector);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* cqt(std.fm* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void crj(std.fk* s, cInt* _Ptr, std._Container_base0* _Pvector);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqu(std.fk* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.U1)] internal static extern bool cqv(std.fk* s, std.fk* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntConstIteratorConstruct(std.fk* s, cInt* _Ptr, std._Container_base0* _Pvector);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntConstIteratorIncrement(std.fk* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.U1)] internal static extern bool IntConstIteratorEquals(std.fk* s, std.fk* _Right);
 
     // the vendor's SiLA types: cBase, cString, cParameter, bi (cRange)
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void chs(cBase* s);
