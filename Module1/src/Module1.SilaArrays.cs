@@ -39,13 +39,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Checked access. Positions at or past the size go to ckd. Parameters are 52 bytes apart.
+    /// Checked access. Positions at or past the size go to ParameterVectorOutOfRange. Parameters are 52 bytes apart.
     /// </summary>
     internal static cParameter* ParameterAt(std.au* vector, uint position)
     {
         if (biq(vector) <= position)
         {
-            ckd(vector);
+            ParameterVectorOutOfRange(vector);
         }
 
         return (cParameter*)(*(byte**)vector + position * 52u);
@@ -101,10 +101,10 @@ internal unsafe partial class Module1
             cString** rightLast = (cString**)((byte*)right + 4);
 
             dbt((std._Container_base0*)vector);
-            // An empty source empties the vector through clv.
+            // An empty source empties the vector through StringVectorClear.
             if (StringVectorSize(right) == 0u)
             {
-                clv(vector);
+                StringVectorClear(vector);
             }
             else if (StringVectorSize(right) <= StringVectorSize(vector))
             {
@@ -144,13 +144,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Checked access. Out-of-range positions go to cmf. StringVectorElement below does no check.
+    /// Checked access. Out-of-range positions go to StringVectorOutOfRange. StringVectorElement below does no check.
     /// </summary>
     internal static cString* StringVectorAt(std.fg* vector, uint position)
     {
         if (StringVectorSize(vector) <= position)
         {
-            cmf(vector);
+            StringVectorOutOfRange(vector);
         }
 
         return (cString*)(*(byte**)vector + position * 32u);
@@ -250,10 +250,10 @@ internal unsafe partial class Module1
             return false;
         }
 
-        // Requests above the maximum size go to cmp instead of the allocator.
+        // Requests above the maximum size go to StringVectorTooLong instead of the allocator.
         if (StringVectorMaxSize(vector) < capacity)
         {
-            cmp(vector);
+            StringVectorTooLong(vector);
         }
         else
         {
@@ -280,10 +280,10 @@ internal unsafe partial class Module1
     {
         uint size = StringVectorSize(vector);
         // Written as max - count < size rather than size + count > max, so the check itself cannot
-        // overflow uint. cmp is reached when the request is too long.
+        // overflow uint. StringVectorTooLong is reached when the request is too long.
         if (StringVectorMaxSize(vector) - count < size)
         {
-            cmp(vector);
+            StringVectorTooLong(vector);
         }
         else
         {
@@ -292,7 +292,7 @@ internal unsafe partial class Module1
             // StringVectorGrowTo.
             if (size > StringVectorCapacity(vector))
             {
-                cml(vector, StringVectorGrowTo(vector, size));
+                StringVectorReserve(vector, StringVectorGrowTo(vector, size));
             }
         }
     }
@@ -640,7 +640,7 @@ internal unsafe partial class Module1
             dbt((std._Container_base0*)vector);
             if (IntVectorSize(right) == 0u)
             {
-                cpw(vector);
+                IntVectorClear(vector);
             }
             else if (IntVectorSize(right) <= IntVectorSize(vector))
             {
@@ -696,13 +696,13 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Checked access. Positions at or past the size go to cqi.
+    /// Checked access. Positions at or past the size go to IntVectorOutOfRange.
     /// </summary>
     internal static cInt* IntVectorAt(std.fl* vector, uint position)
     {
         if (IntVectorSize(vector) <= position)
         {
-            cqi(vector);
+            IntVectorOutOfRange(vector);
         }
 
         return (cInt*)(*(byte**)vector + position * 8u);
@@ -842,10 +842,10 @@ internal unsafe partial class Module1
             return false;
         }
 
-        // Counts above IntVectorMaxSize go to cra instead of allocating.
+        // Counts above IntVectorMaxSize go to IntVectorTooLong instead of allocating.
         if (IntVectorMaxSize(vector) < capacity)
         {
-            cra(vector);
+            IntVectorTooLong(vector);
         }
         else
         {

@@ -39,7 +39,7 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void dbt(std._Container_base0* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bhw(std.au* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bhx(std.au* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void ckd(std.au* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void ParameterVectorOutOfRange(std.au* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cParameter* bkd(cParameter* _First, cParameter* _Last, cParameter* _Dest, std.bl* _Al, int _Cat, std._Nonscalar_ptr_iterator_tag _Tag);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bvb(std.be* s, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void bvd(std.bg* s, uint _Count);
@@ -52,10 +52,10 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void csa(std.bp* _Al, int* _Pdest, int* _Src);
 
     // std::vector<cString>
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void clv(std.fg* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cmf(std.fg* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cml(std.fg* s, uint _Count);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cmp(std.fg* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void StringVectorClear(std.fg* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void StringVectorOutOfRange(std.fg* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void StringVectorReserve(std.fg* s, uint _Count);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void StringVectorTooLong(std.fg* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cString* cnh(uint _Count, int _Ptr);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cString* cnk(std.ff _First, std.ff _Last, cString* _Dest, std.fh* _Al);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cno(std.fh* _Al, cString* _Pdest, cString* _Src);
@@ -64,12 +64,12 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void dfu(std.fh* _Al, cString* _Pdest, cString* _Src);
 
     // std::vector<cInt>
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cpw(std.fl* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorClear(std.fl* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorReserveForGrowth(std.fl* s, uint _Count);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cqi(std.fl* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorOutOfRange(std.fl* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorOrphanRange(std.fl* s, cInt* _First, cInt* _Last);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern uint IntVectorMaxSize(std.fl* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cra(std.fl* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntVectorTooLong(std.fl* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* IntVectorUninitializedCopy(std.fl* s, cInt* _First, cInt* _Last, cInt* _Dest);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void IntAllocatorDeallocate(std.fn* _Al, cInt* _Ptr, uint _Count);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cInt* IntAllocatorAllocate(std.fn* _Al, uint _Count);
