@@ -69,7 +69,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static cArrayOfString* AssignStringArray(cArrayOfString* destination, cArrayOfString* source)
     {
-        cht((cBase*)destination, (cBase*)source);
+        AssignBase((cBase*)destination, (cBase*)source);
         AssignStringVector((std.fg*)((byte*)destination + 4), (std.fg*)((byte*)source + 4));
         *(int*)((byte*)destination + 20) = *(int*)((byte*)source + 20);
         return destination;
@@ -477,7 +477,7 @@ internal unsafe partial class Module1
 
     internal static void StringAllocatorConstructElement(std.fh* allocator, cString* pointer, cString* value)
     {
-        cnr(pointer, value);
+        CopyConstructString(pointer, value);
     }
 
     internal static std._Nonscalar_ptr_iterator_tag GetIteratorCategory(cString* first, cString* second)
@@ -493,7 +493,7 @@ internal unsafe partial class Module1
     {
         while (first != last)
         {
-            cet(destination, first);
+            AssignString(destination, first);
             destination = (cString*)((byte*)destination + 32);
             first = (cString*)((byte*)first + 32);
         }
@@ -524,7 +524,7 @@ internal unsafe partial class Module1
     {
         while (first != last)
         {
-            cet(destination, StringMoveSource(first));
+            AssignString(destination, StringMoveSource(first));
             destination = (cString*)((byte*)destination + 32);
             first = (cString*)((byte*)first + 32);
         }
@@ -572,7 +572,7 @@ internal unsafe partial class Module1
 
     internal static void AllocatorDestroyString(std.fh* allocator, cString* pointer)
     {
-        cod(pointer);
+        DestructString(pointer);
     }
 
     internal static cString* StringConstIteratorValue(std.ff* iterator)
@@ -607,12 +607,12 @@ internal unsafe partial class Module1
 
     internal static void DestroyBase(dd* value)
     {
-        chs((cBase*)value);
+        DestructBase((cBase*)value);
     }
 
     internal static cArrayOfInt* AssignIntArray(cArrayOfInt* destination, cArrayOfInt* source)
     {
-        cht((cBase*)destination, (cBase*)source);
+        AssignBase((cBase*)destination, (cBase*)source);
         AssignIntVector((std.fl*)((byte*)destination + 4), (std.fl*)((byte*)source + 4));
         *(int*)((byte*)destination + 20) = *(int*)((byte*)source + 20);
         return destination;

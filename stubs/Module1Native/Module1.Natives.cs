@@ -85,11 +85,11 @@ internal unsafe partial class Module1
     [MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.U1)] internal static extern bool IntConstIteratorEquals(std.fk* s, std.fk* _Right);
 
     // the vendor's SiLA types: cBase, cString, cParameter, bi (cRange)
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void chs(cBase* s);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cht(cBase* s, cBase* _Right);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cet(cString* s, cString* _Right);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cnr(cString* s, cString* _Right);
-    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void cod(cString* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void DestructBase(cBase* s);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void AssignBase(cBase* s, cBase* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void AssignString(cString* s, cString* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void CopyConstructString(cString* s, cString* _Right);
+    [MethodImpl(MethodImplOptions.InternalCall)] internal static extern void DestructString(cString* s);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern cParameter* byt(cParameter* s, cParameter* _Right);
     [MethodImpl(MethodImplOptions.InternalCall)] internal static extern bi* bhy(bi* s, bi* _Right);
 }
