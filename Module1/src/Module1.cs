@@ -193,12 +193,12 @@ internal partial class Module1
       Module1.dcn((std.ay*) s, -1);
       if (_Meta != -1)
         *Module1.dcj((std.ay*) s) = (sbyte) _Meta;
-      int num;
+      int result;
       if (_Meta == -1)
-        num = 0;
+        result = 0;
       else
-        num = _Meta;
-      return num;
+        result = _Meta;
+      return result;
     }
     return -1;
   }
@@ -243,18 +243,18 @@ internal partial class Module1
         Module1.bhw(s, 1U);
       ch.infoteamsoftware.sila.serviceprovider.cParameter* _Src = (ch.infoteamsoftware.sila.serviceprovider.cParameter*) (index * 52 + *(int*) s);
       ch.infoteamsoftware.sila.serviceprovider.cParameter* _Newlast = (ch.infoteamsoftware.sila.serviceprovider.cParameter*) *(int*) ((nint) s + 4);
-      bool flag = false;
+      bool copied = false;
       try
       {
         if (_Newlast != null)
           Module1.byt(_Newlast, _Src);
-        flag = true;
+        copied = true;
       }
       finally
       {
         // If the copy throws, the slot is released and the end pointer does not advance, so the
         // size is unchanged.
-        if (!flag)
+        if (!copied)
           Module1.delete((void*) _Newlast, (void*) _Newlast);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 52;
@@ -264,16 +264,16 @@ internal partial class Module1
       if ((int) last == *(int*) ((nint) s + 8))
         Module1.bhw(s, 1U);
       ch.infoteamsoftware.sila.serviceprovider.cParameter* _Newlast1 = (ch.infoteamsoftware.sila.serviceprovider.cParameter*) *(int*) ((nint) s + 4);
-      bool flag = false;
+      bool copied = false;
       try
       {
         if (_Newlast1 != null)
           Module1.byt(_Newlast1, _Val);
-        flag = true;
+        copied = true;
       }
       finally
       {
-        if (!flag)
+        if (!copied)
           Module1.delete((void*) _Newlast1, (void*) _Newlast1);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 52;
@@ -292,18 +292,18 @@ internal partial class Module1
     // nothing leaks.
     ch.infoteamsoftware.sila.serviceprovider.bi* _Ptr = (ch.infoteamsoftware.sila.serviceprovider.bi*) Module1.@new(16U);
     ch.infoteamsoftware.sila.serviceprovider.bi* biPtr;
-    bool flag = false;
+    bool copied = false;
     try
     {
       if (_Ptr != null)
         biPtr = Module1.bhy(_Ptr, s);
       else
         biPtr = null;
-      flag = true;
+      copied = true;
     }
     finally
     {
-      if (!flag)
+      if (!copied)
         Module1.delete((void*) _Ptr);
     }
     return (ch.infoteamsoftware.sila.serviceprovider.cRange*) biPtr;
@@ -427,16 +427,16 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int bio(std.bf* s, int _Mode)
   {
-    int num = 0;
+    int flags = 0;
     if ((_Mode & 1) == 0)
-      num = 4;
+      flags = 4;
     if ((_Mode & 2) == 0)
-      num |= 2;
+      flags |= 2;
     if ((_Mode & 8) != 0)
-      num |= 8;
+      flags |= 8;
     if ((_Mode & 4) != 0)
-      num |= 16;
-    return num;
+      flags |= 16;
+    return flags;
   }
 
   internal static unsafe uint biq(std.au* s)
@@ -490,15 +490,15 @@ internal partial class Module1
   {
     if (_Ptr != null)
     {
-      uint bf = (uint) *(int*) ((nint) s + 20);
+      uint capacity = (uint) *(int*) ((nint) s + 20);
       sbyte* buf;
-      if (16U <= bf)
+      if (16U <= capacity)
         buf = (sbyte*) *(int*) s;
       else
         buf = (sbyte*) s;
       if ((nuint) (nint) _Ptr >= (nuint) (nint) buf)
       {
-        if (16U <= bf)
+        if (16U <= capacity)
           buf = (sbyte*) *(int*) s;
         else
           buf = (sbyte*) s;
@@ -544,16 +544,16 @@ internal partial class Module1
     ch.infoteamsoftware.sila.serviceprovider.cParameter* _Src)
   {
     ch.infoteamsoftware.sila.serviceprovider.cParameter* p = _Pdest;
-    bool flag = false;
+    bool copied = false;
     try
     {
       if (_Pdest != null)
         Module1.byt(_Pdest, _Src);
-      flag = true;
+      copied = true;
     }
     finally
     {
-      if (!flag)
+      if (!copied)
         Module1.delete((void*) p, (void*) _Pdest);
     }
   }
@@ -636,16 +636,16 @@ internal partial class Module1
   {
     void* _Obj = (void*) _Pdest;
     int* pPdest = _Pdest;
-    bool flag = false;
+    bool copied = false;
     try
     {
       if (_Pdest != null)
         *_Pdest = *_Src;
-      flag = true;
+      copied = true;
     }
     finally
     {
-      if (!flag)
+      if (!copied)
         Module1.delete((void*) pPdest, _Obj);
     }
   }
@@ -926,18 +926,18 @@ internal partial class Module1
 
   internal static unsafe void buw(std.be* s, std.ao* _Val)
   {
-    uint num2 = (uint) *(int*) ((nint) s + 4);
-    if ((nuint) (nint) _Val < num2 && (uint) *(int*) s <= (nuint) (nint) _Val)
+    uint currentLast = (uint) *(int*) ((nint) s + 4);
+    if ((nuint) (nint) _Val < currentLast && (uint) *(int*) s <= (nuint) (nint) _Val)
     {
       // Same aliasing guard as for parameters, with 28-byte string elements: the index is computed
       // first, because growing may move _Val's storage.
-      nint num3 = ((nint) _Val - *(int*) s) / 28;
-      if ((int) num2 == *(int*) ((nint) s + 8))
+      nint index = ((nint) _Val - *(int*) s) / 28;
+      if ((int) currentLast == *(int*) ((nint) s + 8))
         Module1.bvb(s, 1U);
-      std.ao* _Right = (std.ao*) (num3 * 28 + *(int*) s);
+      std.ao* _Right = (std.ao*) (index * 28 + *(int*) s);
       std.ao* last = (std.ao*) *(int*) ((nint) s + 4);
       std.ao* _Newlast = last;
-      bool flag = false;
+      bool copied = false;
       try
       {
         if (last != null)
@@ -947,37 +947,37 @@ internal partial class Module1
           *(sbyte*) last = (sbyte) 0;
           Module1.bhi(last, _Right, 0U, uint.MaxValue);
         }
-        flag = true;
+        copied = true;
       }
       finally
       {
-        if (!flag)
+        if (!copied)
           Module1.delete((void*) _Newlast, (void*) last);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 28;
     }
     else
     {
-      if ((int) num2 == *(int*) ((nint) s + 8))
+      if ((int) currentLast == *(int*) ((nint) s + 8))
         Module1.bvb(s, 1U);
-      void* num1 = (void*) *(int*) ((nint) s + 4);
-      std.ao* _Left1 = (std.ao*) num1;
-      bool flag = false;
+      void* slot = (void*) *(int*) ((nint) s + 4);
+      std.ao* _Left1 = (std.ao*) slot;
+      bool copied = false;
       try
       {
-        if (num1 != null)
+        if (slot != null)
         {
-          *(int*) ((nint) num1 + 20) = 15;
-          *(int*) ((nint) num1 + 16) = 0;
-          *(sbyte*) num1 = (sbyte) 0;
-          Module1.bhi((std.ao*) num1, _Val, 0U, uint.MaxValue);
+          *(int*) ((nint) slot + 20) = 15;
+          *(int*) ((nint) slot + 16) = 0;
+          *(sbyte*) slot = (sbyte) 0;
+          Module1.bhi((std.ao*) slot, _Val, 0U, uint.MaxValue);
         }
-        flag = true;
+        copied = true;
       }
       finally
       {
-        if (!flag)
-          Module1.delete((void*) _Left1, num1);
+        if (!copied)
+          Module1.delete((void*) _Left1, slot);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 28;
     }
@@ -990,21 +990,21 @@ internal partial class Module1
     {
       // Elements here are 4-byte pointers, so the byte offset shifted right by 2 gives the index,
       // e.g. 12 bytes gives index 3.
-      nint num1 = ((nint) _Val - *(int*) s) >> 2;
+      nint index = ((nint) _Val - *(int*) s) >> 2;
       if ((int) last == *(int*) ((nint) s + 8))
         Module1.bvd(s, 1U);
-      ch.infoteamsoftware.sila.serviceprovider.cCommand** _Src = (ch.infoteamsoftware.sila.serviceprovider.cCommand**) (num1 * 4 + *(int*) s);
+      ch.infoteamsoftware.sila.serviceprovider.cCommand** _Src = (ch.infoteamsoftware.sila.serviceprovider.cCommand**) (index * 4 + *(int*) s);
       ch.infoteamsoftware.sila.serviceprovider.cCommand** _Newlast = (ch.infoteamsoftware.sila.serviceprovider.cCommand**) *(int*) ((nint) s + 4);
-      bool flag = false;
+      bool copied = false;
       try
       {
         if (_Newlast != null)
           *(int*) _Newlast = *(int*) _Src;
-        flag = true;
+        copied = true;
       }
       finally
       {
-        if (!flag)
+        if (!copied)
           Module1.delete((void*) _Newlast, (void*) _Newlast);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 4;
@@ -1015,16 +1015,16 @@ internal partial class Module1
         Module1.bvd(s, 1U);
       ch.infoteamsoftware.sila.serviceprovider.cCommand** _Left = (ch.infoteamsoftware.sila.serviceprovider.cCommand**) *(int*) ((nint) s + 4);
       void* num = (void*) _Left;
-      bool flag = false;
+      bool copied = false;
       try
       {
         if (_Left != null)
           *(int*) _Left = *(int*) _Val;
-        flag = true;
+        copied = true;
       }
       finally
       {
-        if (!flag)
+        if (!copied)
           Module1.delete((void*) _Left, num);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 4;
