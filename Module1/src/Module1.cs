@@ -543,7 +543,6 @@ internal partial class Module1
   internal static unsafe void bjl(std.bl* _Alval, ch.infoteamsoftware.sila.serviceprovider.cParameter* _Pdest,
     ch.infoteamsoftware.sila.serviceprovider.cParameter* _Src)
   {
-    ch.infoteamsoftware.sila.serviceprovider.cParameter* p = _Pdest;
     bool copied = false;
     try
     {
@@ -554,16 +553,14 @@ internal partial class Module1
     finally
     {
       if (!copied)
-        Module1.delete((void*) p, (void*) _Pdest);
+        Module1.delete((void*) _Pdest, (void*) _Pdest);
     }
   }
 
   internal static unsafe int* bjn(std.bo* s, std.am _First, std.am _Last, int* _Ptr)
   {
-    std.am _Src = _Last;
-    std.am _Val = _First;
     std._Nonscalar_ptr_iterator_tag _Tag = new std._Nonscalar_ptr_iterator_tag();
-    return Module1.bkc(_Val, _Src, _Ptr, (std.bp*) ((nint) s + 12L), _Tag);
+    return Module1.bkc(_First, _Last, _Ptr, (std.bp*) ((nint) s + 12L), _Tag);
   }
 
   internal static unsafe ch.infoteamsoftware.sila.serviceprovider.cParameter* bjo(std.au* s,
@@ -607,8 +604,7 @@ internal partial class Module1
 
   internal static unsafe std._Scalar_ptr_iterator_tag bkb(int* s, int* t)
   {
-    std._Scalar_ptr_iterator_tag scalarPtrIteratorTag = new std._Scalar_ptr_iterator_tag();
-    return scalarPtrIteratorTag;
+    return new std._Scalar_ptr_iterator_tag();
   }
 
   internal static unsafe int* bkf(std.am* s)
@@ -634,8 +630,6 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void bki(std.bp* _Alval, int* _Pdest, int* _Src)
   {
-    void* _Obj = (void*) _Pdest;
-    int* pPdest = _Pdest;
     bool copied = false;
     try
     {
@@ -646,7 +640,7 @@ internal partial class Module1
     finally
     {
       if (!copied)
-        Module1.delete((void*) pPdest, _Obj);
+        Module1.delete((void*) _Pdest, (void*) _Pdest);
     }
   }
 
@@ -936,7 +930,6 @@ internal partial class Module1
         Module1.bvb(s, 1U);
       std.ao* _Right = (std.ao*) (index * 28 + *(int*) s);
       std.ao* last = (std.ao*) *(int*) ((nint) s + 4);
-      std.ao* _Newlast = last;
       bool copied = false;
       try
       {
@@ -952,7 +945,7 @@ internal partial class Module1
       finally
       {
         if (!copied)
-          Module1.delete((void*) _Newlast, (void*) last);
+          Module1.delete((void*) last, (void*) last);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 28;
     }
@@ -961,7 +954,6 @@ internal partial class Module1
       if ((int) currentLast == *(int*) ((nint) s + 8))
         Module1.bvb(s, 1U);
       void* slot = (void*) *(int*) ((nint) s + 4);
-      std.ao* _Left1 = (std.ao*) slot;
       bool copied = false;
       try
       {
@@ -977,7 +969,7 @@ internal partial class Module1
       finally
       {
         if (!copied)
-          Module1.delete((void*) _Left1, slot);
+          Module1.delete(slot, slot);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 28;
     }
@@ -1014,7 +1006,6 @@ internal partial class Module1
       if ((int) last == *(int*) ((nint) s + 8))
         Module1.bvd(s, 1U);
       ch.infoteamsoftware.sila.serviceprovider.cCommand** _Left = (ch.infoteamsoftware.sila.serviceprovider.cCommand**) *(int*) ((nint) s + 4);
-      void* num = (void*) _Left;
       bool copied = false;
       try
       {
@@ -1025,7 +1016,7 @@ internal partial class Module1
       finally
       {
         if (!copied)
-          Module1.delete((void*) _Left, num);
+          Module1.delete((void*) _Left, (void*) _Left);
       }
       *(int*) ((nint) s + 4) = *(int*) ((nint) s + 4) + 4;
     }
