@@ -387,7 +387,7 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
 
             Thread.Sleep( 20000 );
 
-            return GetResponseBack( 3, "command 'SendDataEvent' succesful finished", true );
+            return GetResponseBack( SilaReturnCodes.AsyncCommandSucceeded, "command 'SendDataEvent' succesful finished", true );
         }
 
         internal CsCmndResponse GetResponseBack( int returnCode, string message, bool success )
@@ -557,7 +557,7 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
                 if(Controller.Document.CodeIdentification == null)
                 {
                     //In case of none or multiple trigger we have no error and empty data
-                    rackStatus = 106;
+                    rackStatus = ErrorNumber.EasyCode_Barcode_NoCodeDetected;
                     rackCode = "";
                     tubePositions = new int[0];
                     tubePositionNames = new string[0];
@@ -578,14 +578,14 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
                         {
                             //In case of multiple trigger we have no error and empty data because theres no mapping possible to a tube
                             //So no code has been found
-                            rackStatus = 103;
+                            rackStatus = ErrorNumber.EasyCode_Barcode_MoreThanOneCodeFound;
                             rackCode = "";
                         }
                     }
                     else
                     {
                         //In case of none trigger we have no error and empty data
-                        rackStatus = 106;
+                        rackStatus = ErrorNumber.EasyCode_Barcode_NoCodeDetected;
                         rackCode = "";
                     }
                     

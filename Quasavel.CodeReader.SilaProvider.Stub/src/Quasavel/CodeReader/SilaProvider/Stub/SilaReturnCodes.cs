@@ -17,7 +17,7 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
             // number N." message.
             switch (errorNumber)
             {
-                                case 3: 
+                                case AsyncCommandSucceeded: 
                     return "Command completed successfully.";
                 default:
                     return String.Format("Error number {0}.", errorNumber);
