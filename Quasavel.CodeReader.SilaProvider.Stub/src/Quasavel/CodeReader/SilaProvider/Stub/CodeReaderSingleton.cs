@@ -228,10 +228,10 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
                                 }
                             case "CameraTriggerMode" :
                                 {
-                                    CameraTriggerMode ctm;
-                                    if( Enum.TryParse( parameter.Value, out ctm ) )
+                                    CameraTriggerMode triggerMode;
+                                    if( Enum.TryParse( parameter.Value, out triggerMode ) )
                                     {
-                                        _cameraTriggerMode = ctm;
+                                        _cameraTriggerMode = triggerMode;
                                     }
                                     else
                                     {
