@@ -222,8 +222,7 @@ namespace Quasavel.CodeReader.SilaProvider.Stub
                                 }
                             case "StoreImage.PicturePercentage":
                                 {
-                                    int value = Convert.ToInt32( parameter.Value);
-                                    _storeImagePicturePercentage = value;
+                                    _storeImagePicturePercentage = Convert.ToInt32( parameter.Value);
                                     break;
                                 }
                             case "CameraTriggerMode" :
