@@ -29,7 +29,7 @@ namespace Quasavel.CodeReader.Core.Communication
         private const string CommandName_General_GetApplicationVersion = "GetApplicationVersion";
 
         private const string CommandName_Instrument_RunProfile = "RunProfile";
-        private const string CommandName_Instrumnet_StoreImage = "StoreImage";
+        private const string CommandName_Instrument_StoreImage = "StoreImage";
         private const string CommandName_Instrument_RunProfileRead = "RunProfileRead";
         private const string CommandName_Instrument_RunProfileExport = "RunProfileExport";
 
@@ -132,7 +132,7 @@ namespace Quasavel.CodeReader.Core.Communication
                 case CommandName_Instrument_RunProfile:
                     return Rpc_Instrument_RunProfile(command);
 
-                case CommandName_Instrumnet_StoreImage:
+                case CommandName_Instrument_StoreImage:
                     return Rpc_Instrument_StoreImage(command);
 
                 case CommandName_Instrument_RunProfileRead:

@@ -25,7 +25,7 @@ namespace Quasavel.CodeReader.Core.Communication
     /// <summary>
     /// The listener.
     /// </summary>
-    private TcpListener _listerner;
+    private TcpListener _listener;
 
     /// <summary>
     /// The text encoding for XML-RPC messages.
@@ -72,13 +72,13 @@ namespace Quasavel.CodeReader.Core.Communication
       // Only the listening socket is closed here. Clients already accepted keep running until
       // their connection loop ends. The pending accept callback then ends without serving a
       // client.
-      if (_listerner != null)
+      if (_listener != null)
       {
-        if (_listerner.Server != null)
+        if (_listener.Server != null)
         {
-          _listerner.Server.Close();
+          _listener.Server.Close();
         }
-        _listerner = null;
+        _listener = null;
       }
     }
 
@@ -90,7 +90,7 @@ namespace Quasavel.CodeReader.Core.Communication
     {
       // The field is null after Stop or before Start. IsBound is false once the socket has been
       // closed.
-      return (_listerner != null) && (_listerner.Server != null) && _listerner.Server.IsBound;
+      return (_listener != null) && (_listener.Server != null) && _listener.Server.IsBound;
     }
 
     /// <summary>
@@ -108,15 +108,15 @@ namespace Quasavel.CodeReader.Core.Communication
       TcpListener listener = new TcpListener(IPAddress.Any, _port);
       // Keeps the listening socket handle from being inherited by child processes.
       SocketUtils.ClearInheritanceFlag(listener.Server);
-      _listerner = listener;
+      _listener = listener;
 
       // Binds and listens. A port already in use throws here, and StartInstance records that
       // error.
-      _listerner.Start();
-      Log.Info("Listener started on local endpoint {0}.", _listerner.LocalEndpoint);
+      _listener.Start();
+      Log.Info("Listener started on local endpoint {0}.", _listener.LocalEndpoint);
 
       // setup asynchronous callback to accept new client connection
-      _listerner.BeginAcceptTcpClient(AcceptTcpIpClientCallback, _listerner);
+      _listener.BeginAcceptTcpClient(AcceptTcpIpClientCallback, _listener);
     }
 
     /// <summary>
