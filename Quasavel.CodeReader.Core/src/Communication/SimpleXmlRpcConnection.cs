@@ -277,21 +277,21 @@ namespace Quasavel.CodeReader.Core.Communication
             // Barcode masks
 
             string masks = command.ParamToString(3);
-            List<string> codemasks;
-            List<string> barcodereadings;
+            List<string> groupNames;
+            List<string> codeMasks;
 
             try
             {
-                BarcodeMasksString.Parse(masks, out codemasks, out barcodereadings);
+                BarcodeMasksString.Parse(masks, out groupNames, out codeMasks);
             }
             catch (Exception ex)
             {
                 throw new SimpleXmlRpcException(805, new ArgumentException(SimpleXmlRpcStrings.Error_UnexpectedDataValue, "Data4", ex));
             }
 
-            for (int i = 0; i < codemasks.Count; i++)
+            for (int i = 0; i < groupNames.Count; i++)
             {
-                analysePictureParameter.BarcodeReadingParameter.AddCodeMask(codemasks[i], barcodereadings[i]);
+                analysePictureParameter.BarcodeReadingParameter.AddCodeMask(groupNames[i], codeMasks[i]);
             }
 
             // Error dialog
@@ -479,21 +479,21 @@ namespace Quasavel.CodeReader.Core.Communication
             // Barcode masks
 
             string masks = command.ParamToString(3);
-            List<string> codemasks;
-            List<string> barcodereadings;
+            List<string> groupNames;
+            List<string> codeMasks;
 
             try
             {
-                BarcodeMasksString.Parse(masks, out codemasks, out barcodereadings);
+                BarcodeMasksString.Parse(masks, out groupNames, out codeMasks);
             }
             catch (FormatException ex)
             {
                 throw new SimpleXmlRpcException(805, new ArgumentException(SimpleXmlRpcStrings.Error_UnexpectedDataValue, "Data4", ex));
             }
 
-            for (int i = 0; i < codemasks.Count; i++)
+            for (int i = 0; i < groupNames.Count; i++)
             {
-                analysePictureParameter.BarcodeReadingParameter.AddCodeMask(codemasks[i], barcodereadings[i]);
+                analysePictureParameter.BarcodeReadingParameter.AddCodeMask(groupNames[i], codeMasks[i]);
             }
 
             // Error dialog
