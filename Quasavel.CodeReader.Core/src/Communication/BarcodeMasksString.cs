@@ -27,7 +27,6 @@ namespace Quasavel.CodeReader.Core.Communication
 				return;
 
 			var iPosThis = 0;
-			var iMaskCount = 0;
 			while (true)
 			{
 				iPosThis = Whitespaces(barcodeMasksString, iPosThis);
@@ -76,10 +75,8 @@ namespace Quasavel.CodeReader.Core.Communication
 				var sMask = buildupMask.ToString();
 				groups.Add(sGroupName);
 				masks.Add(sMask);
-				// Skips the ';' so the next pass starts after it. iMaskCount is counted but never
-				// read.
+				// Skips the ';' so the next pass starts after it.
 				iPosThis++;
-				iMaskCount++;
 			}
 		}
 

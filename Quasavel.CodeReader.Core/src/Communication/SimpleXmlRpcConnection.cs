@@ -147,8 +147,7 @@ namespace Quasavel.CodeReader.Core.Communication
                     return Rpc_Instrument_DetachIDCapper(command);
 
                 default:
-                    var ex = new SimpleXmlRpcException(803, SimpleXmlRpcStrings.Error_UnknownCommand);
-                    throw ex;
+                    throw new SimpleXmlRpcException(803, SimpleXmlRpcStrings.Error_UnknownCommand);
             }
         }
 
@@ -612,10 +611,7 @@ namespace Quasavel.CodeReader.Core.Communication
 
         private SimpleXmlRpcResponse Rpc_Instrument_RunProfileReport(SimpleXmlRpcCommand command)
         {
-            AnalysePictureParameter analysePictureParameter = new AnalysePictureParameter();
-
-            int batchHashCode = 0;
-            batchHashCode = command.ParamToInt(0);
+            int batchHashCode = command.ParamToInt(0);
 
             var controller = Controller.Instance;
             var document = controller.Document;
