@@ -84,14 +84,13 @@ namespace Quasavel.CodeReader.Core.Communication
     /// <returns></returns>
     protected override XElement BuildElementTree()
     {
-      // The element names are literals that match the XmlElementName constants. The order is
-      // CommandName, CommandError, CommandErrorText, then Data1..n. The name and error text are
-      // flattened to one line each.
+      // The order is CommandName, CommandError, CommandErrorText, then Data1..n. The name and
+      // error text are flattened to one line each.
       var xmlResponse = // <root>
-        new XElement("IDReaderResponse", // <IDReaderResponse>
-            new XElement("CommandName", ReplaceNewLines(this.CommandName)), // <CommandName>TestConnection</CommandName>
-            new XElement("CommandError", ErrorNumber), // <CommandError>0</CommandError>
-            new XElement("CommandErrorText", ReplaceNewLines(this.ErrorMessage)), // <CommandErrorText>success</CommandErrorText>
+        new XElement(XmlElementNameResponseRoot, // <IDReaderResponse>
+            new XElement(XmlElementNameCommandName, ReplaceNewLines(this.CommandName)), // <CommandName>TestConnection</CommandName>
+            new XElement(XmlElementNameErrorCode, ErrorNumber), // <CommandError>0</CommandError>
+            new XElement(XmlElementNameErrorMessage, ReplaceNewLines(this.ErrorMessage)), // <CommandErrorText>success</CommandErrorText>
             CreateDataElementArray(Data)); // individual <Data1, Data2, etcD/> 
       return xmlResponse; // </IDReaderResponse>
     }
@@ -117,19 +116,19 @@ namespace Quasavel.CodeReader.Core.Communication
         return false;
       }
 
-      var xmlCommandName = xmlResponse.Element("CommandName");
+      var xmlCommandName = xmlResponse.Element(XmlElementNameCommandName);
       if (xmlCommandName == null)
       {
         return false;
       }
 
-      XElement xmlCommandError = xmlResponse.Element("CommandError");
+      XElement xmlCommandError = xmlResponse.Element(XmlElementNameErrorCode);
       if (xmlCommandError == null)
       {
         return false;
       }
 
-      var xmlCommandErrorText = xmlResponse.Element("CommandErrorText");
+      var xmlCommandErrorText = xmlResponse.Element(XmlElementNameErrorMessage);
       if (xmlCommandErrorText == null)
       {
         return false;
@@ -171,14 +170,14 @@ namespace Quasavel.CodeReader.Core.Communication
           801, SimpleXmlRpcStrings.Error_XmlSyntaxError_InvalidResponse, ex);
       }
 
-      var xmlCommandName = xmlResponse.Element("CommandName");
+      var xmlCommandName = xmlResponse.Element(XmlElementNameCommandName);
       if (xmlCommandName == null)
       {
         throw new SimpleXmlRpcException(
           802, SimpleXmlRpcStrings.Error_CommandNameNotFound);
       }
 
-      XElement xmlCommandError = xmlResponse.Element("CommandError");
+      XElement xmlCommandError = xmlResponse.Element(XmlElementNameErrorCode);
       if (xmlCommandError == null)
       {
         throw new SimpleXmlRpcException(
@@ -196,7 +195,7 @@ namespace Quasavel.CodeReader.Core.Communication
           801, SimpleXmlRpcStrings.Error_XmlSyntaxError_InvalidResponse, ex);
       }
 
-      var xmlCommandErrorText = xmlResponse.Element("CommandErrorText");
+      var xmlCommandErrorText = xmlResponse.Element(XmlElementNameErrorMessage);
       if (xmlCommandErrorText == null)
       {
         throw new SimpleXmlRpcException(
