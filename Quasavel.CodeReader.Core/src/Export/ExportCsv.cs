@@ -94,43 +94,38 @@ namespace Quasavel.CodeReader.Core.Export
             List<SelectorInfo> selectorInfos = new List<SelectorInfo>();
             foreach (ColumnInfo columnInfo in ColumnInfoCollection)
             {
-                // These caches are reset for each column. Each lambda captures its own
-                // selectorInfo, so the column's ValueFormat is applied when the row is written.
-                FieldSelectorDelegate selectDate = null;
-                FieldSelectorDelegate selectTubePositionNumber = null;
-                FieldSelectorDelegate selectTubeError = null;
+                // Each lambda captures its own selectorInfo, so the column's ValueFormat is
+                // applied when the row is written.
                 SelectorInfo selectorInfo = new SelectorInfo
                 {
                     ValueFormat = columnInfo.ValueFormat,
                 };
                 switch (columnInfo.ValueSelector)
                 {
-                    case "Date":
-                        selectorInfo.FieldSelector = selectDate ?? (selectDate = m => m.ScanDateTime.ToString(selectorInfo.ValueFormat, format));
+                    case ColumnInfo.ValueSelectorName_Date:
+                        selectorInfo.FieldSelector = m => m.ScanDateTime.ToString(selectorInfo.ValueFormat, format);
                         break;
-                    case "RackCode":
+                    case ColumnInfo.ValueSelectorName_RackCode:
                         selectorInfo.FieldSelector =
                             m => m.RackCode != null ? m.RackCode.CodeValue : "";
                         break;
-                    case "TubePositionText":
+                    case ColumnInfo.ValueSelectorName_TubePositionText:
                         selectorInfo.FieldSelector =
                             m => m.CurrentTubeCode.PositionText;
                         break;
-                    case "TubePositionNumber":
-                        selectorInfo.FieldSelector = selectTubePositionNumber ??
-                                                     (selectTubePositionNumber =
-                                                      m => m.CurrentTubeCode.PositionNumber.ToString(selectorInfo.ValueFormat, format));
+                    case ColumnInfo.ValueSelectorName_TubePositionNumber:
+                        selectorInfo.FieldSelector =
+                            m => m.CurrentTubeCode.PositionNumber.ToString(selectorInfo.ValueFormat, format);
                         break;
-                    case "TubeCode":
+                    case ColumnInfo.ValueSelectorName_TubeCode:
                         selectorInfo.FieldSelector =
                             m => m.CurrentTubeCode.CodeValue;
                         break;
-                    case "TubeError":
-                        selectorInfo.FieldSelector = selectTubeError ??
-                                                     (selectTubeError =
-                                                      m => m.CurrentTubeCode.Error.ToString(selectorInfo.ValueFormat, format));
+                    case ColumnInfo.ValueSelectorName_TubeError:
+                        selectorInfo.FieldSelector =
+                            m => m.CurrentTubeCode.Error.ToString(selectorInfo.ValueFormat, format);
                         break;
-                    case "TubeErrorMessage":
+                    case ColumnInfo.ValueSelectorName_TubeErrorMessage:
                         selectorInfo.FieldSelector =
                             m => m.CurrentTubeCode.ErrorMessage;
                         break;
