@@ -266,8 +266,8 @@ namespace Quasavel.CodeReader.Core
                 {
                     // The value is stored and the change is raised again after SetField has
                     // already done so. Listeners may therefore get the notification twice.
-                    bool rc = SetField(ref _activitiesCollection, value, () => ActivitiesCollection);
-                    if (rc)
+                    bool changed = SetField(ref _activitiesCollection, value, () => ActivitiesCollection);
+                    if (changed)
                     {
                         _activitiesCollection = value;
                         RaisePropertyChanged("ActivitiesCollection");
@@ -495,8 +495,8 @@ namespace Quasavel.CodeReader.Core
             {
                 Log.Debug("> Export()");
                 // Resolve full path
-                String _filePath = ResolveFilePath();
-                String fullFilePath = System.IO.Path.GetFullPath(_filePath);
+                String filePath = ResolveFilePath();
+                String fullFilePath = System.IO.Path.GetFullPath(filePath);
                 Log.Debug(@"FullFilePath='{0}'", fullFilePath);
 
                 // check output directory (if not, create it)
@@ -760,10 +760,10 @@ namespace Quasavel.CodeReader.Core
                 {
                     // The writer applies the resolved culture to formatted values, so numbers and
                     // dates follow the export's culture rather than the thread's culture.
-                    using (System.IO.StreamWriter w = new Utils.FormattingStreamWriter(fs, ResolveEncoding(), FormatProvider))
+                    using (System.IO.StreamWriter writer = new Utils.FormattingStreamWriter(fs, ResolveEncoding(), FormatProvider))
                     {
-                        Export(w, (FileMode == System.IO.FileMode.Append));
-                        w.Close();
+                        Export(writer, (FileMode == System.IO.FileMode.Append));
+                        writer.Close();
                     }
                 }
             }

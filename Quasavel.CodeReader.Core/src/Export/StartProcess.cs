@@ -61,7 +61,7 @@ namespace Quasavel.CodeReader.Core.Export
 
             // Process.Start can return null, for example when the shell reuses a process that is
             // already running. In that case nothing is waited on.
-            Process p = Process.Start(new ProcessStartInfo
+            Process process = Process.Start(new ProcessStartInfo
                                           {
                                               FileName = command,
                                               Arguments = commandArgs,
@@ -76,15 +76,15 @@ namespace Quasavel.CodeReader.Core.Export
                                           });
             try
             {
-                if (WaitUntilProcessTerminates && p != null)
+                if (WaitUntilProcessTerminates && process != null)
                 {
                     // This blocks the export with no timeout until the process exits.
-                    p.WaitForExit();
+                    process.WaitForExit();
                 }
             }
             finally
             {
-                if (p != null) p.Dispose();
+                if (process != null) process.Dispose();
             }
 
             Log.Debug("< Export");
