@@ -157,23 +157,23 @@ namespace Quasavel.CodeReader.Core.Labware
         public static RackTypesPackage Load(string fileName)
         {
             Log.Debug("> Load fileName={0}", fileName);
-            RackTypesPackage readerSettings;
+            RackTypesPackage rackTypesPackage;
             using (FileStream fileStream = File.OpenRead(fileName))
             {
-                readerSettings = Load(fileStream);
+                rackTypesPackage = Load(fileStream);
             }
-            return readerSettings;
+            return rackTypesPackage;
         }
 
-        public static void Save(RackTypesPackage readerSettings, string fileName)
+        public static void Save(RackTypesPackage rackTypesPackage, string fileName)
         {
             Log.Debug("> Save fileName={0}", fileName);
 
             // The version is set on the caller's object before serializing, so the object changes
             // too.
-            readerSettings.Version = RackTypesPackage.CurrentVersion;
+            rackTypesPackage.Version = RackTypesPackage.CurrentVersion;
 
-            XmlSerializerHelper.SerializeToXmlFile(readerSettings, fileName, null);
+            XmlSerializerHelper.SerializeToXmlFile(rackTypesPackage, fileName, null);
 
             Log.Debug("< Save");
         }
@@ -186,7 +186,7 @@ namespace Quasavel.CodeReader.Core.Labware
         public static RackTypeCatalog LoadCatalog(TargetDeviceType targetDevice)
         {
             RackTypeCatalog result = new RackTypeCatalog();
-            // load all rack rackTypes we find
+            // load all rack types we find
             IEnumerable<string> fileNames = Directory.EnumerateFiles(RackTypesPackageFullPath, "*" + Extension);
             foreach (string fileName in fileNames)
             {
