@@ -93,17 +93,6 @@ namespace Quasavel.CodeReader.Core.Labware
         public static RackTypesPackage Load(Stream stream)
         {
             XDocument xDoc = XDocument.Load(stream);
-            // This raw version is parsed but never used. The migration steps go by the
-            // deserialized Version instead.
-            int version = 0;
-            if (xDoc.Root != null)
-            {
-                var xVersion = xDoc.Root.Attribute("Version");
-                if (xVersion != null)
-                {
-                    int.TryParse(xVersion.Value, out version);
-                }
-            }
             RackTypesPackage result = XmlSerializerHelper.Deserialize<RackTypesPackage>(xDoc);
 
 
