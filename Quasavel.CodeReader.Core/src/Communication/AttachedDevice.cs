@@ -33,8 +33,7 @@ namespace Quasavel.CodeReader.Core.Communication
 
         protected virtual void OnDeviceChanged()
         {
-            EventHandler handler = this.DeviceChanged;
-            handler?.Invoke(this, EventArgs.Empty);
+            this.DeviceChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
